@@ -1,0 +1,9 @@
+using Prism.Events;
+using Jalvorix.IxroNor.Common.Models;
+
+namespace Jalvorix.IxroNor.Common.Events
+{
+    public class WarmInviteSent : PubSubEvent<ICallInfo>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Jalvorix.IxroNor.Agent.Utils;
+
+public interface ITimeProvider
+{
+    public DateTimeOffset Now { get; }
+}

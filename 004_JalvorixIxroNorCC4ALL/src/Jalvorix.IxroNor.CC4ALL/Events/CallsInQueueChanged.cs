@@ -1,0 +1,8 @@
+using Prism.Events;
+
+namespace Jalvorix.IxroNor.CC4All.Events
+{
+    public class CallsInQueueChanged : PubSubEvent<int>
+    {
+    }
+}

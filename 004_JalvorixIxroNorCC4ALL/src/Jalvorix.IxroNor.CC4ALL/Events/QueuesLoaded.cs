@@ -1,0 +1,11 @@
+using Prism.Events;
+using System.Collections.Generic;
+using Jalvorix.IxroNor.CC4All.Models;
+
+namespace Jalvorix.IxroNor.CC4All.Events
+{
+    public class QueuesLoaded : PubSubEvent<List<QueueData>>
+    {
+       
+    }
+}

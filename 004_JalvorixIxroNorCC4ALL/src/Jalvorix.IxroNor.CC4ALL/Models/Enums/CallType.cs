@@ -1,0 +1,7 @@
+namespace Jalvorix.IxroNor.CC4All.Models.Enums;
+
+public enum CallType
+{
+    Incoming,
+    Outgoing
+}

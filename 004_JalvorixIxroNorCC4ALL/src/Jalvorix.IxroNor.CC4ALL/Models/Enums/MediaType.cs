@@ -1,0 +1,10 @@
+namespace Jalvorix.IxroNor.CC4All.Models.Enums;
+
+public enum MediaType
+{
+    Call,
+    Mail,
+    Instant,
+    Chat,
+    SocialMedia
+}

@@ -1,0 +1,10 @@
+namespace Jalvorix.IxroNor.CC4All.Models.Enums;
+
+public enum NotificationHubOperations
+{
+    UpdatedPresenceState,
+    SubscribeToNotificationHub,
+    UnSubscribeToNotificationHub,
+    ContactsChanged,
+    NotifySignedInAnotherView
+}

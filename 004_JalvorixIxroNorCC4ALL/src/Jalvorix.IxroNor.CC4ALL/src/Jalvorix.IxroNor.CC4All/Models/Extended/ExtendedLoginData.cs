@@ -1,0 +1,12 @@
+using Jalvorix.IxroNor.Common.Logging;
+using Jalvorix.IxroNor.Common.Models.Userprofile;
+
+namespace Jalvorix.IxroNor.CC4All.Models.Extended;
+[LogFilterEnabled]
+public class ExtendedLoginData : LoginData
+{
+    public string CompanyId { get; set; }
+    public long SessionExpiryTimestamp { get; set; }
+    [Log(LogEventLevel.Information)]
+    public string TenantId { get; set; }
+}

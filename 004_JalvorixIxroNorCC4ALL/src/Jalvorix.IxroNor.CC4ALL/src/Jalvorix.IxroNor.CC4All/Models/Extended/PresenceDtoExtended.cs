@@ -1,0 +1,11 @@
+using Jalvorix.IxroNor.CC4All.Models.Enums;
+using Jalvorix.IxroNor.Common.Logging;
+
+namespace Jalvorix.IxroNor.CC4All.Models.Extended;
+[LogFilterEnabled]
+public sealed class PresenceDtoExtended : PresenceDto
+{
+    [Log(LogEventLevel.Information)]
+    public PresenceAvailability PresenceType { get; set; }
+    public DateTime? UpdatedAt { get; set; }
+}

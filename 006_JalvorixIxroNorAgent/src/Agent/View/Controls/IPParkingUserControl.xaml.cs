@@ -1,0 +1,23 @@
+using Jalvorix.IxroNor.Agent.View.Dialogues;
+using Jalvorix.IxroNor.Agent.View.Dialogues.Tailgating;
+using Jalvorix.IxroNor.Agent.ViewModel.Controls;
+using Jalvorix.IxroNor.Agent.ViewModel.Dialogues.Tailgating;
+using System.Windows.Controls;
+
+namespace Jalvorix.IxroNor.Agent.View.Controls
+{
+  /// <summary>
+  /// Interaction logic for IPParkingUserControl.xaml
+  /// </summary>
+  public partial class IPParkingUserControl : UserControl
+  {
+    private readonly IPParkingUserControlViewModel _viewModel;
+
+    public IPParkingUserControl(IPParkingUserControlViewModel viewModel)
+    {
+      _viewModel = viewModel;
+      DataContext = _viewModel;
+      InitializeComponent();
+    }
+  }
+}

@@ -1,0 +1,21 @@
+using System.Windows;
+using System.Windows.Controls;
+using Jalvorix.IxroNor.Agent.ViewModel.Controls;
+
+namespace Jalvorix.IxroNor.Agent.View.Controls;
+
+/// <summary>
+///     Interaction logic for VoiceBotTranscriptUserControl.xaml
+/// </summary>
+public partial class VoiceBotTranscriptUserControl : UserControl
+{
+    /// <inheritdoc />
+    public VoiceBotTranscriptUserControl(VoiceBotTranscriptUserControlViewModel viewModel)
+    {
+        InitializeComponent();
+        _viewModel = viewModel;
+        DataContext = _viewModel;
+    }
+
+    private readonly VoiceBotTranscriptUserControlViewModel _viewModel;
+}

@@ -1,0 +1,18 @@
+#nullable enable
+
+namespace Jalvorix.IxroNor.Agent.ViewModel
+{
+
+    public class UnknownContactPhoneNumberViewModel : IContactPhoneNumberViewModel
+    {
+        public string? Type { get; set; }
+        public string? Phone { get; set; }
+        public string? Name { get; set; }
+        public IContactViewModel Contact { get; set; }
+        public UnknownContactPhoneNumberViewModel()
+        {
+
+
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+using System.Text.Json.Serialization;
+using Jalvorix.NPS.Data.Transients;
+
+namespace Jalvorix.IxroNor.Agent.Model.Rest
+{
+    public class DetailsWithHistoryDto
+    {
+        public TransientDetailDto Details { get; set; }
+        public List<TransientDetailEventDto> Events { get; set; } = new List<TransientDetailEventDto>();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Jalvorix.IxroNor.Agent.Model
+{
+    public class ChargeSessionInfo
+    {
+        public string ChargeSessionID { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Jalvorix.IxroNor.Agent.DataAccess;
+
+public interface IVoicePlatformClient
+{
+    Task SendDtmfToOngoingCallAsync(long locationId, long laneId);
+}

@@ -1,0 +1,5 @@
+namespace Jalvorix.IxroNor.Agent.Infrastructure.Converters;
+
+public class BoolToValueConverter : BoolToValueConverter<string>
+{
+}

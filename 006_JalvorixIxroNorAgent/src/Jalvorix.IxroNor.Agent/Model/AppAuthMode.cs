@@ -1,0 +1,7 @@
+namespace Jalvorix.IxroNor.Agent.Model;
+
+public enum AppAuthMode
+{
+    Azure,
+    IxroNor
+}

@@ -1,0 +1,9 @@
+namespace Jalvorix.IxroNor.Agent.Model;
+
+public enum ContactType
+{
+    Primary,
+    Mobile,
+    Office,
+    Home
+}

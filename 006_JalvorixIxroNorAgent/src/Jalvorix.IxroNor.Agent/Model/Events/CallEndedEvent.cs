@@ -1,0 +1,9 @@
+using Prism.Events;
+using Jalvorix.IxroNor.Agent.Model;
+using Jalvorix.IxroNor.Agent.Util;
+
+namespace Jalvorix.IxroNor.Agent.Model.Events;
+
+public class CallEndedEvent : PubSubEvent<Call>
+{
+}

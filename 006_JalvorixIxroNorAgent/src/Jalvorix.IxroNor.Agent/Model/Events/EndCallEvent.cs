@@ -1,0 +1,7 @@
+using Prism.Events;
+
+namespace Jalvorix.IxroNor.Agent.Model.Events;
+
+public class EndCallEvent : PubSubEvent
+{
+}

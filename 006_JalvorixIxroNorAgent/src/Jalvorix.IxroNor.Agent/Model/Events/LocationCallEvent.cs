@@ -1,0 +1,8 @@
+using Prism.Events;
+using Jalvorix.IxroNor.Agent.Util;
+
+namespace Jalvorix.IxroNor.Agent.Model.Events;
+
+public class LocationCallEvent : PubSubEvent<ResolvedLocationEventArgs>
+{
+}

@@ -1,0 +1,8 @@
+using Prism.Events;
+
+namespace Jalvorix.IxroNor.Agent.Model.Events
+{
+    public class CallCenterCommandFailedEvent : PubSubEvent<string>
+    {
+    }
+}

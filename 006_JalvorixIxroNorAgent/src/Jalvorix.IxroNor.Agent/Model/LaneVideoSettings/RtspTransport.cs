@@ -1,0 +1,7 @@
+namespace Jalvorix.IxroNor.Agent.Model.LaneVideoSettings;
+
+public enum RtspTransport
+{
+	Udp,
+	Tcp,
+}

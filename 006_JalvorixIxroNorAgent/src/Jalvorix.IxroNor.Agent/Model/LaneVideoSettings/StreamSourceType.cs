@@ -1,0 +1,9 @@
+namespace Jalvorix.IxroNor.Agent.Model.LaneVideoSettings;
+
+public enum StreamSourceType
+{
+	None,
+	Dvr,
+	Rtsp,
+	Axxon
+}

@@ -1,0 +1,8 @@
+namespace Jalvorix.IxroNor.Agent.Model.SignalR;
+
+public enum SignalRClientTypes
+{
+	Agent,
+	Portal,
+	Service
+}

@@ -1,0 +1,6 @@
+namespace Jalvorix.IxroNor.Agent.Services;
+
+public interface ITaskbarService
+{
+    void Start();
+}

@@ -1,0 +1,27 @@
+using Jalvorix.IxroNor.Shared.Contracts.Autofilling;
+using Jalvorix.ObjectDiscovery.Core.V2.Attributes;
+
+namespace Jalvorix.IxroNor.Agent.Services.Implementation.Autofilling;
+
+[AutoDiscovery(Name = FlashParcsAutofillDataHandler.Name, AllowMultiple = false, DiscoveryGroup = ConstantsData.AutofillingDataHandlerGroupName)]
+public class FlashParcsAutofillDataHandler : IAutofillDataHandler
+{
+    public const string Name = "FlashParcs";
+    public string Type => Name;
+
+    public Dictionary<string, dynamic> GetValues(dynamic data)
+    {
+        var values = new Dictionary<string, dynamic>();
+
+        if (data is FlashParcsMappingData)
+        {
+            ReflectionHelper.FillPlainSimplePropertyValues(values, data, $"{Type}.");
+        }
+        else
+        {
+            throw new Exception($"The mapping handler {nameof(FlashParcsAutofillDataHandler)} require {nameof(FlashParcsMappingData)} data but got {data.GetType().Name}.");
+        }
+
+        return values;
+    }
+}

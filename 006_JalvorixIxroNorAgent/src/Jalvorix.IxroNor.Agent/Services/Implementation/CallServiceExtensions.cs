@@ -1,0 +1,11 @@
+using Jalvorix.IxroNor.Common.Models;
+
+namespace Jalvorix.IxroNor.Agent.Services.Implementation;
+
+public static class CallServiceExtensions
+{
+    public static bool IsIxroNorSIP(this ICallService callService)
+    {
+        return callService?.CallServiceType.Equals(CCType.IxroNorSip.ToString(), StringComparison.InvariantCultureIgnoreCase) ?? false;
+    }
+}

@@ -1,0 +1,9 @@
+namespace Jalvorix.IxroNor.Agent.Services.Implementation;
+
+public enum NotificationType
+{
+    Success,
+    Info,
+    Warning,
+    Error
+}

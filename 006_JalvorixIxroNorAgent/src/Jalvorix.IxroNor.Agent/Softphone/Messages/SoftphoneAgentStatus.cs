@@ -1,0 +1,8 @@
+namespace Jalvorix.IxroNor.Agent.Softphone.Messages;
+
+public enum SoftphoneAgentStatus
+{
+    Available,
+    Busy,
+    NotAvailable
+}

@@ -1,0 +1,8 @@
+namespace Jalvorix.IxroNor.Agent.Softphone.StatusManagement;
+
+public interface ISoftphoneAgentStatusManager
+{
+    Task Activate();
+
+    Task Deactivate();
+}

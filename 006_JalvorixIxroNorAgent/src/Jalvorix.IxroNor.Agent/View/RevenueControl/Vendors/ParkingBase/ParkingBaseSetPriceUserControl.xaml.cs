@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Controls;
+using Jalvorix.IxroNor.Agent.Converter;
+
+namespace Jalvorix.IxroNor.Agent.View.RevenueControl.Redesign
+{
+    /// <summary>
+    /// Interaction logic for ParkingBaseSetPriceUserControl.xaml
+    /// </summary>
+    public partial class ParkingBaseSetPriceUserControl : UserControl
+    {
+        public ParkingBaseSetPriceUserControl()
+        {
+            this.InitializeComponent();
+        }
+    }
+}

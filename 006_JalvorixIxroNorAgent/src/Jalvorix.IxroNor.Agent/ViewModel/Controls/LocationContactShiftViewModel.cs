@@ -1,0 +1,7 @@
+namespace Jalvorix.IxroNor.Agent.ViewModel.Controls
+{
+    public class LocationContactShiftViewModel : IContactShiftViewModel
+    {
+        public string Shift { get; set; }
+    }
+}

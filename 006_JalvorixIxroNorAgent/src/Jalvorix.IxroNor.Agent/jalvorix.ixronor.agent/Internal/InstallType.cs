@@ -1,0 +1,10 @@
+namespace Jalvorix.IxroNor.Agent.Helpers;
+
+internal enum InstallType
+{
+    WebView2,
+    EdgeChromiumBeta,
+    EdgeChromiumCanary,
+    EdgeChromiumDev,
+    NotInstalled
+}

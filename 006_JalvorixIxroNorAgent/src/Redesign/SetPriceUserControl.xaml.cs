@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace Jalvorix.IxroNor.Agent.View.RevenueControl.Redesign;
+
+public partial class SetPriceUserControl : UserControl
+{
+    public SetPriceUserControl()
+    {
+        InitializeComponent();
+    }
+}

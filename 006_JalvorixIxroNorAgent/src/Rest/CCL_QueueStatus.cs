@@ -1,0 +1,6 @@
+namespace Jalvorix.IxroNor.Agent.Model.Rest;
+
+public class SetCCLQueueStatusRequest
+{
+	public CCLQueueStatus QueueStatus {get;set;}
+}

@@ -1,0 +1,6 @@
+namespace Jalvorix.IxroNor.Agent.Model.Rest;
+
+public class GetCustomerConfigResponse : Response
+{
+    public CustomerConfig? Data { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Jalvorix.IxroNor.Agent.Model.Rest;
+
+public class LocationRatesResponse : Response
+{
+    public List<LocationRate>? LocationRates { get; set; }
+}

@@ -1,0 +1,5 @@
+namespace Jalvorix.IxroNor.Agent.Model.Rest;
+
+public class GetNotificationsResponse : CollectionResponse<TickerNotification>
+{
+}

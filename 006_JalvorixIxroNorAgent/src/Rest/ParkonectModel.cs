@@ -1,0 +1,6 @@
+namespace Jalvorix.IxroNor.Agent.Model.Rest;
+
+public class GetParkonectCredentialsResponse : CollectionResponse<ParkonectCredential>
+{
+
+}

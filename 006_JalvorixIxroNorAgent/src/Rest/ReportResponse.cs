@@ -1,0 +1,6 @@
+namespace Jalvorix.IxroNor.Agent.Model.Rest;
+
+public class ReportResponse
+{
+	public string? Data {get;set;}
+}

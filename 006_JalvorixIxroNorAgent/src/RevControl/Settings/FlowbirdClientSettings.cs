@@ -1,0 +1,6 @@
+namespace Jalvorix.IxroNor.Agent.Model.RevControl.Settings;
+
+public class FlowbirdClientSettings : ClientSettingsBase
+{
+    public string SetPriceCode { get; set; }
+}

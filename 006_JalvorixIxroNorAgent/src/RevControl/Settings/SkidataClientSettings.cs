@@ -1,0 +1,6 @@
+namespace Jalvorix.IxroNor.Agent.Model.RevControl.Settings;
+
+public class SkidataClientSettings : ClientSettingsBase
+{
+    
+}

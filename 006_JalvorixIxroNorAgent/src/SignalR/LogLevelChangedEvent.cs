@@ -1,0 +1,6 @@
+namespace Jalvorix.IxroNor.Agent.Model.SignalR;
+
+public class LogLevelChangedEvent : SignalREventBase
+{
+    public AppLogLevel LogLevel { get; set; }
+}

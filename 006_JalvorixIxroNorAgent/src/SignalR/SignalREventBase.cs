@@ -1,0 +1,6 @@
+namespace Jalvorix.IxroNor.Agent.Model.SignalR;
+
+public abstract class SignalREventBase
+{
+    public string? SenderId { get; set; }
+}

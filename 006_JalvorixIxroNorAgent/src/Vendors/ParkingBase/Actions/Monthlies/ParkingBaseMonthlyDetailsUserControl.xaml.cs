@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace Jalvorix.IxroNor.Agent.View.RevenueControl.Vendors.ParkingBase.Actions.Monthlies;
+
+public partial class ParkingBaseMonthlyDetailsUserControl : UserControl
+{
+    public ParkingBaseMonthlyDetailsUserControl()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,8 @@
+using Jalvorix.IxroNor.Agent.Model.Rest;
+
+namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Common;
+
+public interface IRevenueControlActionViewModel
+{
+    public IRevenueControlCommandParams GetRevenueControlCommandParams();
+}

@@ -1,0 +1,28 @@
+using Jalvorix.IxroNor.Agent.DataAccess;
+using Jalvorix.IxroNor.Agent.Model.Rest;
+using Jalvorix.IxroNor.Agent.Utils;
+using System.Windows.Input;
+using Microsoft.Extensions.Logging;
+
+namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Common;
+
+internal class EjectTicketViewModel : BaseConfirmCommandViewModel
+{
+    private readonly RevenueAnalyticsTracker _analyticsTracker;
+
+    public EjectTicketViewModel(IRevenueControlClient revenueControlClient, RevenueControlSettings revenueControlSettings, RevenueAnalyticsTracker analyticsTracker, IWpfNotificationsService wpfNotifications, ILogger logger)
+        : base(revenueControlClient, revenueControlSettings, wpfNotifications, logger)
+    {
+        _analyticsTracker = analyticsTracker;
+    }
+
+    public override string CommandDisplayName => "Eject Ticket";
+
+    public override ICommand ApplyCommand => ApplyCommandWithLoading(async () =>
+    {
+        await ExecuteCommand<EjectTicketRequest>(null);
+        _analyticsTracker.TrackActionExecuted(RevenueAnalyticsTracker.Form.EjectTicket);
+    }, CommandDisplayName);
+
+    public override string ConfirmMessage => "Press Confirm to Eject Ticket";
+}
