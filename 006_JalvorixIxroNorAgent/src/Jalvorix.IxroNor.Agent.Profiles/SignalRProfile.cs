@@ -15,5 +15,16 @@ public class SignalRProfile : Profile
         CreateMap<Lane, Lane>();
 
         CreateMap<CallCenter, CallCenter>();
+
+        // Self-maps for the other entities SignalrCollectionUpdater refreshes in place.
+        CreateMap<Issue, Issue>();
+        CreateMap<RuleSet, RuleSet>();
+        CreateMap<Region, Region>();
+        CreateMap<RevenueControl, RevenueControl>();
+        CreateMap<TickerNotification, TickerNotification>();
+        CreateMap<TicketStatus, TicketStatus>();
+        CreateMap<ParkonectCredential, ParkonectCredential>();
+        CreateMap<PowerAutomateIntegration, PowerAutomateIntegration>();
+        CreateMap<LocationIFrameTab, LocationIFrameTab>();
     }
 }

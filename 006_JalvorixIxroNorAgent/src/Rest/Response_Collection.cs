@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Shared.Contracts.V6.Responses;
 
 namespace Jalvorix.IxroNor.Agent.Model.Rest;
 

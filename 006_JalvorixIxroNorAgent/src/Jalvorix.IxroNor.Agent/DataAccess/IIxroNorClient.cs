@@ -1,6 +1,5 @@
 using Microsoft.Identity.Client;
 using Jalvorix.IxroNor.Agent.Model;
-using Result = Jalvorix.IxroNor.Agent.Model.Result;
 using Jalvorix.IxroNor.Agent.Model.Rest;
 
 namespace Jalvorix.IxroNor.Agent.DataAccess;

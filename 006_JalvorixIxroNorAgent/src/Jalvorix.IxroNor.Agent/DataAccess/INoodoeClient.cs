@@ -7,10 +7,10 @@ public interface INoodoeClient
     Task<NoodoeStationResponse?> GetNoodoeStationAsync(string stationId);
     Task<NoodoeStationTariffResponse?> GetNoodoeStationTariffAsync(string stationId);
     Task<NoodoeSiteResponse?> GetLocationNoodoeSiteAsync(string siteId);
-    Task<(bool, string)> StartChargingNoodoeStationAsync(string stationId, string portId);
-    Task<(bool, string)> StopChargingNoodoeStationAsync(string stationId, string portId);
-    Task<(bool, string)> ResetNoodoeStationAsync(string stationId);
-    Task<(bool, string)> SetMaintenanceModeNoodoeStationAsync(string stationId, bool enabled);
+    Task<(bool Value, string Error)> StartChargingNoodoeStationAsync(string stationId, string portId);
+    Task<(bool Value, string Error)> StopChargingNoodoeStationAsync(string stationId, string portId);
+    Task<(bool Value, string Error)> ResetNoodoeStationAsync(string stationId);
+    Task<(bool Value, string Error)> SetMaintenanceModeNoodoeStationAsync(string stationId, bool enabled);
 
     Task<NoodoeStationChargeSessionsResponse?> GetNoodoeStationChargeSessionsAsync(string stationId,
         DateTimeOffset? from,

@@ -3,7 +3,6 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using Serilog.Events;
 using Jalvorix.IxroNor.Agent.Infrastructure.Converters;
-using Jalvorix.IxroNor.Agent.Utils.Audit;
 using Jalvorix.IxroNor.Common.Logging;
 
 namespace Jalvorix.IxroNor.Agent.Model;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using MahApps.Metro.IconPacks;
 using Jalvorix.IxroNor.Agent.Model.Rest;
 
 namespace Jalvorix.IxroNor.Agent.Model;

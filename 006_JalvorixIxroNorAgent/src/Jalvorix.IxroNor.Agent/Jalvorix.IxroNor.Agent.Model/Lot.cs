@@ -2,7 +2,6 @@ using System;
 using System.Text.Json.Serialization;
 using Serilog.Events;
 using Jalvorix.IxroNor.Agent.Infrastructure.Converters;
-using Jalvorix.IxroNor.Agent.Utils.Audit;
 using Jalvorix.IxroNor.Common.Logging;
 using Jalvorix.IxroNor.DvrSdk;
 

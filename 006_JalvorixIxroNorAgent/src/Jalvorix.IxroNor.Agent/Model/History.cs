@@ -1,8 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Text.Json.Serialization;
-using Jalvorix.IxroNor.Agent.Services;
-using Jalvorix.IxroNor.Agent.ViewModels.SearchRecord;
-using Jalvorix.IxroNor.Common.Dto;
 
 namespace Jalvorix.IxroNor.Agent.Model
 {

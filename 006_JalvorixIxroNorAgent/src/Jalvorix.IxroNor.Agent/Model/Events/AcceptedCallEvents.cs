@@ -1,5 +1,4 @@
 using Prism.Events;
-using Jalvorix.IxroNor.Agent.Util;
 
 namespace Jalvorix.IxroNor.Agent.Model.Events;
 

@@ -1,6 +1,5 @@
 using Prism.Events;
 using Jalvorix.IxroNor.Agent.Model;
-using Jalvorix.IxroNor.Agent.Util;
 
 namespace Jalvorix.IxroNor.Agent.Model.Events;
 

@@ -1,7 +1,6 @@
 using System;
 using Prism.Events;
 using Jalvorix.IxroNor.Agent.Model.Rest;
-using Jalvorix.IxroNor.Agent.Util;
 using System.Collections.Generic;
 
 namespace Jalvorix.IxroNor.Agent.Model.Events;

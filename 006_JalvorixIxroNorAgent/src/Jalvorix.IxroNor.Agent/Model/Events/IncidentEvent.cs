@@ -1,5 +1,4 @@
 using Prism.Events;
-using Jalvorix.IxroNor.Agent.Util;
 using Jalvorix.IxroNor.Common.Logging;
 using Jalvorix.IxroNor.Agent.Model.Rest;
 

@@ -1,4 +1,3 @@
-using Jalvorix.IxroNor.Agent.Util;
 using Jalvorix.IxroNor.Common.Logging;
 
 namespace Jalvorix.IxroNor.Agent.Model.Events;

@@ -19,7 +19,7 @@ using RestSharp;
 using Jalvorix.Utils.Core.Extensions;
 using Jalvorix.Utils.Core.Reflection;
 
-public class IxroNorClient : IIxroNorClient, ILocationClient, IRulesClient, ICallCenterClient, IIncidentClient, INotificationsClient, IRevenueControlClient, ICallCenterLiteClient, IOcraClient, ICustomerConfigClient, IVoiceBotClient, INoodoeClient, IMitteClient, IParkchirpClient, ISmsClient, IInexClient, IAxxonClient, IWebRtcClient, IVoicePlatformClient, IParkingBaseIntegrationClient
+public partial class IxroNorClient : IIxroNorClient, ILocationClient, IRulesClient, ICallCenterClient, IIncidentClient, INotificationsClient, IRevenueControlClient, ICallCenterLiteClient, IOcraClient, ICustomerConfigClient, IVoiceBotClient, INoodoeClient, IMitteClient, IParkchirpClient, ISmsClient, IInexClient, IAxxonClient, IWebRtcClient, IVoicePlatformClient, IParkingBaseIntegrationClient
 {
 	private const string SessionParameter = "x-ss-id";
 
@@ -92,7 +92,7 @@ public class IxroNorClient : IIxroNorClient, ILocationClient, IRulesClient, ICal
 
         var response = await _client.ExecuteAsync<AuthenticationResponse>(request).ConfigureAwait(false);
 
-        if (response.Data?.SessionId is null)
+        if (response.Data?.Success != true || string.IsNullOrWhiteSpace(response.Data.SessionId))
         {
             return Result<AuthInfo>.Error(response.Data?.Message
                 ?? response.ErrorException?.Message
@@ -1064,7 +1064,7 @@ public class IxroNorClient : IIxroNorClient, ILocationClient, IRulesClient, ICal
 
     public async Task<Guid?> GetVoiceBotConferenceIdAsync(string callerId)
     {
-        var request =  BuildRequest($"/VoiceBotCall/FindConferenceId?CallerId={callerId}", Method.Get);
+        var request =  BuildRequest($"/VoiceBotCall/FindConferenceId?CallerId={Uri.EscapeDataString(callerId)}", Method.Get);
         var response = await _client.ExecuteAsync<FindVoiceBotConferenceIdResponse>(request);
 
         this.CheckResponse(response);
@@ -1411,7 +1411,7 @@ public class IxroNorClient : IIxroNorClient, ILocationClient, IRulesClient, ICal
         return null;
     }
 
-    public async Task<WebRtcServerConfig> GetSettings(CancellationToken token = default)
+    public async Task<WebRtcServerConfig?> GetSettings(CancellationToken token = default)
     {
         var request = BuildRequest("/WebRtc/Settings", Method.Get);
         var response = await _client.ExecuteAsync<WebRtcSettingsResponse>(request, token);

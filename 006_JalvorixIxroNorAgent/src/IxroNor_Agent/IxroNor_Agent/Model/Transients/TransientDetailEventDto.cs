@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
-using Jalvorix.NPS.Data.Transients;
 
 namespace Jalvorix.IxroNor.Agent.Model.Rest
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
 using Jalvorix.IxroNor.Agent.Model.Dataparks;
-using Jalvorix.IxroNor.Agent.Services;
 
 namespace Jalvorix.IxroNor.Agent.Model.Rest
 {

@@ -1,4 +1,3 @@
-using Jalvorix.IxroNor.Common.Models.Tiba;
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
 

@@ -1,0 +1,6 @@
+namespace Jalvorix.IxroNor.Agent.Model
+{
+    public class ParkingBaseUserAddress
+    {
+    }
+}

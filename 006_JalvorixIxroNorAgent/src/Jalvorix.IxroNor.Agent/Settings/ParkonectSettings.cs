@@ -1,0 +1,6 @@
+namespace Jalvorix.IxroNor.Agent.Settings;
+
+public class ParkonectSettings
+{
+    public string? Url { get; set; }
+}
