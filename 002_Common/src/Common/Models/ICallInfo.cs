@@ -17,5 +17,9 @@ namespace Jalvorix.IxroNor.Common.Models
 
     }
 
-    public enum CCType{ CC4AllExt, IxroNorSIP, Genesys, CC4All, Manual}
+    public enum CCType{ CC4AllExt, IxroNorSIP, Genesys, CC4All, Manual,
+        // CC4All call-session types (004)
+        Agent, SERVICE, OMNICHANNEL,
+        // call-centre types the IxroNor server sends (006)
+        IxroNor, IxroNor_IPT, Cc4All_Extended, Softphone, UnifiedX }
 }

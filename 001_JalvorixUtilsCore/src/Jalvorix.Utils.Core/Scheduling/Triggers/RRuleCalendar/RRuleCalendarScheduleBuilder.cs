@@ -24,8 +24,6 @@ public class RRuleCalendarScheduleBuilder : IScheduleBuilder
 
     /// <param name="icalRecurrencePattern">An ical recurrence pattern.</param>
     public RRuleCalendarScheduleBuilder(string icalRecurrencePattern) : this(new RecurrencePattern(icalRecurrencePattern) {
-        RestrictionType = Ical.Net.RecurrenceRestrictionType.NoRestriction,
-        EvaluationMode = Ical.Net.RecurrenceEvaluationModeType.AdjustAutomatically
     })
     {
     }

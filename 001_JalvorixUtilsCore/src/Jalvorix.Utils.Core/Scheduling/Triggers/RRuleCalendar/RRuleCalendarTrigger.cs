@@ -55,9 +55,9 @@ public class RRuleCalendarTrigger : AbstractTrigger
     {
         get
         {
-            if (_pattern.Until > DateTime.MinValue)
+            if (_pattern.Until != null)
             {
-                return _pattern.Until;
+                return _pattern.Until.AsUtc;
             }
 
             return null;

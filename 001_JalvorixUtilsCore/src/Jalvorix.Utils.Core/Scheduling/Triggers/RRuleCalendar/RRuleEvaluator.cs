@@ -29,8 +29,8 @@ public class RRuleEvaluator
     public DateTimeOffset? GetTimeAfter(DateTimeOffset afterTime)
     {
         // If we have no more work to do, then return NULL
-        if (_pattern.Until > DateTime.MinValue &&
-            afterTime > _pattern.Until)
+        if (_pattern.Until != null &&
+            afterTime > _pattern.Until.AsUtc)
         {
             return null;
         }
@@ -63,7 +63,7 @@ public class RRuleEvaluator
                 // Not enough events, so look until we find some, but don't loop forever!
                 attempts++;
                 if (attempts > MaxAttempts
-                    || (_pattern.Until > DateTime.MinValue && _referenceDate > _pattern.Until))
+                    || (_pattern.Until != null && _referenceDate > _pattern.Until.AsUtc))
                 {
                     isComplete = true;
                 }
@@ -81,7 +81,7 @@ public class RRuleEvaluator
     private IEnumerable<DateTimeOffset> FindNextCandidates()
     {
         _referenceDate = ApplyFrequency();
-        if (_pattern.Until > DateTime.MinValue && _referenceDate > _pattern.Until)
+        if (_pattern.Until != null && _referenceDate > _pattern.Until.AsUtc)
         {
             return Enumerable.Empty<DateTimeOffset>();
         }
@@ -169,16 +169,15 @@ public class RRuleEvaluator
 
     private List<DateTimeOffset> ApplyUntil(List<DateTimeOffset> candidates)
     {
-        return _pattern.Until <= DateTime.MinValue
+        return _pattern.Until == null
             ? candidates
-            : candidates.Where(c => c < _pattern.Until).ToList();
+            : candidates.Where(c => c < _pattern.Until.AsUtc).ToList();
     }
 
     private DateTimeOffset ApplyFrequency()
     {
         Dictionary<FrequencyType, Func<double, DateTimeOffset>> funcs = new Dictionary<FrequencyType, Func<double, DateTimeOffset>>
         {
-            { FrequencyType.None, (offset) => _startDate },
             { FrequencyType.Secondly, _startDate.AddSeconds },
             { FrequencyType.Minutely, _startDate.AddMinutes },
             { FrequencyType.Hourly, _startDate.AddHours },
@@ -359,7 +358,7 @@ public class RRuleEvaluator
                 foreach (WeekDay byDay in _pattern.ByDay)
                 {
                     List<DateTimeOffset> dates = GetDaysInMonthByWeekday(byDay.DayOfWeek, dt);
-                    results.AddRange(ApplyByDayOffset(dates, byDay.Offset));
+                    results.AddRange(ApplyByDayOffset(dates, byDay.Offset ?? int.MinValue));
                 }
             }
 
@@ -376,7 +375,7 @@ public class RRuleEvaluator
                 foreach (WeekDay byDay in _pattern.ByDay)
                 {
                     List<DateTimeOffset> dates = GetDaysInYearByWeekday(byDay.DayOfWeek, dt);
-                    results.AddRange(ApplyByDayOffset(dates, byDay.Offset));
+                    results.AddRange(ApplyByDayOffset(dates, byDay.Offset ?? int.MinValue));
                 }
             }
 

@@ -6,7 +6,8 @@ public enum Presence
     Online, IdleOnline,
     Busy, IdleBusy, DoNotDisturb,
     BeRightBack,
-    Away, Offline
+    Away, Offline,
+    Available, Simulate, UnAvailableOther
 }
 
 public static class PresenceNotes

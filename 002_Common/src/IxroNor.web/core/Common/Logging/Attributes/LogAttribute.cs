@@ -8,6 +8,10 @@ namespace Jalvorix.IxroNor.Common.Logging
     {
         public LogEventLevel Level { get; private set; }
 
+        public LogAttribute() : this(LogEventLevel.Fatal)
+        {
+        }
+
         public LogAttribute(LogEventLevel level)
         {
             this.Level = level;

@@ -28,7 +28,7 @@ namespace Jalvorix.IxroNor.Common.Logging
                         logEvent.Level,
                         type: String.IsNullOrEmpty(value.TypeTag) || !_types.ContainsKey(value.TypeTag) ? null : _types[value.TypeTag]);
 
-                    logEvent.AddOrUpdateProperty(propertyFactory.CreateProperty(property.Key, new StructureValue(filteredProperties)));
+                    logEvent.AddOrUpdateProperty(new LogEventProperty(property.Key, new StructureValue(filteredProperties, value.TypeTag)));
                 }
             }
         }

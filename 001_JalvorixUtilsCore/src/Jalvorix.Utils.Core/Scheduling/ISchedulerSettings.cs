@@ -1,0 +1,6 @@
+namespace Jalvorix.Utils.Core.Scheduling;
+
+public interface ISchedulerSettings
+{
+    bool DisableScheduler { get; }
+}
