@@ -1,0 +1,171 @@
+using System.Diagnostics;
+using Ical.Net.DataTypes;
+using Jalvorix.IxroNor.Agent.Utils;
+using Jalvorix.IxroNor.Agent.Utils.Extensions;
+using Jalvorix.IxroNor.Agent.Utils.ProcessHelpers;
+using Jalvorix.IxroNor.Common.Logging;
+using Jalvorix.Utils.Core.Reflection;
+using Jalvorix.Utils.Core.Scheduling.Triggers.RRuleCalendar;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
+using Quartz;
+using Serilog;
+using Serilog.Events;
+using Xunit;
+
+namespace IxroNor.Tests.Libraries;
+
+[LogFilterEnabled]
+public class LoggedLogin
+{
+    [Log]
+    public string UserName { get; set; } = "";
+
+    [Log(LogEventLevel.Debug)]
+    public string Token { get; set; } = "";
+
+    [Log]
+    public string Password { get; set; } = "";
+
+    public string Unmarked { get; set; } = "";
+}
+
+public class RanJob : IJob
+{
+    public static readonly TaskCompletionSource<bool> Ran = new(TaskCreationOptions.RunContinuationsAsynchronously);
+
+    public Task Execute(IJobExecutionContext context)
+    {
+        Ran.TrySetResult(true);
+        return Task.CompletedTask;
+    }
+}
+
+public class LibrariesTests
+{
+    private static ServiceProvider BuildUtils(string logPath)
+    {
+        // The shape of the Agent's Settings/logger.json.
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["JalvorixLogging:AppName"] = "IxroNor Agent",
+            ["Serilog:Using:0"] = "Serilog.Sinks.File",
+            ["Serilog:MinimumLevel:Default"] = "Verbose",
+            ["Serilog:WriteTo:0:Name"] = "File",
+            ["Serilog:WriteTo:0:Args:path"] = logPath,
+            ["Serilog:WriteTo:0:Args:formatter"] = "Jalvorix.Utils.Core.Logging.PascalCaseRenderedCompactJsonFormatter, Jalvorix.Utils.Core",
+        }).Build();
+        var services = new ServiceCollection();
+        services.AddUtils(configuration);
+        return services.BuildServiceProvider();
+    }
+
+    [Fact]
+    public void Logging_writes_json_with_secrets_masked_and_marked_properties_filtered_by_level()
+    {
+        var logPath = Path.Combine(Path.GetTempPath(), $"ixronor-log-{Guid.NewGuid():N}.json");
+        using (var provider = BuildUtils(logPath))
+        {
+            var logger = provider.GetRequiredService<ILogger<LibrariesTests>>();
+            var login = new LoggedLogin { UserName = "agent1", Token = "tok-123", Password = "pw-secret", Unmarked = "plain" };
+
+            AppLogLevelConfiguration.LevelSwitch.MinimumLevel = LogEventLevel.Debug;
+            logger.LogInformation("Calling {Url}", "https://host/api/login?user=agent1&Password=abc123");
+            logger.LogInformation("Signed in {@Login}", login);
+            logger.LogDebug("Debug {@Login}", login);
+            AppLogLevelConfiguration.LevelSwitch.MinimumLevel = LogEventLevel.Information;
+            Log.CloseAndFlush();
+        }
+
+        var lines = File.ReadAllLines(logPath);
+        File.Delete(logPath);
+        var url = Assert.Single(lines, l => l.Contains("Calling"));
+        Assert.Contains("Password=********", url);
+        Assert.DoesNotContain("abc123", url);
+        Assert.Contains("\"App\":\"IxroNor Agent\"", url);
+
+        var info = Assert.Single(lines, l => l.Contains("Signed in"));
+        Assert.Contains("\"UserName\":\"agent1\"", info);
+        Assert.Contains("\"$type\":\"LoggedLogin\"", info);
+        Assert.DoesNotContain("tok-123", info);
+        Assert.Contains("\"Password\":\"********\"", info);
+        Assert.DoesNotContain("pw-secret", info);
+        Assert.DoesNotContain("plain", info);
+
+        var debug = Assert.Single(lines, l => l.Contains("\"@l\":\"Debug\""));
+        Assert.Contains("\"Token\":\"tok-123\"", debug);
+    }
+
+    [Fact]
+    public async Task A_job_scheduled_through_the_scheduler_service_runs()
+    {
+        using var provider = BuildUtils(Path.Combine(Path.GetTempPath(), $"ixronor-log-{Guid.NewGuid():N}.json"));
+        var scheduler = provider.GetRequiredService<ISchedulerService>();
+
+        await scheduler.StartAsync();
+        Assert.True(scheduler.ScheduleJob<RanJob>(60));
+
+        Assert.True(await RanJob.Ran.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+        Assert.True(scheduler.IsJobScheduled<RanJob>());
+        Assert.True(scheduler.UnscheduleJob<RanJob>());
+        Assert.False(scheduler.IsJobScheduled<RanJob>());
+        await scheduler.DestroyAsync();
+    }
+
+    [Fact]
+    public void RRule_evaluator_gives_the_next_daily_and_weekly_times()
+    {
+        var start = new DateTimeOffset(2026, 1, 5, 10, 0, 0, TimeSpan.Zero); // a Monday
+
+        var daily = new RRuleEvaluator(new RecurrencePattern("FREQ=DAILY;INTERVAL=2"), start);
+        Assert.Equal(start.AddDays(2), daily.GetTimeAfter(start.AddHours(1)));
+
+        var weekly = new RRuleEvaluator(new RecurrencePattern("FREQ=WEEKLY;BYDAY=MO,WE"), start);
+        Assert.Equal(start.AddDays(2), weekly.GetTimeAfter(start.AddHours(1)));
+        Assert.Equal(start.AddDays(7), weekly.GetTimeAfter(start.AddDays(2).AddHours(1)));
+
+        var until = new RRuleEvaluator(new RecurrencePattern("FREQ=DAILY;UNTIL=20260107T000000Z"), start);
+        Assert.Equal(start.AddDays(1), until.GetTimeAfter(start.AddHours(1)));
+        Assert.Null(until.GetTimeAfter(start.AddDays(3)));
+    }
+
+    [Fact]
+    public void Process_helper_finds_the_processes_of_live_lock_files_and_drops_stale_ones()
+    {
+        var helper = new ProcessHelper(NullLogger<ProcessHelper>.Instance);
+        var current = Process.GetCurrentProcess();
+        var stale = Path.Combine(Path.GetTempPath(), $"{current.ProcessName}_APP_UMOJOAPPS_{int.MaxValue - 7}");
+        File.WriteAllText(stale, "");
+
+        helper.CreateAgentTmpLockFileForCurrentProcessId();
+
+        Assert.Contains(current.Id, helper.GetAgentProcessIds(excludeCurrent: false));
+        Assert.DoesNotContain(int.MaxValue - 7, helper.GetAgentProcessIds(excludeCurrent: false));
+        Assert.False(File.Exists(stale));
+        Assert.DoesNotContain(current.Id, helper.GetServiceProcessIds());
+        File.Delete(Path.Combine(Path.GetTempPath(), $"{current.ProcessName}_APP_UMOJOAPPS_{current.Id}"));
+    }
+
+    public class HistoryRow
+    {
+        public long Id { get; set; }
+    }
+
+    [Fact]
+    public void Dynamic_type_builder_adds_settable_properties_named_for_their_database_columns()
+    {
+        var type = DynamicTypeBuilder.CreateDerivedType(typeof(HistoryRow), new[] { ("License plate", "cPlate", typeof(string)), ("Amount", "nAmount", typeof(decimal)) })!;
+        var row = Activator.CreateInstance(type)!;
+
+        type.GetProperty("cPlate")!.SetValue(row, "ABC123");
+        type.GetProperty("nAmount")!.SetValue(row, 12.5m);
+        ((HistoryRow)row).Id = 7;
+
+        Assert.Equal("ABC123", type.GetProperty("cPlate")!.GetValue(row));
+        Assert.Equal(12.5m, type.GetProperty("nAmount")!.GetValue(row));
+        Assert.Equal("License plate", type.GetProperty("cPlate")!.GetCustomAttributes(typeof(DynamicFieldAttribute), false).Cast<DynamicFieldAttribute>().Single().DbFieldName);
+        Assert.Equal(7, ((HistoryRow)row).Id);
+    }
+}
