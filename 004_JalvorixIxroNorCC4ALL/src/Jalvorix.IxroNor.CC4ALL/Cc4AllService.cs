@@ -46,7 +46,7 @@ public class Cc4AllService
         var socketIoTimeout = TimeSpan.FromSeconds(_settings.SocketIoTimeoutSeconds + 5);
         _client = new SocketIO(_settings.SocketUrl, new SocketIOOptions()
         {
-            EIO = EngineIO.V3,
+            EIO = 3,
             ConnectionTimeout = socketIoTimeout
         });
 

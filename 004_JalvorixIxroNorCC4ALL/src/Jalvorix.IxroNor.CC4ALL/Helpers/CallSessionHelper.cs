@@ -62,7 +62,7 @@ namespace Jalvorix.IxroNor.CC4All.Helpers
 
             if (CallCenterType == CCType.OMNICHANNEL)
             {
-                UpdateConferenceStatusAction((CallSessionExtended)callSession);
+                UpdateConferenceStatusAction(callSession as CallSessionExtended);
             }
 
             bool isWarmTransferInviteOrInviteSent = callSession.ConferenceAction != ConferenceStatusAction.WarmAccepted && callSession.ConferenceAction != ConferenceStatusAction.WarmInviteSent;

@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Options;
 using RestSharp;
 using Jalvorix.IxroNor.Agent.Utils.Enums;
-using Jalvorix.IxroNor.CC4All.Client.Extended;
 using Jalvorix.IxroNor.CC4All.Models.Enums;
 using Jalvorix.IxroNor.CC4All.Models.Extended;
 using Jalvorix.IxroNor.CC4All.Models.Settings;

@@ -27,46 +27,46 @@ namespace Jalvorix.IxroNor.CC4All.Client.Implementation
 
         protected async Task<RestRequest> BuildRequest(string resource,
             Method method = Method.Get,
-            object body = null,
-            Dictionary<string, string> queryParams = null,
-            string apiversion = "v1",
-            string bodyContentType = null)
+            object parameters = null,
+            Dictionary<string, string> queryParameters = null,
+            string version = "v1",
+            string contentType = null)
         {
             Uri uri;
-            if (string.IsNullOrEmpty(apiversion))
+            if (string.IsNullOrEmpty(version))
             {
                 uri = new Uri(new Uri(_baseUri.ToString()), resource.TrimStart('/') ?? "");
             }
             else
             {
-                uri = new Uri(new Uri(_baseUri.ToString().TrimEnd('/') + $"/{apiversion}/"), resource.TrimStart('/') ?? "");
+                uri = new Uri(new Uri(_baseUri.ToString().TrimEnd('/') + $"/{version}/"), resource.TrimStart('/') ?? "");
             }
 
             var request = new RestRequest(uri, method);
             request.AddHeader("Content-Type", "application/json");
 
-            if (queryParams != null && queryParams.Any())
+            if (queryParameters != null && queryParameters.Any())
             {
-                foreach (var q in queryParams)
+                foreach (var q in queryParameters)
                 {
                     request.AddQueryParameter(q.Key, q.Value);
                 }
             }
 
-            if (body != null && !(body is string))
+            if (parameters != null && !(parameters is string))
             {
-                request.AddJsonBody(body);
+                request.AddJsonBody(parameters);
             }
 
-            if (body != null && body is string)
+            if (parameters != null && parameters is string)
             {
-                if (string.IsNullOrEmpty(bodyContentType))
+                if (string.IsNullOrEmpty(contentType))
                 {
-                    request.AddJsonBody($"\"{body}\"");
+                    request.AddJsonBody($"\"{parameters}\"");
                 }
                 else
                 {
-                    request.AddStringBody($"\"{body}\"", bodyContentType);
+                    request.AddStringBody($"\"{parameters}\"", contentType);
                 }
             }
 

@@ -45,7 +45,7 @@ namespace Jalvorix.IxroNor.CC4All.Client.Implementation
             object body = null,
             Dictionary<string, string> queryParams = null)
         {
-            var request = new RestRequest(new Uri(_baseUri, resource.TrimStart('/') ?? ""), method);
+            var request = new RestRequest(new Uri(new Uri(_baseUri.ToString().TrimEnd('/') + "/"), resource.TrimStart('/') ?? ""), method);
             request.AddHeader("Content-Type", "application/json");
 
             if (queryParams != null && queryParams.Any())

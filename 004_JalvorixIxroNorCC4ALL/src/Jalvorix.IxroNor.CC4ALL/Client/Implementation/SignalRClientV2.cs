@@ -11,8 +11,9 @@ using Jalvorix.IxroNor.CC4All.Models.Extended;
 using Jalvorix.IxroNor.CC4All.Models.Extended.V2;
 using Jalvorix.IxroNor.CC4All.Models.Settings;
 using System.Text.Json;
-using ILogger = Microsoft.Extensions.Logging.ILogger;
+using Microsoft.Extensions.Logging;
 using Jalvorix.IxroNor.Agent.Utils;
+using Jalvorix.IxroNor.Common.Models;
 
 namespace Jalvorix.IxroNor.CC4All.Client.Implementation;
 
@@ -83,7 +84,7 @@ public class SignalRClientV2 : ISignalRClient
         using (_logger.BeginScope("{CallId}", callSession.SessionId))
         {
             _logger.LogDebug("Call session state changed: {@CallSession}", callSession);
-            _callSessionHelper.ProcessCall(callSession, _sip, isHoldCall: false);
+            _callSessionHelper.ProcessCall(callSession, _sip, checkAgent: false);
         }
     }
 
@@ -144,7 +145,7 @@ public class SignalRClientV2 : ISignalRClient
                 PrimaryAgentSip = _sip
             },
             _sip,
-            isHoldCall: true);
+            checkAgent: true);
     }
 
     public bool IsConnected => _connection?.State == HubConnectionState.Connected;
@@ -187,6 +188,7 @@ public class SignalRClientV2 : ISignalRClient
         _userId = userId;
         _sip = sip;
         _tenantId = tenantId;
+        _callSessionHelper.CallCenterType = CCType.OMNICHANNEL;
 
         InitConnection();
         try
@@ -270,13 +272,13 @@ public class SignalRClientV2 : ISignalRClient
 
         foreach (var notificationType in eventOperations)
         {
-            if (notificationType.Key == "MySocketConnected")
+            if (notificationType.Value == "MySocketConnected")
             {
                 continue;
             }
 
             // Route notifications; only call v2 handlers
-            _connection.On<object>(notificationType.Key, (notification) =>
+            _connection.On<object>(notificationType.Value, (notification) =>
             {
                 _logger.LogInformation("Notification received " + notificationType.Key + " \n Data = " + notification);
                 _ = Enum.TryParse(typeof(EventOperationV2), notificationType.Key, out var op);

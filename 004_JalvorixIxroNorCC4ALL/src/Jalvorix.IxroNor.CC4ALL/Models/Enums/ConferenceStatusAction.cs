@@ -65,5 +65,14 @@ public enum ConferenceStatusAction
     SimultaneousOfferingIgnored,
     SimultaneousOfferingCallerLeft,
     WarmSwitchToConferenceMode,
-    SimultaneousOfferingCanceledOnEscape
+    SimultaneousOfferingCanceledOnEscape,
+
+    // Names the socket service, the V1 notification client and the agent use for actions above
+    Entered = Offering,
+    Left = Terminated,
+    AddedToQueue = Offering,
+    RemovedFromQueue = Terminated,
+    ConferenceConnect = Offering,
+    PlacedOnHold = OnHold,
+    RemovedFromHold = Resumed
 }

@@ -3,7 +3,6 @@ using System;
 using System.IdentityModel.Tokens.Jwt;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
-using Jalvorix.IxroNor.CC4All.Client.Interfaces;
 using Jalvorix.IxroNor.CC4All.Models;
 
 namespace Jalvorix.IxroNor.CC4All.Client.Implementation

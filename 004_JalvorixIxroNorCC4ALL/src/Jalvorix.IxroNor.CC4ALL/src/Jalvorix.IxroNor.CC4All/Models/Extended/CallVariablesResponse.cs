@@ -1,5 +1,6 @@
 using System.Text.Json.Serialization;
 using Jalvorix.IxroNor.Common.Logging;
+using Serilog.Events;
 
 namespace Jalvorix.IxroNor.CC4All.Models.Extended;
 [LogFilterEnabled]

@@ -1,5 +1,5 @@
 using Jalvorix.IxroNor.Common.Logging;
-using Jalvorix.IxroNor.Common.Models.Userprofile;
+using Serilog.Events;
 
 namespace Jalvorix.IxroNor.CC4All.Models.Extended;
 [LogFilterEnabled]

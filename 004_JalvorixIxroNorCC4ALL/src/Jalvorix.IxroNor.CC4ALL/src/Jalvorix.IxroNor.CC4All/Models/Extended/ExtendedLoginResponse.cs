@@ -1,4 +1,3 @@
-using Jalvorix.IxroNor.Common.Models.Statuses;
 
 namespace Jalvorix.IxroNor.CC4All.Models.Extended;
 public class ExtendedLoginResponse

@@ -1,4 +1,5 @@
 using Jalvorix.IxroNor.Common.Logging;
+using Serilog.Events;
 
 namespace Jalvorix.IxroNor.CC4All.Models.Extended;
 [LogFilterEnabled]
