@@ -2,7 +2,6 @@ using Microsoft.Extensions.Logging;
 using Prism.Events;
 using SIPSorcery.Net;
 using SIPSorcery.SIP;
-using SIPSorcery.Sys;
 using SIPSorceryMedia.Abstractions;
 using SIPSorceryMedia.FFmpeg;
 using SIPSorceryMedia.Windows;
@@ -13,7 +12,7 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Jalvorix.IxroNor.MultiVideoStream.WebRtc
+namespace Jalvorix.IxroNor.MultiVideoStream.WebRtc.Services
 {
     public class WebRtcManager : IWebRtcManager, IAsyncDisposable
     {

@@ -1,0 +1,8 @@
+namespace Jalvorix.IxroNor.MultiVideoStream;
+
+public interface IPreviewProvider
+{
+    VideoStreamSettingBase Setting { get; }
+
+    Task<byte[]> GetPreviewBytesAsync();
+}

@@ -1,0 +1,7 @@
+namespace Jalvorix.IxroNor.MultiVideoStream.Rtsp;
+
+public enum RtspTransport
+{
+    Udp,
+    Tcp
+}

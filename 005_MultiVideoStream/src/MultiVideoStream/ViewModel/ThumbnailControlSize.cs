@@ -1,0 +1,8 @@
+namespace Jalvorix.IxroNor.MultiVideoStream.ViewModel;
+
+public enum ThumbnailControlSize
+{
+    Small,
+    Medium,
+    Large
+}
