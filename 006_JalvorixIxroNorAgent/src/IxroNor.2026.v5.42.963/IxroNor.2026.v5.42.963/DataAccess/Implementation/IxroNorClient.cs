@@ -34,7 +34,6 @@ public partial class IxroNorClient : IIxroNorClient, ILocationClient, IRulesClie
 	{
 		_client = client;
 
-		_client.AddDefaultHeader("Content-Type", "application/json");
         _client.AddDefaultHeader("X-IxroNor-Client", "WpfDesktopAgent");
 
         _logger = logger;
