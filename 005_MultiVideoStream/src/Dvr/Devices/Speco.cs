@@ -41,9 +41,9 @@ public class Speco : IDvrDevice
         if (_settings.ConnectType == null)
         {
             _logger.LogWarning("Dvr Connect Type is not defined, TCP will be used");
-            _settings.ConnectType = ConnectType.TCP;
+            _settings.ConnectType = ConnectType.Tcp;
         }
-        if (_settings.ConnectType == ConnectType.NAT && !SpecoSdk.SetNat2Address(_settings.WebIp, _settings.Port))
+        if (_settings.ConnectType == ConnectType.Nat && !SpecoSdk.SetNat2Address(_settings.WebIp, _settings.Port))
         {
             _logger.LogWarning("Enable to set NAT2.0 server, error: {Error}", SpecoSdk.GetLastError().ToString());
             return false;
@@ -52,16 +52,16 @@ public class Speco : IDvrDevice
         _loginId = SpecoSdk.Login(_settings.WebIp, _settings.Port, _settings.UserName, _settings.Password,
             _settings.ConnectType!.Value, _settings.SerialNumber);
 
-        return _loginId != -1 && SpecoSdk.GetLastError() == NetSdkError.Success;
+        return _loginId != -1 && SpecoSdk.GetLastError() == NetSdkError.SUCCESS;
     }
 
     public bool Play(IntPtr windowHandle)
     {
         _logger.LogInformation("Start Dvr video, setting: {@Settings}", _settings);
-        _playbackId = SpecoSdk.StartPlay(_loginId, windowHandle, _settings.Channel, StreamType.Main);
+        _playbackId = SpecoSdk.StartPlay(_loginId, windowHandle, _settings.Channel, StreamType.MainStream);
 
         var lastError = SpecoSdk.GetLastError();
-        if (lastError == NetSdkError.Success) return true;
+        if (lastError == NetSdkError.SUCCESS) return true;
 
         _logger.LogWarning("Unable to start video: {Error}", lastError.ToString());
 

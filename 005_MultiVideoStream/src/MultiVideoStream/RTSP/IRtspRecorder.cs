@@ -1,3 +1,5 @@
+using System.IO;
+
 namespace Jalvorix.IxroNor.MultiVideoStream.Rtsp;
 
 /// <summary>

@@ -97,7 +97,7 @@ public sealed class RtspRecorder : IRtspRecorder
             }
             await _saveChunkTask;
 
-            string[] inputFiles = Enumerable.Range(1, _chunkCounter).Select(i => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, _tempDirectory, $"{i}.mp4")).Where(x => File.Exists(x)).ToArray();
+            string[] inputFiles = Enumerable.Range(1, _chunkCounter).Select(i => Path.Combine(Path.GetFullPath(_tempDirectory), $"{i}.mp4")).Where(x => File.Exists(x)).ToArray();
 
             if (inputFiles.Length == 0)
                 return;

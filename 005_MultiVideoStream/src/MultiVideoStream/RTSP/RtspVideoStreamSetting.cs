@@ -31,10 +31,10 @@ public class RtspVideoStreamSetting : VideoStreamSettingBase
     [Log(LogEventLevel.Information)]
     public long LotId { get; set; }
     [Log(LogEventLevel.Information)]
-    public string? LotName { get; set; }
+    public new string? LotName { get => base.LotName; set => base.LotName = value; }
 
     [Log(LogEventLevel.Information)]
-    public string? LaneName { get; set; }
+    public new string? LaneName { get => base.LaneName; set => base.LaneName = value; }
 
     [Log(LogEventLevel.Information)]
     public string? CallId { get; set; }
