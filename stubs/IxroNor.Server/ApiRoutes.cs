@@ -243,7 +243,7 @@ internal static class ApiRoutes
         api.MapPost("Inex/Events/Last", (HttpContext c) =>
         {
             var b = Body(c);
-            var events = (store.Section("inex") as JsonArray ?? []).Select(e => e!.AsObject())
+            var events = store.Rows("inex")
                 .Where(e => Long(e["fkLot"]) == Long(b["lotId"]) && (Long(b["laneId"]) is not { } lane || Long(e["fkLane"]) == lane))
                 .GroupBy(e => Long(e["fkLane"])).Select(g => g.OrderBy(e => Text(e["transactionTimestamp"])).Last().DeepClone());
             return Reply(("data", new JsonArray(events.ToArray())));
@@ -253,17 +253,17 @@ internal static class ApiRoutes
         api.MapGet("noodoe/stations/{id}", (string id) => Station(store, id) is { } s ? Reply(("station", s)) : Fail(404, $"Station {id} not found."));
         api.MapGet("noodoe/stations/{id}/tariff", (string id) => store.Section($"noodoe.tariffs.{id}") is { } t ? Reply(("tariff", t)) : Fail(404, $"No tariff for {id}."));
         api.MapGet("noodoe/sites/{id}", (string id) =>
-            (store.Section("noodoe.sites") as JsonArray ?? []).FirstOrDefault(s => Text(s!["siteID"]) == id) is { } site ? Reply(("site", site.DeepClone())) : Fail(404, $"Site {id} not found."));
+            store.Rows("noodoe.sites").FirstOrDefault(s => Text(s["siteID"]) == id) is { } site ? Reply(("site", site)) : Fail(404, $"Site {id} not found."));
         api.MapPost("noodoe/stations/{id}/commands/{command}", (HttpContext c, string id, string command) => NoodoeCommand(store, id, command, Body(c)));
         api.MapPut("noodoe/stations/{id}/settings/maintenanceMode", (HttpContext c, string id) => NoodoeCommand(store, id, "maintenanceMode", Body(c)));
         api.MapGet("noodoe/stations/{id}/chargeSessions", (string id) =>
         {
-            var sessions = (store.Section("noodoe.chargeSessions") as JsonArray ?? []).Where(s => Text(s!["stationId"]) == id).Select(s => s!.DeepClone()).ToArray();
+            var sessions = store.Rows("noodoe.chargeSessions").Where(s => Text(s["stationId"]) == id).Select(s => s.DeepClone()).ToArray();
             return Reply(("data", new JsonArray(sessions)), ("total", sessions.Length));
         });
         api.MapGet("noodoe/chargeSessions/{id}", (string id) =>
-            (store.Section("noodoe.chargeSessions") as JsonArray ?? []).FirstOrDefault(s => Text(s!["chargeSessionID"]) == id) is { } s
-                ? Reply(("chargeSession", s.DeepClone())) : Fail(404, $"Charge session {id} not found."));
+            store.Rows("noodoe.chargeSessions").FirstOrDefault(s => Text(s["chargeSessionID"]) == id) is { } s
+                ? Reply(("chargeSession", s)) : Fail(404, $"Charge session {id} not found."));
 
         // Voice bot, voice platform, SMS, CC-Lite.
         api.MapGet("VoiceBotCall/FindConferenceId", (string? callerId) =>
@@ -432,14 +432,14 @@ internal static class ApiRoutes
     }
 
     private static JsonNode? Station(IxroNorStore store, string id) =>
-        (store.Section("noodoe.stations") as JsonArray ?? []).FirstOrDefault(s => Text(s!["stationID"]) == id)?.DeepClone();
+        store.Rows("noodoe.stations").FirstOrDefault(s => Text(s["stationID"]) == id)?.DeepClone();
 
     private static JsonObject? Conference(IxroNorStore store, Func<JsonObject, bool> match) =>
-        (store.Section("voiceBot.conferences") as JsonArray ?? []).Select(c => c!.AsObject()).FirstOrDefault(match);
+        store.Rows("voiceBot.conferences").FirstOrDefault(match);
 
     private static IResult SavedIfFound(IxroNorStore store, string kind, JsonObject body, string section, Func<JsonObject, JsonObject, bool> match)
     {
-        if (!(store.Section(section) as JsonArray ?? []).Any(r => match(r!.AsObject(), body)))
+        if (!store.Rows(section).Any(r => match(r, body)))
         {
             return Reply(false, "No matching record.");
         }
@@ -572,7 +572,7 @@ internal static class ApiRoutes
 
     private static IResult Data(IxroNorStore store, string section, Func<JsonObject, bool> match, int? skip = null, int? limit = null)
     {
-        var items = (store.Section(section) as JsonArray ?? []).Select(i => i!.AsObject()).Where(match).Skip(skip ?? 0).Take(limit ?? int.MaxValue);
+        var items = store.Rows(section).Where(match).Skip(skip ?? 0).Take(limit ?? int.MaxValue);
         return Reply(("data", new JsonArray(items.Select(i => i.DeepClone()).ToArray())));
     }
 

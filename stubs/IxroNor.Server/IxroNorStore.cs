@@ -76,6 +76,9 @@ public sealed class IxroNorStore
         }
     }
 
+    /// <summary>Copies of the objects in a seeded list ("inex", "noodoe.stations", …); empty when there is none.</summary>
+    public List<JsonObject> Rows(string path) => Section(path) is JsonArray rows ? rows.OfType<JsonObject>().ToList() : [];
+
     /// <summary>Replaces a seeded section (tests change what the server answers).</summary>
     public void SetSection(string name, JsonNode? value)
     {
