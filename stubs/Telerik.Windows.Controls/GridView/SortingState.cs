@@ -1,0 +1,9 @@
+// Stand-in for Telerik UI for WPF (Telerik.Windows.Controls): the sort state of a grid column.
+namespace Telerik.Windows.Controls;
+
+public enum SortingState
+{
+    None,
+    Ascending,
+    Descending
+}
