@@ -1,6 +1,7 @@
-// Stand-in for Telerik UI for WPF (Telerik.Windows.Controls): RadGridView, a WPF DataGrid whose columns are the
-// Telerik-style GridViewColumns (Columns), whose rows are GridViewRows, that raises AutoGeneratingColumn with a
-// GridViewColumn, raises Sorted after the user sorts, and shows only the rows that pass the active column filters.
+// Stand-in for Telerik UI for WPF (Telerik.Windows.Controls): RadGridView, a WPF DataGrid (no add/delete rows
+// unless set) whose columns are the Telerik-style GridViewColumns (Columns), whose rows are GridViewRows, that raises
+// AutoGeneratingColumn with a GridViewColumn, raises Sorted after the user sorts, and shows only the rows that pass
+// the active column filters.
 using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
@@ -14,6 +15,8 @@ public class RadGridView : DataGrid
     public RadGridView()
     {
         Columns = new GridViewColumnCollection(this);
+        CanUserAddRows = false;
+        CanUserDeleteRows = false;
     }
 
     public new GridViewColumnCollection Columns { get; }
@@ -30,10 +33,17 @@ public class RadGridView : DataGrid
             return;
         }
 
-        base.Columns.Clear();
-        foreach (var column in dataGridColumns)
+        if (base.Columns.Count == dataGridColumns.Count - 1 && base.Columns.SequenceEqual(dataGridColumns.Take(base.Columns.Count)))
         {
-            base.Columns.Add(column);
+            base.Columns.Add(dataGridColumns[^1]);
+        }
+        else
+        {
+            base.Columns.Clear();
+            foreach (var column in dataGridColumns)
+            {
+                base.Columns.Add(column);
+            }
         }
 
         ApplyColumnFilters();
