@@ -3,7 +3,7 @@ namespace Jalvorix.IxroNor.MultiVideoStream.Rtsp;
 /// <summary>
 /// Reads an RTSP stream frame by frame.
 /// </summary>
-public interface IRtspReader
+public interface IRtspReader : IDisposable
 {
     event EventHandler<byte[]>? OnFrameRecieved;
 

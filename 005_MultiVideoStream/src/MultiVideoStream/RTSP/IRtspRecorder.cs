@@ -5,7 +5,7 @@ namespace Jalvorix.IxroNor.MultiVideoStream.Rtsp;
 /// <summary>
 /// Records the frames of an RTSP stream as a video file.
 /// </summary>
-public interface IRtspRecorder
+public interface IRtspRecorder : IDisposable
 {
     event EventHandler<string>? OnOutput;
 

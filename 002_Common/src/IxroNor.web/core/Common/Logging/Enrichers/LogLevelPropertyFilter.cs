@@ -85,9 +85,20 @@ namespace Jalvorix.IxroNor.Common.Logging
 
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
-                foreach (var type in assembly.GetTypes())
+                Type?[] types;
+                try
                 {
-                    if (type.IsDefined(typeof(TAttribute), inherit))
+                    types = assembly.GetTypes();
+                }
+                catch (ReflectionTypeLoadException e)
+                {
+                    // Types whose base cannot be loaded (WPF types where WPF is absent) are skipped; the rest are read.
+                    types = e.Types;
+                }
+
+                foreach (var type in types)
+                {
+                    if (type != null && type.IsDefined(typeof(TAttribute), inherit))
                     {
                         output.Add(type.Name, type);
                     }

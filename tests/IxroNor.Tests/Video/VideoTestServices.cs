@@ -1,0 +1,63 @@
+using Jalvorix.IxroNor.Agent.Utils;
+using Jalvorix.IxroNor.Agent.Utils.Extensions;
+using Jalvorix.IxroNor.MultiVideoStream.Axxon;
+using Jalvorix.IxroNor.MultiVideoStream.Extensions;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace IxroNor.Tests.Video;
+
+/// <summary>The services as the Agent's Program registers them for video: AddUtils, then AddMultiVideoStreaming,
+/// with the Axxon client (the Agent's IxroNorClient) and the notifications (WPF) answered here.</summary>
+public static class VideoTestServices
+{
+    public static ServiceProvider Build(AxxonClientFake? axxonClient = null)
+    {
+        var services = new ServiceCollection();
+        services.AddUtils(new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["Serilog:MinimumLevel:Default"] = "Warning" })
+            .Build());
+        services.AddSingleton<IAxxonClient>(axxonClient ?? new AxxonClientFake());
+        services.AddSingleton<IWpfNotificationsService, NotificationsFake>();
+        services.AddMultiVideoStreaming();
+        return services.BuildServiceProvider();
+    }
+}
+
+public class AxxonClientFake : IAxxonClient
+{
+    public byte[]? Preview { get; set; } = { 0x89, 0x50, 0x4E, 0x47 };
+
+    public bool Fail { get; set; }
+
+    public List<string> Calls { get; } = new();
+
+    public Task<byte[]?> GetLivePreviewAsync(int domainId, string cameraId)
+    {
+        Calls.Add($"preview {domainId}/{cameraId}");
+        return Fail ? throw new HttpRequestException("back-end down") : Task.FromResult(Preview);
+    }
+
+    public Task<string> GetLiveFeedUrlAsync(int domainId, string cameraId)
+    {
+        Calls.Add($"live {domainId}/{cameraId}");
+        return Task.FromResult($"http://127.0.0.1/axxon/{domainId}/{cameraId}/live");
+    }
+
+    public Task<string> GetArchiveFeedUrlAsync(int domainId, string cameraId, DateTime startDate, short speed) =>
+        Task.FromResult($"http://127.0.0.1/axxon/{domainId}/{cameraId}/archive");
+}
+
+public class NotificationsFake : IWpfNotificationsService
+{
+    public List<string> Errors { get; } = new();
+
+    public void Success(string message) { }
+    public void SuccessGlobal(string message) { }
+    public void Info(string message) { }
+    public void InfoGlobal(string message) { }
+    public void Warning(string message) { }
+    public void WarningGlobal(string message) { }
+    public void Error(string message) => Errors.Add(message);
+    public void ErrorGlobal(string message) => Errors.Add(message);
+}
