@@ -231,6 +231,13 @@ public class IxroNorClientTests(IxroNorClientFixture f) : IClassFixture<IxroNorC
         Assert.Equal("PB-1001", (await client.SearchParkingBaseReservationsAsync(2, "ABC", null, null, null, null)).Data!.Single().ReservationId);
         Assert.Equal(2, (await client.GetParkingBaseReservationsAsync(2, null, null)).Data!.Count());
         Assert.Equal("KIM100", (await client.GetParkingBaseMonthlyParkersAsync(2, "", "", "M-100", "")).Data!.Single().Plate);
+
+        // A monthly parker's parks come as ticket objects or as JSON strings of tickets: both are read.
+        var seeded = f.Server.Store.Section("parkingBase")!.AsObject();
+        seeded["monthlyParkers"]![0]!["parks"] = new JsonArray("{\"ticketNumber\":\"PBT-9\"}", new JsonObject { ["ticketNumber"] = "PBT-10" });
+        f.Server.Store.SetSection("parkingBase", seeded);
+        var parks = (await client.GetParkingBaseMonthlyParkersAsync(2, "", "", "M-100", "")).Data!.Single().Parks;
+        Assert.Equal(["PBT-9", "PBT-10"], parks.Select(p => p!.TicketNumber));
         var ticket = (await client.GetParkingBaseTicketsAsync(2, "ABC123", "", "", "", "")).Data!.Single();
         Assert.Equal(24m, ticket.BalanceDue);
         Assert.Null(ticket.Exit);
