@@ -28,7 +28,7 @@ public sealed class IxroNorClientFixture : IAsyncLifetime
         Services = NewServices();
     }
 
-    /// <summary>The client registrations of Program.RegisterServices (a new client, so a new session).</summary>
+    /// <summary>The client registrations of Program.RegisterServices (a new client, signed out).</summary>
     public ServiceProvider NewServices()
     {
         var services = new ServiceCollection();
@@ -90,7 +90,7 @@ public class IxroNorClientTests(IxroNorClientFixture f) : IClassFixture<IxroNorC
     }
 
     [Fact]
-    public async Task Login_by_credentials_sends_the_session_and_a_refused_login_fails()
+    public async Task Login_by_credentials_signs_the_next_calls_and_a_refused_login_fails()
     {
         await using var services = f.NewServices();
         var client = services.GetRequiredService<IIxroNorClient>();
@@ -104,7 +104,7 @@ public class IxroNorClientTests(IxroNorClientFixture f) : IClassFixture<IxroNorC
         Assert.Equal(102, login.Value!.UserId);
         Assert.False(string.IsNullOrEmpty(login.Value.SessionId));
 
-        // The session goes with the next calls: the call centre is the signed-in user's.
+        // The sign-in token goes with the next calls: the call centre is the signed-in user's.
         var settings = await services.GetRequiredService<ICallCenterClient>().GetCallCenterSettings();
         Assert.Equal(login.Value.SessionId, f.Server.LastRequest("/api/CallCenter/Settings")!.Headers["x-ss-id"]);
         Assert.Equal(CCType.IxroNor_IPT, settings.Type);

@@ -1,6 +1,6 @@
 namespace Jalvorix.IxroNor.Shared.Contracts.Autofilling;
 
-/// <summary>Autofill data of a Noodoe EV charging station, its site, port and charge session.</summary>
+/// <summary>Autofill data of a Noodoe EV charging station, its site, port and charging.</summary>
 public class NoodoeMappingData
 {
     public string? SiteId { get; set; }
