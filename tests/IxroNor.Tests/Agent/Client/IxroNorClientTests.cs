@@ -152,6 +152,10 @@ public class IxroNorClientTests(IxroNorClientFixture f) : IClassFixture<IxroNorC
         Assert.Single((await centre.GetMonitoringSettingsAsync()).Data!);
         Assert.Equal(3, (await centre.GetCallCenterRegionsHierarchyAsync([1])).RegionsHierarchyList!.Count());
         Assert.Equal(14, (await centre.GetAgentStatisticAsync()).AvgQueue);
+        Assert.Equal(2, (await centre.GetNotificationsAsync()).Data!.Count());
+        Assert.Equal(3, (await centre.GetTicketStatusesAsync()).Data!.Count());
+        Assert.True(await centre.SaveTicketAsync(new Ticket { Title = "Gate arm broken", Description = "Lane 2", StatusId = 1, LocationId = 1 }));
+        Assert.Equal("Gate arm broken", f.Server.Store.Table("Ticket").Single()["title"]!.GetValue<string>());
     }
 
     [Fact]
