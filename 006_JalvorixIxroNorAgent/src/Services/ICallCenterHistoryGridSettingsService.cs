@@ -1,0 +1,5 @@
+namespace Jalvorix.IxroNor.Agent.Services;
+
+public interface ICallCenterHistoryGridSettingsService : IBaseCallHistoryGridSettingsService
+{
+}
