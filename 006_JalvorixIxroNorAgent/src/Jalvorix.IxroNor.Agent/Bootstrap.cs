@@ -43,7 +43,7 @@ namespace Jalvorix.IxroNor.Agent
         {
             _logger.LogInformation("Starting Jalvorix.IxroNor.Agent service");
 
-            var ids = _processHelper.GetServiceProcessIds(killZombies: true);
+            var ids = _processHelper.GetServiceProcessIds(excludeCurrent: true);
             if (ids.Any())
             {
                 _logger.LogWarning("A watchdog process is already being run, killing existed processes");
@@ -58,7 +58,7 @@ namespace Jalvorix.IxroNor.Agent
         {
             _logger.LogInformation("Starting Jalvorix.IxroNor.Agent application");
 
-            var ids = _processHelper.GetAgentProcessIds(killZombies: true);
+            var ids = _processHelper.GetAgentProcessIds(excludeCurrent: true);
             if (ids.Any())
             {
                 _logger.LogWarning("Existed Agent's processes were found (count = {Count}). Killing them all", ids.Count);

@@ -21,6 +21,7 @@ using Jalvorix.IxroNor.Agent.Softphone;
 using Jalvorix.IxroNor.Agent.Softphone.Messages;
 using Prism.Events;
 using Microsoft.Extensions.Logging;
+using CallEndedEvent = Jalvorix.IxroNor.Agent.Model.Events.CallEndedEvent;
 
 namespace Jalvorix.IxroNor.Agent.Services
 {

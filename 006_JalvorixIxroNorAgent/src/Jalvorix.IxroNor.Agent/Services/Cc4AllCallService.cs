@@ -14,6 +14,7 @@ using Jalvorix.IxroNor.Common.Events;
 using Jalvorix.IxroNor.Common.Models;
 using Jalvorix.IxroNor.MultiVideoStream.WebRtc;
 using HangUpResult = Jalvorix.IxroNor.CC4All.Models.Enums.HangUpResult;
+using CallEndedEvent = Jalvorix.IxroNor.Agent.Model.Events.CallEndedEvent;
 
 namespace Jalvorix.IxroNor.Agent.Services;
 
@@ -401,7 +402,7 @@ public class Cc4AllCallService : ICallService
     public virtual async Task<bool> WarmTransferFinalizeAsync()
     {
         var result = await HangupAsync();
-        return result == HangUpResult.NoHangUp;
+        return result != HangUpResult.NoHangUp;
     }
 
     public virtual Task<List<IWaitingCallItem>> GetWaitingMediaByAgentAsync()
@@ -478,7 +479,7 @@ public class Cc4AllCallService : ICallService
     {
         if (callSession.SessionId == null) return;
 
-        if (callSession.ConferenceAction == ConferenceStatusAction.ConferenceConnect)
+        if (callSession.ConferenceAction is ConferenceStatusAction.Entered or ConferenceStatusAction.AddedToQueue or ConferenceStatusAction.Offering)
         {
             _callsInQueue.GetOrAdd(callSession.SessionId, callSession.StartDate);
             _waitingTime.GetOrAdd(callSession.SessionId, callSession.StartDate);

@@ -132,7 +132,7 @@ class NotificationsService(
             appInfoProvider,
             mapper,
             Notifications,
-            fetchDataFunc: async () =>
+            loadFunc: async () =>
             {
                 logger.LogInformation("Fetching notifications");
                 var notificationsResponse = await notificationsClient.GetNotificationsAsync();
@@ -141,8 +141,8 @@ class NotificationsService(
 
                 return (notifications, notificationsResponse.RepositoryVersion);
             },
-            onUpdateFinished: () => Application.Current.Dispatcher.Invoke(UpdateUI),
-            recordTypeName: "Notification");
+            invalidateCollectionAction: () => Application.Current.Dispatcher.Invoke(UpdateUI),
+            entityName: "Notification");
     }
 
     private void UpdateUI()
@@ -242,7 +242,7 @@ class NotificationsService(
 
         var occurrenceCount = rRule.Count;
 
-        while (now > occurrenceEnd && (rRule.Count <= 0 || occurrenceCount > 0))
+        while (now > occurrenceEnd && (rRule.Count is null or <= 0 || occurrenceCount > 0))
         {
             occurrenceStart = rRuleEvaluator.GetTimeAfter(occurrenceStart.Value);
             if (!occurrenceStart.HasValue) return false;

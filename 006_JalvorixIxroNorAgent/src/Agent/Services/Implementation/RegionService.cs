@@ -50,7 +50,7 @@ public class RegionService(
             appInfoProvider,
             mapper,
             Regions,
-            fetchDataFunc: async () =>
+            loadFunc: async () =>
             {
                 logger.LogInformation("Fetching regions and select global region");
                 var regionResponse = await client.GetRegionsAsync();
@@ -58,7 +58,7 @@ public class RegionService(
 
                 return (selectedRegions, regionResponse.RepositoryVersion);
             },
-            onUpdateFinished: () => Application.Current.Dispatcher.Invoke(() =>
+            invalidateCollectionAction: () => Application.Current.Dispatcher.Invoke(() =>
             {
                 OnRegionsUpdated?.Invoke(this, Regions);
                 GlobalRegion = Regions.Where(region => region.fkParent == null).FirstOrDefault();

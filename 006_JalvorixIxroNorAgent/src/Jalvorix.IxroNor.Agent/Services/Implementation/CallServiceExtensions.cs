@@ -6,6 +6,6 @@ public static class CallServiceExtensions
 {
     public static bool IsIxroNorSIP(this ICallService callService)
     {
-        return callService?.CallServiceType.Equals(CCType.IxroNorSip.ToString(), StringComparison.InvariantCultureIgnoreCase) ?? false;
+        return callService?.CallServiceType.Equals(CCType.IxroNor_IPT.ToString(), StringComparison.InvariantCultureIgnoreCase) ?? false;
     }
 }

@@ -26,7 +26,7 @@ public class Cc4AllExtendedCallService : Cc4AllCallService
     private List<IExtendedEndpointData> _endpoints = new();
     private string _currentTransferNumber = "";
 
-    public override string CallServiceType => CCType.CC4AllExtended.ToString();
+    public override string CallServiceType => CCType.Cc4All_Extended.ToString();
 
     public Cc4AllExtendedCallService(
         ICc4AllExtendedService cc4AllService,

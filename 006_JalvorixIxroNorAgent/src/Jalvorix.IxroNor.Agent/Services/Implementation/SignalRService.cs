@@ -9,7 +9,6 @@ using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Prism.Events;
-using Prism.Ioc;
 using Serilog.Events;
 using Jalvorix.IxroNor.Agent.Helpers;
 using Jalvorix.IxroNor.Agent.Model;
@@ -17,8 +16,8 @@ using Jalvorix.IxroNor.Agent.Model.Events;
 using Jalvorix.IxroNor.Agent.Model.SignalR;
 using Jalvorix.IxroNor.Agent.Settings;
 using Jalvorix.IxroNor.Agent.Utils;
-using Jalvorix.IxroNor.Common.Utils;
 using Jalvorix.IxroNor.MultiVideoStream.WebRtc;
+using CallEndedEvent = Jalvorix.IxroNor.MultiVideoStream.WebRtc.CallEndedEvent;
 
 namespace Jalvorix.IxroNor.Agent.Services.Implementation;
 
