@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using Serilog;
+using ILogger = Serilog.ILogger;
 
 namespace Jalvorix.IxroNor.Agent.Helpers;
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using Jalvorix.IxroNor.Agent.Helpers;
 using Jalvorix.IxroNor.Agent.Model.Enums;
 using Jalvorix.IxroNor.Agent.View.SplashScreens;

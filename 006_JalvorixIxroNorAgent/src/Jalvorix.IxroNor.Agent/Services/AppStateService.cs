@@ -1,4 +1,3 @@
-using Jalvorix.IxroNor.Dvr.Sdk.Services.Providers;
 
 namespace Jalvorix.IxroNor.Agent.Services.Implementation
 {

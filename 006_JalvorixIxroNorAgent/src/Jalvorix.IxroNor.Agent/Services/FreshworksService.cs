@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Jalvorix.IxroNor.Agent.Utils;
-using Jalvorix.IxroNor.Shared.Contracts;
 
 namespace Jalvorix.IxroNor.Agent.Services
 {

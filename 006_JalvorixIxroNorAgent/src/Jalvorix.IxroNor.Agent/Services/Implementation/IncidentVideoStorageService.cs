@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Logging;
 using System.IO;
-using Jalvorix.IxroNor.Contracts.Data.Enums;
 
 namespace Jalvorix.IxroNor.Agent.Services.Implementation;
 

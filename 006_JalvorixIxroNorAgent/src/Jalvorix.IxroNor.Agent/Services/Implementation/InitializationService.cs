@@ -6,13 +6,11 @@ using Jalvorix.IxroNor.Agent.Helpers;
 using Jalvorix.IxroNor.Agent.Model;
 using Jalvorix.IxroNor.Agent.Model.Events;
 using Jalvorix.IxroNor.Agent.Model.Enums;
-using Jalvorix.IxroNor.Agent.Services.OTA;
 using Jalvorix.IxroNor.Agent.Utils;
 using Jalvorix.IxroNor.Agent.View;
 using Jalvorix.IxroNor.Agent.ViewModel;
 using Jalvorix.IxroNor.Agent.ViewModel.Controls;
 using Jalvorix.IxroNor.Common.Models;
-using Jalvorix.IxroNor.Contracts.Data.Enums;
 using Jalvorix.IxroNor.MultiVideoStream;
 
 

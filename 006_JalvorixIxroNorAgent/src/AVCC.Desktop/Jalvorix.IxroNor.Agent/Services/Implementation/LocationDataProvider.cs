@@ -6,7 +6,6 @@ using Microsoft.Extensions.Logging;
 using Jalvorix.IxroNor.Agent.DataAccess;
 using Jalvorix.IxroNor.Agent.Model;
 using Jalvorix.IxroNor.Agent.Model.Events;
-using Jalvorix.IxroNor.Shared.Contracts;
 using System.Threading.Tasks;
 using Jalvorix.IxroNor.Agent.Model.Rest;
 using Microsoft.Extensions.Hosting;

@@ -11,10 +11,7 @@ using System.Windows;
 using Jalvorix.IxroNor.Agent.DataAccess;
 using Jalvorix.IxroNor.Agent.Model.Rest;
 using Jalvorix.IxroNor.Agent.Utils;
-using Prism.Ioc;
-using Jalvorix.IxroNor.Agent.Views;
 using Jalvorix.IxroNor.Agent.ViewModel;
-using Prism.Navigation.Regions;
 
 namespace Jalvorix.IxroNor.Agent.Services.Implementation
 {

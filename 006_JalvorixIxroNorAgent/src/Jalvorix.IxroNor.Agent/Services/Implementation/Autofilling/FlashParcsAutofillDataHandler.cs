@@ -1,9 +1,7 @@
 using Jalvorix.IxroNor.Shared.Contracts.Autofilling;
-using Jalvorix.ObjectDiscovery.Core.V2.Attributes;
 
 namespace Jalvorix.IxroNor.Agent.Services.Implementation.Autofilling;
 
-[AutoDiscovery(Name = FlashParcsAutofillDataHandler.Name, AllowMultiple = false, DiscoveryGroup = ConstantsData.AutofillingDataHandlerGroupName)]
 public class FlashParcsAutofillDataHandler : IAutofillDataHandler
 {
     public const string Name = "FlashParcs";

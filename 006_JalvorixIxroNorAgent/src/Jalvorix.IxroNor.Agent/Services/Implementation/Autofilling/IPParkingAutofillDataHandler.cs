@@ -1,9 +1,7 @@
 using Jalvorix.IxroNor.Shared.Contracts.Autofilling;
-using Jalvorix.ObjectDiscovery.Core.V2.Attributes;
 
 namespace Jalvorix.IxroNor.Agent.Services.Implementation.Autofilling;
 
-[AutoDiscovery(Name = IPParkingAutofillDataHandler.Name, AllowMultiple = false, DiscoveryGroup = ConstantsData.AutofillingDataHandlerGroupName)]
 public class IPParkingAutofillDataHandler : IAutofillDataHandler
 {
     public const string Name = "IPParking";

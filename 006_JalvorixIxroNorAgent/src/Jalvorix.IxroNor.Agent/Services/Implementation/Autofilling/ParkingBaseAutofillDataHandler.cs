@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Jalvorix.IxroNor.Agent.Settings.PowerAutomate.Autofilling;
 using Jalvorix.IxroNor.Shared.Contracts.Autofilling;
 
 namespace Jalvorix.IxroNor.Agent.Services.Implementation.Autofilling
