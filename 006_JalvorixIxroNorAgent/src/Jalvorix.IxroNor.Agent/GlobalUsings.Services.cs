@@ -1,5 +1,6 @@
 // The namespaces the program start, its services and windows were written against without a using line.
 global using System.Diagnostics;
+global using System.IO;
 global using System.Net.Http;
 global using System.Reflection;
 global using System.Windows;

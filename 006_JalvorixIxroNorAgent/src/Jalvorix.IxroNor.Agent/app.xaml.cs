@@ -103,7 +103,7 @@ namespace Jalvorix.IxroNor.Agent
             {
                 await _initializationService!.AuthService.LogoutAsync();
                 MessageBox.Show("Application will be restarted.", "IxroNor");
-                System.Diagnostics.Process.Start(Current.ResourceAssembly.Location.Replace(".dll", ".exe"));
+                System.Diagnostics.Process.Start(ResourceAssembly.Location.Replace(".dll", ".exe"));
                 Current.Dispatcher.Invoke(() => {
                     Current.Shutdown();
                 });

@@ -1,3 +1,5 @@
+using Jalvorix.IxroNor.Agent.ViewModel.Dialogs;
+
 namespace Jalvorix.IxroNor.Agent.Services.Implementation
 {
     public class ApplicationInfoProvider : IApplicationInfoProvider
