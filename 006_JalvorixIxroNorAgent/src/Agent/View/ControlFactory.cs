@@ -25,10 +25,12 @@ using Jalvorix.IxroNor.Agent.View.Dialogs;
 using Jalvorix.IxroNor.Agent.ViewModel.Controls;
 using Jalvorix.IxroNor.Agent.ViewModel.Controls.Inex;
 using Jalvorix.IxroNor.Agent.ViewModel.Controls.Mitte;
+using Jalvorix.IxroNor.Agent.ViewModel.Controls.Noodoe;
 using Jalvorix.IxroNor.Agent.ViewModel.Controls.Parkchirp;
 using Jalvorix.IxroNor.Agent.ViewModel.Controls.ParkingBase;
 using Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Common;
 using Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.ParkingBase;
+using Jalvorix.IxroNor.Agent.ViewModel.UserControls;
 using Jalvorix.IxroNor.CC4All.Helpers;
 using Jalvorix.IxroNor.CC4All.Models.Extended;
 
@@ -340,7 +342,7 @@ public class ControlFactory(
     public InexUserControl CreateInexUserControl(Lot lot, Lane lane)
     {
         var viewModel = new InexUserControlViewModel(timeProvider, inexClient, wpfNotifications, lot,
-            lane, autofillingDataPublisher, callCenterTimeOffsetProvider, eventAggregator);
+            lane, autofillingDataPublisher, callCenterTimeOffsetProvider, eventAggregator, false);
 
         return new InexUserControl(viewModel);
     }
@@ -377,7 +379,7 @@ public class ControlFactory(
             autofillingDataPublisher,
             callCenterTimeOffsetProvider,
             eventAggregator,
-            dashboardMode: true
+            isDashboard: true
         );
 
         var viewModel = new DashboardUserControlViewModel(revenueControlSettings, lot, lane, callCenterTimeOffsetProvider, ipParkingCommandService, autofillingDataPublisher, wpfNotifications, eventAggregator, inexViewModel);

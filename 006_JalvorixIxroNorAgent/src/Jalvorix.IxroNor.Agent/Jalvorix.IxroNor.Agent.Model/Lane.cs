@@ -14,6 +14,8 @@ namespace Jalvorix.IxroNor.Agent.Model;
 public class Lane : EntityBase
 {
     public bool IsActive { get; set; }
+
+    public bool IsOcrLane { get; set; }
     
     [JsonPropertyName("Lane_Number")]
     [Log(LogEventLevel.Information)]

@@ -1,7 +1,4 @@
-using Jalvorix.IxroNor.Agent.View.Dialogues;
-using Jalvorix.IxroNor.Agent.View.Dialogues.Tailgating;
 using Jalvorix.IxroNor.Agent.ViewModel.Controls;
-using Jalvorix.IxroNor.Agent.ViewModel.Dialogues.Tailgating;
 using System.Windows.Controls;
 
 namespace Jalvorix.IxroNor.Agent.View.Controls

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Jalvorix.IxroNor.Agent.ViewModel.Controls;
+using Jalvorix.IxroNor.Agent.ViewModel.UserControls;
 
 namespace Jalvorix.IxroNor.Agent.View.Controls;
 

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;
-using Jalvorix.IxroNor.Agent.Contracts.PowerAutomate;
 using Jalvorix.IxroNor.Agent.Helpers;
 using Jalvorix.IxroNor.Agent.Infrastructure;
 using Jalvorix.IxroNor.Agent.Model;

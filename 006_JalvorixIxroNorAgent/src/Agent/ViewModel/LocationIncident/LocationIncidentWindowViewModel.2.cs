@@ -7,7 +7,6 @@ using Prism.Events;
 using RestSharp;
 using Telerik.Windows;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.ScheduleView;
 using PushTimer = System.Timers.Timer;
 using System.Buffers;
 using System.Diagnostics;
@@ -18,34 +17,22 @@ using Jalvorix.IxroNor.Agent;
 using Jalvorix.IxroNor.Agent.DataAccess;
 using Jalvorix.IxroNor.Agent.Helpers;
 using Jalvorix.IxroNor.Agent.Infrastructure;
-using Jalvorix.IxroNor.Agent.Infrastructure.Exceptions;
 using Jalvorix.IxroNor.Agent.Model;
 using Jalvorix.IxroNor.Agent.Model.Events;
-using Jalvorix.IxroNor.Agent.Model.Notification;
-using Jalvorix.IxroNor.Agent.Model.Poi;
 using Jalvorix.IxroNor.Agent.Services;
 using Jalvorix.IxroNor.Agent.Services.Implementation;
-using Jalvorix.IxroNor.Agent.Services.Rest;
-using Jalvorix.IxroNor.Agent.SmsCharikar.Models;
 using Jalvorix.IxroNor.Agent.Utils;
 using Jalvorix.IxroNor.Agent.Utils.Enums;
 using Jalvorix.IxroNor.Agent.View;
 using Jalvorix.IxroNor.Agent.View.Controls;
-using Jalvorix.IxroNor.Agent.View.Controls.Charikar;
 using Jalvorix.IxroNor.Agent.View.Controls.Inex;
 using Jalvorix.IxroNor.Agent.View.Dialogs;
-using Jalvorix.IxroNor.Agent.View.LocationIncident;
 using Jalvorix.IxroNor.Agent.ViewModel.Controls;
-using Jalvorix.IxroNor.Agent.ViewModel.Controls.AdHocPayments;
-using Jalvorix.IxroNor.Agent.ViewModel.Controls.Charikar;
 using Jalvorix.IxroNor.Agent.ViewModel.Controls.Inex;
 using Jalvorix.IxroNor.Agent.ViewModel.Controls.Noodoe;
-using Jalvorix.IxroNor.Agent.ViewModel.Controls.RevenueUpdate;
 using Jalvorix.IxroNor.Agent.ViewModel.Dialogs;
-using Jalvorix.IxroNor.Common.Integrations.Jalvorix.BillingSettings.Model;
-using Jalvorix.IxroNor.Common.Integrations.Jalvorix.BusinessRule.Model;
-using Jalvorix.IxroNor.Common.Integrations.Jalvorix.Cameras.Model;
 using Jalvorix.Utils.Core.Helpers;
+using Jalvorix.Utils.Core.TimeService;
 
 namespace Jalvorix.IxroNor.Agent.ViewModel.LocationIncident
 {
@@ -111,7 +98,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.LocationIncident
 
                     // Cache revenue control
                     var revenueControlsFromDatabase = _callCenterService.RevenueControls
-                        .FirstOrDefault(x => x.Provider == Lot.RevenueControl?.Provider && x.RevenueType == Lot.RevenueControl?.RevenueType);
+                        .FirstOrDefault(x => x.Id == Lot.RevenueControlManufacturerId);
                     Lot.RevenueControlManufacturer = revenueControlsFromDatabase;
 
                     _call = call;
@@ -167,7 +154,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.LocationIncident
                     _logger.LogInformation("Subscribed to events. {LoadTimeFromStart} ms from start loading.", stopwatch.ElapsedMilliseconds);
 
                     _selectedLocationOffset = Lot != null && Lot.TimeZone != null ?
-                        Lot.TimeZone?.GetCurrentUtcOffset() :
+                        Lot.TimeZone.GetCurrentUtcOffset() :
                         _callCenterTimeOffsetProvider.GlobalDefaultTimeOffset;
 
                     // Initialize revenue menu

@@ -19,13 +19,11 @@ using Jalvorix.IxroNor.Agent.Services.Implementation;
 using Jalvorix.IxroNor.Agent.Utils;
 using Jalvorix.IxroNor.Agent.View;
 using Jalvorix.IxroNor.Agent.View.Controls;
-using Jalvorix.IxroNor.Agent.View.MapControls;
 using Jalvorix.IxroNor.MultiVideoStream;
 using Jalvorix.IxroNor.MultiVideoStream.Axxon;
 using Jalvorix.IxroNor.MultiVideoStream.Dvr;
 using Jalvorix.IxroNor.MultiVideoStream.Rtsp;
 using Jalvorix.IxroNor.MultiVideoStream.WebRtc;
-using WpfNotificationUtils.Extensions;
 using LaneRtspTransport = Jalvorix.IxroNor.Agent.Model.LaneVideoSettings.RtspTransport;
 using StreamRtspTransport = Jalvorix.IxroNor.MultiVideoStream.Rtsp.RtspTransport;
 
@@ -182,8 +180,8 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.LocationIncident
                 UserName = setting.RtspUsername,
                 Password = setting.RtspPassword,
                 Transport = setting.RtspTransportEnum == LaneRtspTransport.Udp
-                    ? StreamRtspTransport.UDP
-                    : StreamRtspTransport.TCP,
+                    ? StreamRtspTransport.Udp
+                    : StreamRtspTransport.Tcp,
                 LotId = lot.Id,
                 LotName = lot.Name,
                 LaneName = lane.Type,

@@ -1,7 +1,6 @@
 using Jalvorix.IxroNor.Agent.Model;
 using System.Collections.Generic;
 using Telerik.Windows.Controls;
-using Jalvorix.Agent.ViewModel.UserControls;
 using System.Collections.ObjectModel;
 using System.Linq;
 #nullable enable

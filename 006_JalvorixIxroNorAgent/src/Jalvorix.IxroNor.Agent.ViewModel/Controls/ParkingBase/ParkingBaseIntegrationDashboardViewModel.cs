@@ -422,7 +422,7 @@ public class ParkingBaseIntegrationDashboardViewModel : ViewModelBase, Jalvorix.
                 ? TicketTypeFilter
                 : null;
 
-            var response = await _client.GetParkingBaseTicketsAsync(_lot.Id, licensePlate: string.IsNullOrWhiteSpace(LicensePlateSearchText) ? null : LicensePlateSearchText, email: string.IsNullOrWhiteSpace(EmailSearchText) ? null : EmailSearchText, phone: string.IsNullOrWhiteSpace(PhoneSearchText) ? null : PhoneSearchText, vendorServiceType: null, vendorTicketType: vendorTicketType);
+            var response = await _client.GetParkingBaseTicketsAsync(_lot.Id, licensePlate: string.IsNullOrWhiteSpace(LicensePlateSearchText) ? null : LicensePlateSearchText, email: string.IsNullOrWhiteSpace(EmailSearchText) ? null : EmailSearchText, phone: string.IsNullOrWhiteSpace(PhoneSearchText) ? null : PhoneSearchText, name: null, ticketType: vendorTicketType);
 
             var data = response.Data?.ToList() ?? [];
 
@@ -471,8 +471,8 @@ public class ParkingBaseIntegrationDashboardViewModel : ViewModelBase, Jalvorix.
             Application.Current.Dispatcher.Invoke(() => IsLoadingReservations = true);
 
             var response = !string.IsNullOrWhiteSpace(ReservationEmailSearchText) || !string.IsNullOrWhiteSpace(ReservationPhoneSearchText) || !string.IsNullOrWhiteSpace(ReservationLicensePlateSearchText)
-                ? await _client.SearchParkingBaseReservationsAsync(_lot.Id, string.IsNullOrWhiteSpace(ReservationLicensePlateSearchText) ? null : ReservationLicensePlateSearchText, string.IsNullOrWhiteSpace(ReservationPhoneSearchText) ? null : ReservationPhoneSearchText, string.IsNullOrWhiteSpace(ReservationEmailSearchText) ? null : ReservationEmailSearchText, ReservationFrom, ReservationTo, limit: 1000, offset: 0)
-                : await _client.GetParkingBaseReservationsAsync(siteId: _lot.Id, arrivalFrom: ReservationFrom, arrivalTo: ReservationTo, limit: 1000, offset: 0);
+                ? await _client.SearchParkingBaseReservationsAsync(_lot.Id, string.IsNullOrWhiteSpace(ReservationLicensePlateSearchText) ? null : ReservationLicensePlateSearchText, string.IsNullOrWhiteSpace(ReservationPhoneSearchText) ? null : ReservationPhoneSearchText, string.IsNullOrWhiteSpace(ReservationEmailSearchText) ? null : ReservationEmailSearchText, ReservationFrom, ReservationTo, limit: 1000, skip: 0)
+                : await _client.GetParkingBaseReservationsAsync(lotId: _lot.Id, startDateTime: ReservationFrom, endDateTime: ReservationTo, limit: 1000, skip: 0);
 
             var data = response.Data?.Select(reservation => ParkingBaseTimesConverterHelper.AdjustTimes(reservation, _callCenterTimeOffsetProvider, _lot.TimeZone)).ToList() ?? [];
 
@@ -511,11 +511,11 @@ public class ParkingBaseIntegrationDashboardViewModel : ViewModelBase, Jalvorix.
             Application.Current.Dispatcher.Invoke(() => IsLoadingMonthlyParkers = true);
 
             var response = await _client.GetParkingBaseMonthlyParkersAsync(
-                siteId: _lot.Id,
+                lotId: _lot.Id,
                 phone: string.IsNullOrWhiteSpace(PhoneSearchText) ? null : PhoneSearchText,
                 email: string.IsNullOrWhiteSpace(EmailSearchText) ? null : EmailSearchText,
-                limit: null,
-                plate: string.IsNullOrWhiteSpace(LicensePlateSearchText) ? null : LicensePlateSearchText);
+                accountNumber: null,
+                licensePlate: string.IsNullOrWhiteSpace(LicensePlateSearchText) ? null : LicensePlateSearchText);
 
             var data = response.Data?.ToList() ?? [];
 
@@ -652,10 +652,10 @@ public class ParkingBaseIntegrationDashboardViewModel : ViewModelBase, Jalvorix.
         }
 
         _autofillingDataPublisher.PublishParkingBaseAutofilling(
-            ticket: ticket,
-            monthlyParker: null,
-            datetimeEntrance: null,
-            datetimeExit: null,
+            ticketInfo: ticket,
+            monthlyAccount: null,
+            rate: null,
+            parkingEvent: null,
             reservation: null);
     }
 
@@ -667,10 +667,10 @@ public class ParkingBaseIntegrationDashboardViewModel : ViewModelBase, Jalvorix.
         }
 
         _autofillingDataPublisher.PublishParkingBaseAutofilling(
-            ticket: null,
-            monthlyParker: null,
-            datetimeEntrance: null,
-            datetimeExit: null,
+            ticketInfo: null,
+            monthlyAccount: null,
+            rate: null,
+            parkingEvent: null,
             reservation: reservation);
     }
 
@@ -682,10 +682,10 @@ public class ParkingBaseIntegrationDashboardViewModel : ViewModelBase, Jalvorix.
         }
 
         _autofillingDataPublisher.PublishParkingBaseAutofilling(
-            ticket: null,
-            monthlyParker: monthly,
-            datetimeEntrance: null,
-            datetimeExit: null,
+            ticketInfo: null,
+            monthlyAccount: monthly,
+            rate: null,
+            parkingEvent: null,
             reservation: null);
     }
 
@@ -717,7 +717,7 @@ public class ParkingBaseIntegrationDashboardViewModel : ViewModelBase, Jalvorix.
         }
 
         var success = await _client.ResetMonthlyParkerPassBackAsync(
-            siteId: _lot.Id,
+            lotId: _lot.Id,
             accountId: monthly.AccountId,
             plate: monthly.Plate,
             permitId: monthly.PermitId.ToString());

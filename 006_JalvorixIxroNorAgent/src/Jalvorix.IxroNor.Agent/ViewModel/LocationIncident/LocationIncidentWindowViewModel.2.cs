@@ -6,7 +6,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
-using Microsoft.Xaml.Behaviors.Media;
 using Prism.Events;
 using RestSharp;
 using System;
@@ -44,14 +43,10 @@ using Jalvorix.IxroNor.Agent.Settings;
 using Jalvorix.IxroNor.Agent.Utils;
 using Jalvorix.IxroNor.Agent.View;
 using Jalvorix.IxroNor.Agent.View.Controls;
-using Jalvorix.IxroNor.Agent.View.LocationIncident;
-using Jalvorix.IxroNor.Agent.View.Shared;
 using Jalvorix.IxroNor.Agent.Helpers;
 using Jalvorix.IxroNor.Agent.ViewModel.Controls;
-using Jalvorix.IxroNor.Agent.ViewModel.LocationIncident.RuleTabs;
 using Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Common;
-using Jalvorix.IxroNor.Agent.ViewServices;
-using Jalvorix.IxroNor.Dvr.Sdk;
+using Jalvorix.IxroNor.MultiVideoStream;
 
 namespace Jalvorix.IxroNor.Agent.ViewModel.LocationIncident
 {
@@ -177,6 +172,10 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.LocationIncident
         
         public async Task<bool> LoadAsync(Lot lot, Lane? lane = null, Station? station = null, Call? call = null)
         {
+            var loaded = await LoadLocationIncidentDataAsync(lot, lane, call, station);
+            await ProcessVoiceBotResults();
+            return loaded;
+#if INCIDENT_LOAD_SECOND_DESIGN // the other design's loader: its members exist nowhere
             _lot = lot;
             _lane = lane;
             _call = call;
@@ -294,6 +293,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.LocationIncident
                     IsTabsLoading = false;
                 }
             });
+#endif
         }
         
         public override ICommand CloseCommand

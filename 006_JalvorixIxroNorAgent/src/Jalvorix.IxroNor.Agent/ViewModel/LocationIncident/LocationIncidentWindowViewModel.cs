@@ -1,7 +1,6 @@
 using AutoMapper;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-using Microsoft.Xaml.Behaviors.Core;
 using Prism.Events;
 using System;
 using System.Collections.Generic;
@@ -11,11 +10,9 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Jalvorix.IxroNor.Agent.Constants;
 using Jalvorix.IxroNor.Agent.DataAccess;
 using Jalvorix.IxroNor.Agent.Helpers;
 using Jalvorix.IxroNor.Agent.Model;
-using Jalvorix.IxroNor.Agent.Model.Dto.Violation;
 using Jalvorix.IxroNor.Agent.Model.Enums;
 using Jalvorix.IxroNor.Agent.Model.Events;
 using Jalvorix.IxroNor.Agent.Services;
@@ -26,13 +23,10 @@ using Jalvorix.IxroNor.Agent.View;
 using Jalvorix.IxroNor.Agent.View.Controls;
 using Jalvorix.IxroNor.Agent.View.Controls.Inex;
 using Jalvorix.IxroNor.Agent.ViewModel.Controls;
-using Jalvorix.IxroNor.Agent.ViewModel.Fields;
-using Jalvorix.IxroNor.Agent.ViewModel.iFrame;
 using Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Common;
 using Jalvorix.IxroNor.CC4All;
 using Jalvorix.IxroNor.CC4All.Models.Enums;
 using Jalvorix.IxroNor.MultiVideoStream;
-using Jalvorix.IxroNor.Shared.Contracts.RevenueControl.Models.Dtos;
 
 namespace Jalvorix.IxroNor.Agent.ViewModel.LocationIncident
 {

@@ -17,12 +17,12 @@ using Agent.Model.Rest;
 using Agent.Services;
 using Agent.Settings;
 using Agent.View.Dialogs;
-using Agent.ViewModel.Auth;
 using Agent.ViewModel.Dialogs;
 using Agent.ViewModel.RevenueControl.Common;
 using Helpers;
 using Prism.Events;
 using Telerik.Windows.Controls;
+using ViewModelBase = Jalvorix.IxroNor.Agent.ViewModel.ViewModelBase;
 using Agent.View;
 using Agent.View.Controls;
 using Agent.View.Controls.Mitte;
@@ -353,10 +353,7 @@ public partial class LocationIncidentWindowViewModel : ViewModelBase, IDisposabl
 
     public ICommand RevenueControlCommand => new ErrorHandlingDelegateCommand(() =>
     {
-        var createTicketDialog = _dialogService.CreateTicketDialog;
-        createTicketDialog.GetViewModel<CreateTicketDialogViewModel>().StatusList.AddRange(
-            _callCenterService.TicketStatuses.Where(t => t.RegionId == _callCenter.RegionId));
-        createTicketDialog.ShowActivated();
+        InitRevenueMenu(_selectedLocationOffset);
     });
 
     public ICommand SmsCommand => new ErrorHandlingDelegateCommand(() =>

@@ -64,7 +64,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.Controls.IPParking
       _callCenterTimeOffsetProvider = callCenterTimeOffsetProvider;
       _lot = lot;
 
-      _refreshParkerInfoEvent = _eventAggregator.GetEvent<RefreshIPParkingParkerInfoEvent>().Subscribe(async (args) =>
+      _refreshParkerInfoEvent = _eventAggregator.GetEvent<RefreshIPParkingRecentHistoryEvent>().Subscribe(async (args) =>
       {
         await LoadDataAsync(args);
       });
@@ -139,7 +139,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.Controls.IPParking
         {
           if (_refreshParkerInfoEvent != null)
           {
-            _eventAggregator.GetEvent<RefreshIPParkingParkerInfoEvent>().Unsubscribe(_refreshParkerInfoEvent);
+            _eventAggregator.GetEvent<RefreshIPParkingRecentHistoryEvent>().Unsubscribe(_refreshParkerInfoEvent);
             _refreshParkerInfoEvent.Dispose();
           }
         }

@@ -12,7 +12,6 @@ using Jalvorix.IxroNor.Agent.Services;
 using Jalvorix.IxroNor.Agent.Services.Implementation.Autofilling;
 using Jalvorix.IxroNor.Agent.Utils;
 using Prism.Events;
-using Prism.Mvvm;
 
 
 namespace Jalvorix.IxroNor.Agent.ViewModel.Controls.Inex
@@ -205,7 +204,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.Controls.Inex
                 to = to.AddHours(-hoursOffset);
 
                 var args = new RefreshInexDataEventArgs(
-                    _lane?.InexLaneId, From, to, 20, SearchLicensePlateNumber, ShowMore: true
+                    _lane?.InexLaneId, From, to, 20, SearchLicensePlateNumber, IsAppendData: true
                 );
                 if (_isDashboard)
                 {
@@ -241,7 +240,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.Controls.Inex
             try
             {
                 var args = new RefreshInexDataEventArgs(
-                    _lane?.InexLaneId, From, To, 10, SearchLicensePlateNumber, ShowMore: false
+                    _lane?.InexLaneId, From, To, 10, SearchLicensePlateNumber, IsAppendData: false
                 );
                 if (_isDashboard)
                 {

@@ -19,21 +19,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
-using Jalvorix.IxroNor.Agent.Exceptions;
 using Jalvorix.IxroNor.Agent.Helpers;
 using Jalvorix.IxroNor.Agent.Infrastructure;
-using Jalvorix.IxroNor.Agent.Messages;
-using Jalvorix.IxroNor.Agent.Messages.EventMessages;
 using Jalvorix.IxroNor.Agent.Model;
-using Jalvorix.IxroNor.Agent.Model.Cameras;
 using Jalvorix.IxroNor.Agent.Model.Events;
-using Jalvorix.IxroNor.Agent.Model.GuestPass;
-using Jalvorix.IxroNor.Agent.Model.ImportLots;
-using Jalvorix.IxroNor.Agent.Model.Issue;
-using Jalvorix.IxroNor.Agent.Model.LocationIncident;
 using Jalvorix.IxroNor.Agent.Model.Rest;
-using Jalvorix.IxroNor.Agent.Properties;
-using Jalvorix.IxroNor.Agent.Resources.Controls.Resident;
 using Jalvorix.IxroNor.Agent.Services;
 using Jalvorix.IxroNor.Agent.Utils;
 using Jalvorix.IxroNor.Agent.View.Controls;
@@ -42,35 +32,8 @@ using Jalvorix.IxroNor.Agent.ViewModel.Controls;
 using Jalvorix.IxroNor.CC4All;
 using Jalvorix.IxroNor.CC4All.Events;
 using Jalvorix.IxroNor.CC4All.Models;
-using Jalvorix.IxroNor.Common.Communications;
-using Jalvorix.IxroNor.Common.Communications.ArtemisPoc;
-using Jalvorix.IxroNor.Common.Communications.BurwoodSports;
-using Jalvorix.IxroNor.Common.Communications.DataAccess;
-using Jalvorix.IxroNor.Common.Communications.DataAccess.Responses;
-using Jalvorix.IxroNor.Common.Communications.Noodoe;
-using Jalvorix.IxroNor.Common.Communications.Noodoe.Responses;
-using Jalvorix.IxroNor.Common.Communications.Panasonic;
-using Jalvorix.IxroNor.Common.Communications.Parking.Responses;
-using Jalvorix.IxroNor.Common.Infrastructure;
-using Jalvorix.IxroNor.Common.Plates;
-using Jalvorix.IxroNor.Common.Utils;
-using Jalvorix.IxroNor.Dvr.Sdk;
 using Jalvorix.IxroNor.MultiVideoStream;
-using Jalvorix.IxroNor.MultiVideoStream.Models;
 using Jalvorix.Utils;
-using Jalvorix.Utils.Extensions;
-using static Jalvorix.IxroNor.Agent.Helpers.CommandItemControlHelper;
-using static Jalvorix.IxroNor.Agent.Model.AppVersions;
-using static Jalvorix.IxroNor.Agent.Model.ForumEntryInfo;
-using static Jalvorix.IxroNor.Agent.Model.IssueType;
-using static Jalvorix.IxroNor.Agent.Model.ParseScanResults;
-using static Jalvorix.IxroNor.Agent.Resources.Controls.Resident.PlatePayUrlNotFoundUserControl;
-using static Jalvorix.IxroNor.Agent.View.Other.IssueWindowLotSelectControl;
-using static Jalvorix.IxroNor.Common.Communications.Panasonic.Responses.SecondSightLicenseResponse;
-using static Jalvorix.IxroNor.Common.Infrastructure.SystemService;
-using static Jalvorix.IxroNor.Common.MobileSetup.MobileSetup;
-using static Jalvorix.IxroNor.Common.Panasonic.Exceptions;
-using EmailAddress = Jalvorix.IxroNor.Agent.Messages.EmailAddress;
 
 namespace Jalvorix.IxroNor.Agent.ViewModel.LocationIncident
 {
@@ -335,7 +298,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.LocationIncident
             {
                 var response = await _noodoeClient.SetMaintenanceModeNoodoeStationAsync(SelectedStation.StationID, enabled);
                 
-                _eventAggregator.GetEvent<SetMaintenanceModeResultEvent>().Publish((response.Success, response.ErrorText, Enabled: enabled));
+                _eventAggregator.GetEvent<SetMaintenanceModeResultEvent>().Publish((response.Value, response.Error, Enabled: enabled));
                 _analyticsTracker.TrackEvent(AnalyticsEventType.SetMaintenanceMode, 
                     new { SelectedStation?.StationID, Enabled = enabled, Result = response });
 

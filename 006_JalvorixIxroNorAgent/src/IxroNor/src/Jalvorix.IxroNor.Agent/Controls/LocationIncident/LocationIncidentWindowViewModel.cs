@@ -9,13 +9,9 @@ using Jalvorix.IxroNor.Agent.Helpers;
 using Jalvorix.IxroNor.Agent.Infrastructure;
 using Jalvorix.IxroNor.Agent.Model;
 using Jalvorix.IxroNor.Agent.Services;
-using Jalvorix.IxroNor.Dvr.Sdk;
-using Jalvorix.IxroNor.Agent.Dal.ORM;
 using Jalvorix.IxroNor.Agent.View;
 using Jalvorix.IxroNor.Agent.View.Controls;
-using Jalvorix.IxroNor.Agent.View.Support.Fields;
 using Jalvorix.IxroNor.Agent.ViewModel.Controls;
-using RevenueControl_Gatewise = Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Gatewise;
 
 namespace Jalvorix.IxroNor.Agent.ViewModel.LocationIncident
 {

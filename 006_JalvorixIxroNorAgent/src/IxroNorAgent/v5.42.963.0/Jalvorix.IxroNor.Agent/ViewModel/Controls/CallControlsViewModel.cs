@@ -26,8 +26,7 @@ using Jalvorix.IxroNor.CC4All.Events;
 using Jalvorix.IxroNor.CC4All.Models;
 using Jalvorix.IxroNor.Common.Events;
 using Jalvorix.IxroNor.Common.Models;
-using WindowAnimations.Common.Windows;
-using ICallService = Jalvorix.IxroNor.Agent.Services.ICallService;
+using ICallService = Jalvorix.IxroNor.Agent.ICallService;
 
 namespace Jalvorix.IxroNor.Agent.ViewModel.Controls;
 
@@ -539,9 +538,9 @@ public class CallControlsViewModel : ViewModelBase, IDisposable
         });
         _coldTransferInitiated = _eventAggregator.GetEvent<ColdTransferInitiateResult>().Subscribe((coldTransferResult) =>
         {
-            if (coldTransferResult.commandConversationKey == _coldTransferConversationKey)
+            if (coldTransferResult.token == _coldTransferConversationKey)
             {
-                if (coldTransferResult.isSucceeded)
+                if (coldTransferResult.isValid)
                 {
                     _notificationsService.Success("The call has been transferred to '" + this.SelectedContactPhone?.Name + "'.");
                 }

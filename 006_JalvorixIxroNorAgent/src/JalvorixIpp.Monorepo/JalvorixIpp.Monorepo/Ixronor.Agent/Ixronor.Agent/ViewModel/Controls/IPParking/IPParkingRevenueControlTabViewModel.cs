@@ -6,8 +6,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using Prism.Events;
-using Prism.Mvvm;
-using Prism.Regions;
 using Telerik.Windows.Controls;
 using Jalvorix.IxroNor.Agent.Infrastructure;
 using Jalvorix.IxroNor.Agent.Model;
@@ -20,8 +18,6 @@ using Jalvorix.IxroNor.Agent.View.Controls;
 using Jalvorix.IxroNor.Agent.View.Dialogs;
 using Jalvorix.IxroNor.Agent.ViewModel.Dialogs;
 using Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Common;
-using Jalvorix.IxroNor.Agent.ViewModel.SystemStatus;
-using Jalvorix.IxroNor.Agent.ViewModel.UserControls.CC4All;
 
 namespace Jalvorix.IxroNor.Agent.ViewModel.Controls.IPParking
 {

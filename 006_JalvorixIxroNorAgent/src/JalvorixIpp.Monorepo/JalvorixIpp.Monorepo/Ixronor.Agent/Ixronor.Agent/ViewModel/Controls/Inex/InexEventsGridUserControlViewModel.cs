@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using Telerik.Windows.Controls;
 using Jalvorix.IxroNor.Agent.DataAccess;
 using Jalvorix.IxroNor.Agent.Infrastructure;
 using Jalvorix.IxroNor.Agent.Model;
@@ -18,9 +17,7 @@ using Jalvorix.IxroNor.Agent.Utils;
 using Jalvorix.IxroNor.Agent.View;
 using Jalvorix.IxroNor.Agent.View.Dialogs;
 using Jalvorix.IxroNor.Agent.ViewModel.Dialogs;
-using Jalvorix.IxroNor.Agent.ViewModel.SystemStatus;
 using Jalvorix.Utils.Core.Extensions;
-using static Jalvorix.IxroNor.Agent.Services.ViolationsService;
 
 namespace Jalvorix.IxroNor.Agent.ViewModel.Controls.Inex
 {
