@@ -46,6 +46,15 @@ public sealed class ClassicServiceTests : IAsyncLifetime
         _harness = Cc4AllHarness.ForSocket("http://127.0.0.1:" + line!["listening ".Length..]);
         _service = _harness.Provider.GetRequiredService<Cc4AllService>();
         Assert.True(await _service.StartAsync(Cc4AllHarness.DeploymentKey));
+
+        // StartAsync can return before the socket is connected, and requests sent before then are dropped; the
+        // Agent signs in later, once its call-centre settings are loaded.
+        for (var i = 0; i < 100 && !_service.IsConnected; i++)
+        {
+            await Task.Delay(50);
+        }
+
+        Assert.True(_service.IsConnected);
     }
 
     public async Task DisposeAsync()
