@@ -111,7 +111,7 @@ public static class Cc4AllServer
 
         // Call data
         v1.MapPost("/call-center/get-agent-call-session", (ContactCentre c) =>
-            c.CurrentCall is { } call ? Results.Json(c.V1Session(call, 0, ContactCentre.Sip), ContactCentre.Json) : Results.NotFound());
+            c.CurrentCall is { } call ? Results.Json(c.V1CallState(call, 0, ContactCentre.Sip), ContactCentre.Json) : Results.NotFound());
         v1.MapGet("/call-center/get-variables", (ContactCentre c, string? sessionId) =>
             c.History.Concat(c.CurrentCall == null ? [] : [c.CurrentCall]).FirstOrDefault(x => x.Id == sessionId) is { } call ? Results.Ok(Variables(call)) : Results.NotFound());
         v2.MapGet("/me/call/workflowVariables", (ContactCentre c) => c.CurrentCall is { } call ? Results.Ok(Variables(call)) : Results.NotFound());

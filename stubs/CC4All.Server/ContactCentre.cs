@@ -186,7 +186,7 @@ public class ContactCentre(IHubContext<NotificationHub> hub)
             case "finalize":
                 // The target agent now holds the call; for this agent it has ended.
                 call.TransferredTo = call.WarmTransferTarget;
-                await PushV1Async("CallSessionStateChanged", V1Session(call, WarmAccepted, call.WarmTransferTarget!, Sip));
+                await PushV1Async("CallSessionStateChanged", V1CallState(call, WarmAccepted, call.WarmTransferTarget!, Sip));
                 await EndAsync(call, null, V2Terminated);
                 break;
             default:
@@ -222,16 +222,16 @@ public class ContactCentre(IHubContext<NotificationHub> hub)
 
         if (v1Action != null)
         {
-            await PushV1Async("CallSessionStateChanged", V1Session(call, v1Action.Value, Sip));
+            await PushV1Async("CallSessionStateChanged", V1CallState(call, v1Action.Value, Sip));
         }
 
-        await PushV2Async("callSessionStateChanged", V2Session(call, v2State));
+        await PushV2Async("callSessionStateChanged", V2CallState(call, v2State));
     }
 
     private async Task PushCallAsync(AgentCall call, int v1Action, int v2State)
     {
-        await PushV1Async("CallSessionStateChanged", V1Session(call, v1Action, Sip));
-        await PushV2Async("callSessionStateChanged", V2Session(call, v2State));
+        await PushV1Async("CallSessionStateChanged", V1CallState(call, v1Action, Sip));
+        await PushV2Async("callSessionStateChanged", V2CallState(call, v2State));
     }
 
     private Task PushV1Async(string operation, object data)
@@ -240,7 +240,7 @@ public class ContactCentre(IHubContext<NotificationHub> hub)
     private Task PushV2Async(string method, object data)
         => hub.Clients.Group("v2." + UserId).SendAsync(method, data);
 
-    public object V1Session(AgentCall call, int action, string primarySip, string? transferSourceSip = null) => new Dictionary<string, object?>
+    public object V1CallState(AgentCall call, int action, string primarySip, string? transferSourceSip = null) => new Dictionary<string, object?>
     {
         ["SessionId"] = call.Id,
         ["ScenarioId"] = call.Id,
@@ -262,7 +262,7 @@ public class ContactCentre(IHubContext<NotificationHub> hub)
         ["MessageDate"] = DateTime.UtcNow.ToString("o")
     };
 
-    public object V2Session(AgentCall call, int state) => new
+    public object V2CallState(AgentCall call, int state) => new
     {
         id = call.Id,
         callId = call.Id,

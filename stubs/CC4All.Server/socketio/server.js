@@ -22,7 +22,7 @@ function notify(operation, data) {
     io.emit('serverNotification', { Operation: operation, Target: SIP.toLowerCase(), RequestData: JSON.stringify(data) });
 }
 
-function session(call, action) {
+function callRecord(call, action) {
     return {
         SessionId: call.id, ConversationKey: call.conversationKey, ConferenceAction: action, PrimaryAgentSIP: SIP,
         CallerUri: call.caller, CallerName: call.caller, CallerSIP: call.caller, StartDate: call.startDate,
@@ -31,17 +31,17 @@ function session(call, action) {
 }
 
 function callState(action) {
-    if (state.call) notify('CallSessionStateChanged', session(state.call, action));
+    if (state.call) notify('CallSessionStateChanged', callRecord(state.call, action));
 }
 
 function endCall(action) {
     const call = state.call;
     state.call = null;
-    if (call) notify('CallSessionStateChanged', session(call, action));
+    if (call) notify('CallSessionStateChanged', callRecord(call, action));
 }
 
 function ring(caller) {
-    state.call = { id: 'session-' + nextCall, conversationKey: 'conv-' + nextCall, caller, startDate: new Date().toISOString() };
+    state.call = { id: 'call-' + nextCall, conversationKey: 'conv-' + nextCall, caller, startDate: new Date().toISOString() };
     nextCall++;
     callState(Offering);
     callState(Accepted);
@@ -70,7 +70,7 @@ function handle(op, data) {
             return { Count: all.length, ResultList: all.slice(data.start, data.start + data.size).map(n => ({ DisplayName: n, Sip: n.replace(' ', '.').toLowerCase() + '@cc4all.local' })) };
         }
         case 'AgentCallSession':
-            return state.call ? session(state.call, Accepted) : null;
+            return state.call ? callRecord(state.call, Accepted) : null;
         case 'AgentPutOnHold':
             callState(OnHold);
             return true;

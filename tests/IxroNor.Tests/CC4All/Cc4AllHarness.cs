@@ -91,8 +91,6 @@ internal sealed class Cc4AllHarness : IAsyncDisposable
         Assert.True(Centre.JoinedRooms.ContainsKey(room), "the hub client never joined " + room);
     }
 
-    public CallSessionHelper CallSessionHelper => Provider.GetRequiredService<CallSessionHelper>();
-
     public async ValueTask DisposeAsync()
     {
         if (Server != null)
