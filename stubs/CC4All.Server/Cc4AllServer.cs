@@ -1,5 +1,5 @@
 // Stand-in for the CC4All contact-centre server: the V1 (`/v1/…`) and V2 (`/v2/…`) REST routes that the IxroNor
-// Agent's CC4All client calls (under `/api`, the CallCenterApiUrl), the SignalR hub at `/notificationHub`,
+// Agent's CC4All client calls (under `/api`, the CallCenterApiUrl), the SignalR hub at `/signalr`,
 // and `/sim/…` routes that play the caller's side. Listens on 127.0.0.1 only.
 using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
@@ -23,7 +23,7 @@ public static class Cc4AllServer
         builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
 
         var app = builder.Build();
-        app.MapHub<NotificationHub>("/notificationHub");
+        app.MapHub<NotificationHub>("/signalr");
         MapRoutes(app.MapGroup("/api"));
         MapSimulation(app.MapGroup("/sim"));
         return app;

@@ -1,5 +1,5 @@
 // Stand-in for the classic CC4All Socket.IO service (socket.io 2.x, Engine.IO v3), on 127.0.0.1 only.
-// Run: `node server.js [port]` (0 or nothing picks a free port); it prints "listening <port>".
+// Run: `node server.js [port]` (0 or nothing picks a free port; the Agent's settings name 21099); it prints "listening <port>".
 // Keeps the agent's presence and current call in memory; `invokeService` requests are answered with
 // `invokeServiceResult`, and call or presence changes are pushed as `serverNotification`.
 // A line "ring <caller>" on standard input plays an incoming call that the agent takes.

@@ -39,11 +39,11 @@ internal sealed class Cc4AllHarness : IAsyncDisposable
     {
         var server = await Cc4AllServer.StartAsync();
         var url = Cc4AllServer.BaseUrl(server);
-        return new Cc4AllHarness(BuildProvider(apiVersion, url + "/api", url + "/notificationHub", "http://127.0.0.1:9"), server);
+        return new Cc4AllHarness(BuildProvider(apiVersion, url + "/api", url + "/signalr", "http://127.0.0.1:9"), server);
     }
 
     public static Cc4AllHarness ForSocket(string socketUrl)
-        => new(BuildProvider("V1", "http://127.0.0.1:9/api", "http://127.0.0.1:9/notificationHub", socketUrl), null);
+        => new(BuildProvider("V1", "http://127.0.0.1:9/api", "http://127.0.0.1:9/signalr", socketUrl), null);
 
     private static ServiceProvider BuildProvider(string apiVersion, string apiUrl, string signalRUrl, string socketUrl)
     {
