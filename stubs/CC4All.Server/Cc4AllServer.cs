@@ -1,5 +1,5 @@
 // Stand-in for the CC4All contact-centre server: the V1 (`/v1/…`) and V2 (`/v2/…`) REST routes that the IxroNor
-// Agent's CC4All client calls (served both at the root and under `/api`), the SignalR hub at `/notificationHub`,
+// Agent's CC4All client calls (under `/api`, the CallCenterApiUrl), the SignalR hub at `/signalr`,
 // and `/sim/…` routes that play the caller's side. Listens on 127.0.0.1 only.
 using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
@@ -23,8 +23,7 @@ public static class Cc4AllServer
         builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
 
         var app = builder.Build();
-        app.MapHub<NotificationHub>("/notificationHub");
-        MapRoutes(app);
+        app.MapHub<NotificationHub>("/signalr");
         MapRoutes(app.MapGroup("/api"));
         MapSimulation(app.MapGroup("/sim"));
         return app;
@@ -112,7 +111,7 @@ public static class Cc4AllServer
 
         // Call data
         v1.MapPost("/call-center/get-agent-call-session", (ContactCentre c) =>
-            c.CurrentCall is { } call ? Results.Json(c.V1Session(call, 0, ContactCentre.Sip), ContactCentre.Json) : Results.NotFound());
+            c.CurrentCall is { } call ? Results.Json(c.V1CallState(call, 0, ContactCentre.Sip), ContactCentre.Json) : Results.NotFound());
         v1.MapGet("/call-center/get-variables", (ContactCentre c, string? sessionId) =>
             c.History.Concat(c.CurrentCall == null ? [] : [c.CurrentCall]).FirstOrDefault(x => x.Id == sessionId) is { } call ? Results.Ok(Variables(call)) : Results.NotFound());
         v2.MapGet("/me/call/workflowVariables", (ContactCentre c) => c.CurrentCall is { } call ? Results.Ok(Variables(call)) : Results.NotFound());
