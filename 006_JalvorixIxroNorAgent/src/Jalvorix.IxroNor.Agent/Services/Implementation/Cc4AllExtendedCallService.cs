@@ -7,11 +7,7 @@ using Jalvorix.IxroNor.Agent.Utils.Enums;
 using Jalvorix.IxroNor.CC4All.Client;
 using Jalvorix.IxroNor.CC4All.Events;
 using Jalvorix.IxroNor.CC4All.Models;
-using Jalvorix.IxroNor.CC4All.Models.ChannelBindings;
 using Jalvorix.IxroNor.CC4All.Models.Extended;
-using Jalvorix.IxroNor.CC4All.Models.Interactions;
-using Jalvorix.IxroNor.CC4All.Models.MeetingRequest;
-using Jalvorix.IxroNor.CC4All.Models.Shortcuts;
 using Jalvorix.IxroNor.Common.Events;
 using Jalvorix.IxroNor.CC4All.Models.Enums;
 using Jalvorix.IxroNor.Common.Models;
@@ -26,7 +22,7 @@ public class Cc4AllExtendedCallService : Cc4AllCallService
     private List<IExtendedEndpointData> _endpoints = new();
     private string _currentTransferNumber = "";
 
-    public override string CallServiceType => CCType.CC4AllExtended.ToString();
+    public override string CallServiceType => CCType.Cc4All_Extended.ToString();
 
     public Cc4AllExtendedCallService(
         ICc4AllExtendedService cc4AllService,
