@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
+using GridViewColumn = Telerik.Windows.Controls.GridViewColumn;
 
 namespace Jalvorix.IxroNor.Agent.View.RevenueControl.Redesign;
 

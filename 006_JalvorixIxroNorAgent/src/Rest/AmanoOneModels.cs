@@ -21,6 +21,16 @@ public class AmanoOneDSDResponse : Response
 
 public class AmanoOneSearchTicketResultItem
 {
+    public string Type { get; set; } = string.Empty;
+
+    public string? Credential { get; set; }
+
+    public string? Status { get; set; }
+
+    public string? EntryTime { get; set; }
+
+    public string? PaidTime { get; set; }
+
     public string? AccessHolderId { get; set; }
 
     public string? FirstName { get; set; }

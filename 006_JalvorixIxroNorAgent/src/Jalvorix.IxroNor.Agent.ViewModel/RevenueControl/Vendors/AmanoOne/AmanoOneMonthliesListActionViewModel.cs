@@ -160,13 +160,13 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.AmanoOne
 
         public override string[] ValidateProps => new[] { this[nameof(MonthlyId)], this[nameof(Category)] };
 
-        public override ICommand ApplyCommand => ApplyCommandWithLoading(
+        public override ICommand ApplyCommand => ((DelegateCommand)ApplyCommandWithLoading(
             async () =>
             {
                 await OnApplyCommand();
             },
             () => !IsLoading && !string.IsNullOrEmpty(MonthlyId), CommandDisplayName
-            )
+            ))
             .ObservesProperty(() => IsLoading)
             .ObservesProperty(() => MonthlyId);
 
@@ -331,7 +331,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.AmanoOne
         {
             if(monthlyItem == null)
                 return;
-            _autofillingDataPublisher.PublishAmanoOneAutofilling(monthlyItem);
+            _autofillingDataPublisher.PublishAmanoOneAutofilling(monthlyItem, null);
         }
 
         private async Task OnApplyCommand()
@@ -347,7 +347,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.AmanoOne
                         DeviceID = _lane.FacilityLaneCode,
                         SearchCategory = Category?.Trim()
                     },
-                    showError: false);
+                    showSuccessNotification: false);
 
                 if (response?.Success == true)
                     Items = response.Collection.Select(item => new AmanoOneMonthlyItem(item, this)).ToList();

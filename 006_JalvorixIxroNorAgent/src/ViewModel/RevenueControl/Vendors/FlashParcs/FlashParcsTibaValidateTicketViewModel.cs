@@ -15,7 +15,6 @@ using Jalvorix.IxroNor.Agent.Services;
 using Jalvorix.IxroNor.Agent.Services.Implementation.Autofilling;
 using Jalvorix.IxroNor.Agent.Utils;
 using Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Common;
-using Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Whitelist.Common;
 using static Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.FlashParcs.FlashParcsValidateTicketViewModel;
 
 namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.FlashParcs
@@ -274,7 +273,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.FlashParcs
         public override string CommandDisplayName => "Validate Ticket";
         public override ICommand ApplyCommand => ApplyCommandWithLoading(async () =>
         {
-            await ExecuteCommand<ValidateTicketRequest>(disableControlsOnLoading: true);
+            await ExecuteCommand<ValidateTicketRequest>();
         }, CommandDisplayName);
 
         public ICommand SearchTicketCommand => ApplyCommandWithLoading(async () =>
@@ -337,7 +336,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.FlashParcs
                 Ticket = SelectedValidationTicket?.Id.ToString()
             };
 
-            _autofillingDataPublisher.PublishFlashAutofilling(flashParams: new Shared.Contracts.Autofilling.FlashParcsMappingValidateCmdParams
+            _autofillingDataPublisher.PublishFlashAutofilling(null, null, passBackSearcParams: null, validateTicketParams: new Shared.Contracts.Autofilling.FlashParcsMappingValidateCmdParams
             {
                 Ticket = cmdParams.Ticket,
                 Price = SelectedValidationTicket?.DisplayName

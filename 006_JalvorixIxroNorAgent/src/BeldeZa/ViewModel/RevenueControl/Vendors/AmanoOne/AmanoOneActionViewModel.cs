@@ -7,7 +7,6 @@ using Jalvorix.IxroNor.Agent.Model.RevControl.Settings;
 using Jalvorix.IxroNor.Agent.Services.Implementation.Autofilling;
 using Jalvorix.IxroNor.Agent.Utils;
 using Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Common;
-using Jalvorix.Utils.Core.Exceptions;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;

@@ -103,7 +103,7 @@ internal class ResolveParkingSimpleActionViewModel : BaseActionViewModel
             {
                 if (SelectedAction.Command == ResolveParkingCommand.GateStatus)
                 {
-                    var result = await ExecuteCommand<ExecuteActionRequest, ResolveParkingGateStatusResponse>(commandDisplayName: CommandDisplayName);
+                    var result = await ExecuteCommand<ExecuteActionRequest, ResolveParkingGateStatusResponse>(commandName: CommandDisplayName);
                     if (result is { Success: true})
                     {
                         GateStatus = result.Data.Status;
@@ -111,7 +111,7 @@ internal class ResolveParkingSimpleActionViewModel : BaseActionViewModel
                 }
                 else
                 {
-                    var result = await ExecuteCommand<ExecuteActionRequest, ResolveParkingExecuteActionResponse>(commandDisplayName: CommandDisplayName);
+                    var result = await ExecuteCommand<ExecuteActionRequest, ResolveParkingExecuteActionResponse>(commandName: CommandDisplayName);
                     if (result is { Success: true})
                     {
                         if (!string.IsNullOrEmpty(result.ResponseContent) || !string.IsNullOrEmpty(result.Message))

@@ -19,12 +19,12 @@ public class ResolveParkingVendGateViewModel : VendGateViewModel
 
     public override async Task<bool> VendGateAsync()
     {
-        var request = await ExecuteCommand<ExecuteActionRequest, ResolveParkingExecuteActionResponse>(GetRevenueControlCommandParams(), shouldControlLaneLock: true);
+        var request = await ExecuteCommand<ExecuteActionRequest, ResolveParkingExecuteActionResponse>(GetRevenueControlCommandParams());
         
-        _logger.LogInformation($"Vend gate result: {request.Success}");
+        _logger.LogInformation($"Vend gate result: {request?.Success}");
         _analyticsTracker.TrackActionExecuted(RevenueAnalyticsTracker.Form.VendGate);
 
-        return request.Success;
+        return request?.Success == true;
     }
 
     public override IRevenueControlCommandParams GetRevenueControlCommandParams() =>

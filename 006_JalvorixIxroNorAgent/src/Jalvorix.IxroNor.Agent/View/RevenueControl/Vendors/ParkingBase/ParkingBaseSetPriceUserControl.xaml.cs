@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Jalvorix.IxroNor.Agent.Converter;
 
 namespace Jalvorix.IxroNor.Agent.View.RevenueControl.Redesign
 {

@@ -1,4 +1,5 @@
 using System.Windows;
+using Jalvorix.IxroNor.Agent.Model.Dataparks;
 using System.Windows.Input;
 using Microsoft.Extensions.Logging;
 using Jalvorix.IxroNor.Agent.DataAccess;
@@ -104,10 +105,10 @@ internal class DataparcActionViewModel : BaseActionViewModel
         OnPropertyChanged(nameof(IsExecuting));
         try
         {
-            await ExecuteCommand<ExecuteActionRequest>(notifyOnSuccess: true, suppressTimeOut: true);
+            await ExecuteCommand<ExecuteActionRequest>(showSuccessNotification: true);
             _analyticsTracker.TrackActionExecuted(
                 RevenueAnalyticsTracker.Form.ExecuteAction, 
-                new(SelectedAction?.Name, SelectedAction?.Properties?.ToList()));
+                new { Action = SelectedAction?.Name, Properties = SelectedAction?.Properties?.ToList() });
         }
         finally
         {

@@ -1,4 +1,5 @@
 using Jalvorix.IxroNor.Agent.Model.Rest;
+using Jalvorix.IxroNor.Agent.Model.Dataparks;
 
 namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.Dataparc;
 

@@ -152,14 +152,14 @@ internal class FlashParcsSetLostTicketViewModel : BaseActionViewModel
             EntryDateTime = DateTime.SpecifyKind(EntryDate, DateTimeKind.Unspecified)
         };
 
-        _autofillingDataPublisher.PublishFlashAutofilling(searchTicketResult: null,
-            flashParcsMappingSetLostTicketCmdParams: new FlashParcsMappingSetLostTicketCmdParams
+        _autofillingDataPublisher.PublishFlashAutofilling(validateTicketParams: null,
+            setLostTicketParams: new FlashParcsMappingSetLostTicketCmdParams
             {
                 EntryDateTime = requestData.EntryDateTime,
                 Price = SelectedRate?.Name
             },
             showTicketInfoResult: null,
-            getTicketsResult: null);
+            passBackSearcParams: null);
 
         return requestData;
     }

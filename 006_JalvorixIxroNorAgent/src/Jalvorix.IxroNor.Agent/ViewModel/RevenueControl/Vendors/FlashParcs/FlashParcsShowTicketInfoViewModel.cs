@@ -249,9 +249,9 @@ internal class FlashParcsShowTicketInfoViewModel : BaseActionViewModel
         };
 
         _autofillingDataPublisher.PublishFlashAutofilling(showTicketInfoResult: data,
-            flashParcsMappingSetLostTicketCmdParams: null,
-            searchTicketResult: null,
-            getTicketsResult: null);
+            setLostTicketParams: null,
+            validateTicketParams: null,
+            passBackSearcParams: null);
     });
 
     public override IRevenueControlCommandParams GetRevenueControlCommandParams()

@@ -478,7 +478,7 @@ public class ParkingBaseDashboardViewModel : BaseRevenueControlRequestViewModel,
                     .Where(t => t.Enter <= exitUtc && (!t.Exit.HasValue || t.Exit.Value >= entryUtc))
                     .ToList();
                 
-                allTickets = allTickets.AdjustTimes(_callCenterTimeOffsetProvider, _lot.TimeZone);
+                allTickets = ParkingBaseTimesConverterHelper.AdjustTimes(allTickets, _callCenterTimeOffsetProvider, _lot.TimeZone);
                 _logger?.LogDebug("Filtered to {Count} tickets within date range", allTickets.Count);
                 
                 SetTickets(allTickets);
@@ -559,7 +559,7 @@ public class ParkingBaseDashboardViewModel : BaseRevenueControlRequestViewModel,
                 var monthlyParkers = DeserializeListOrEmpty<ParkingBaseMonthlyParker>(response.ResponseContent);
                 _logger?.LogInformation("Received {Count} monthly parkers from server", monthlyParkers.Count);
                 
-                monthlyParkers = monthlyParkers.Select(mp => mp.AdjustTimes(_callCenterTimeOffsetProvider, _lot.TimeZone)).ToList();
+                monthlyParkers = monthlyParkers.Select(mp => ParkingBaseTimesConverterHelper.AdjustTimes(mp, _callCenterTimeOffsetProvider, _lot.TimeZone)).ToList();
                 SetMonthlyParkers(monthlyParkers);
             }
             else
@@ -644,7 +644,7 @@ public class ParkingBaseDashboardViewModel : BaseRevenueControlRequestViewModel,
                 var reservations = DeserializeListOrEmpty<ParkingBaseReservation>(response.ResponseContent);
                 _logger?.LogInformation("Received {Count} reservations from server", reservations.Count);
                 
-                reservations = reservations.Select(r => r.AdjustTimes(_callCenterTimeOffsetProvider, _lot.TimeZone)).ToList();
+                reservations = reservations.Select(r => ParkingBaseTimesConverterHelper.AdjustTimes(r, _callCenterTimeOffsetProvider, _lot.TimeZone)).ToList();
                 SetReservations(reservations);
             }
             else
@@ -871,7 +871,7 @@ public class ParkingBaseDashboardViewModel : BaseRevenueControlRequestViewModel,
         }
 
         _logger?.LogInformation("Autofilling ticket with ticket number: {TicketNumber}", ticket.TicketNumber);
-        _autofillingDataPublisher.PublishParkingBaseAutofilling(ticket);
+        _autofillingDataPublisher.PublishParkingBaseAutofilling(ticket, null, null, null, null);
         
         return Task.CompletedTask;
     }
@@ -885,7 +885,7 @@ public class ParkingBaseDashboardViewModel : BaseRevenueControlRequestViewModel,
         }
 
         _logger?.LogInformation("Autofilling monthly parker with account number: {AccountNumber}", monthly.AccountNumber);
-        _autofillingDataPublisher.PublishParkingBaseAutofilling(null, monthly);
+        _autofillingDataPublisher.PublishParkingBaseAutofilling(null, monthly, null, null, null);
         
         return Task.CompletedTask;
     }

@@ -93,8 +93,8 @@ public class ParkingBaseTimeRangeFilter: INotifyPropertyChanged
 
         try
         {
-            From = range.Value.From;
-            To = range.Value.To;
+            From = range.Value.FromDate;
+            To = range.Value.ToDate;
         }
         finally
         {

@@ -117,7 +117,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.Tiba
         public override ICommand ApplyCommand {
             get {
                 return ( ApplyCommandWithLoading ( async () => {
-                    await this.ExecuteCommand < SetLostTicketRequest > ( enshureDownState: true , notifyOnError: true );
+                    await this.ExecuteCommand < SetLostTicketRequest > ( showErrorNotification: true );
 
                     _analyticsTracker.TrackActionExecuted ( RevenueAnalyticsTracker.Form.LostTicket , new { Value = ( !IsRatesMode ? Value : SelectedRate?.Rate ?? decimal.Parse ( CustomValue ?? "0" ) ).GetValueOrDefault () } );
                 } , ( ) => {

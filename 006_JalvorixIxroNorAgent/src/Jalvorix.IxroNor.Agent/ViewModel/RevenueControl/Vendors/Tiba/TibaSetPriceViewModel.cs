@@ -117,7 +117,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.Tiba
         public override ICommand ApplyCommand {
             get {
                 return ( ApplyCommandWithLoading ( async () => {
-                    await this.ExecuteCommand < SetPriceRequest > ( enshureDownState: true , notifyOnError: true );
+                    await this.ExecuteCommand < SetPriceRequest > ( showErrorNotification: true );
 
                     _analyticsTracker.TrackActionExecuted ( RevenueAnalyticsTracker.Form.SetPrice , new { SetPrice = SelectedRate?.Name } );
                 } , ( ) => {

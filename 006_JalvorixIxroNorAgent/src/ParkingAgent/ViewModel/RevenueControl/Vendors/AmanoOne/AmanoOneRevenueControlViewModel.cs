@@ -13,6 +13,7 @@ using Jalvorix.IxroNor.Agent.Services;
 using Jalvorix.IxroNor.Agent.Services.Implementation.Autofilling;
 using Jalvorix.IxroNor.Agent.Utils;
 using Jalvorix.IxroNor.Agent.View.RevenueControl.Redesign;
+using Jalvorix.IxroNor.Agent.View.RevenueControl.Vendors.AmanoOne;
 using Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Common;
 
 namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.AmanoOne;

@@ -79,13 +79,13 @@ public abstract class BaseRevenueControlViewModel : ViewModelBase, IDisposable, 
     }
 
     public ICommand OpenRCMenuCommand => new ErrorHandlingDelegateCommand(
-        action: () => IsRCMenuOpened = true);
+        executeMethod: () => IsRCMenuOpened = true);
 
     public ICommand CloseRCMenuCommand => new ErrorHandlingDelegateCommand(
-        action: () => IsRCMenuOpened = false);
+        executeMethod: () => IsRCMenuOpened = false);
 
     public ICommand CloseRCActionFormCommand => new ErrorHandlingDelegateCommand(
-        action: () => IsRCActionFormOpened = false);
+        executeMethod: () => IsRCActionFormOpened = false);
 
     private bool _isRCMenuOpened;
     private bool _isRCActionFormOpened;
@@ -103,7 +103,7 @@ public abstract class BaseRevenueControlViewModel : ViewModelBase, IDisposable, 
 
     public virtual ICommand ShowTicketInfoCommand
         => new ErrorHandlingDelegateCommand(
-            action: () =>
+            executeMethod: () =>
             {
                 UserControl.ActionControlPanel.Children.Clear();
 
@@ -129,17 +129,17 @@ public abstract class BaseRevenueControlViewModel : ViewModelBase, IDisposable, 
 
                 _analyticsTracker.TrackFormOpen(RevenueAnalyticsTracker.Form.ShowTicket);
             },
-            commandDisplayName: "Show ticket info.");
+            commandDescription: "Show ticket info.");
 
     public virtual ICommand ValidateTicketCommand => new ErrorHandlingDelegateCommand(
-        action: () =>
+        executeMethod: () =>
         {
             return;
         },
-        commandDisplayName: "Validate ticket.");
+        commandDescription: "Validate ticket.");
 
     public virtual ICommand SetPriceCommand => new ErrorHandlingDelegateCommand<object>(
-                action: (win) =>
+                executeMethod: (win) =>
                 {
                     UserControl.ActionControlPanel.Children.Clear();
                     var children = new SetPriceUserControl();
@@ -165,7 +165,7 @@ public abstract class BaseRevenueControlViewModel : ViewModelBase, IDisposable, 
 
                     _analyticsTracker.TrackFormOpen(RevenueAnalyticsTracker.Form.SetPrice);
                 },
-                commandDisplayName: "Set price.");
+                commandDescription: "Set price.");
 
     public virtual async Task<bool> VendGateAsync()
     {
@@ -179,7 +179,7 @@ public abstract class BaseRevenueControlViewModel : ViewModelBase, IDisposable, 
     }
 
     public virtual ICommand CloseGateCommand => new ErrorHandlingDelegateCommand(
-            action: () =>
+            executeMethod: () =>
             {
                 UserControl.ActionControlPanel.Children.Clear();
 
@@ -203,10 +203,10 @@ public abstract class BaseRevenueControlViewModel : ViewModelBase, IDisposable, 
 
                 _analyticsTracker.TrackFormOpen(RevenueAnalyticsTracker.Form.CloseGate);
             },
-            commandDisplayName: "Close gate.");
+            commandDescription: "Close gate.");
 
     public virtual ICommand SetLostTicketCommand => new ErrorHandlingDelegateCommand(
-        action: () =>
+        executeMethod: () =>
         {
             UserControl.ActionControlPanel.Children.Clear();
 
@@ -232,10 +232,10 @@ public abstract class BaseRevenueControlViewModel : ViewModelBase, IDisposable, 
 
             _analyticsTracker.TrackFormOpen(RevenueAnalyticsTracker.Form.LostTicket);
         },
-        commandDisplayName: "Set lost ticket.");
+        commandDescription: "Set lost ticket.");
 
     public virtual ICommand SwallowTicketCommand => new ErrorHandlingDelegateCommand(
-    action: () =>
+    executeMethod: () =>
     {
         UserControl.ActionControlPanel.Children.Clear();
 
@@ -260,10 +260,10 @@ public abstract class BaseRevenueControlViewModel : ViewModelBase, IDisposable, 
         IsRCActionFormOpened = true;
 
         _analyticsTracker.TrackFormOpen(RevenueAnalyticsTracker.Form.SwallowTicket);
-    }, commandDisplayName: "Swallow ticket.");
+    }, commandDescription: "Swallow ticket.");
 
     public virtual ICommand EjectTicketCommand => new ErrorHandlingDelegateCommand(
-    action: () =>
+    executeMethod: () =>
     {
         UserControl.ActionControlPanel.Children.Clear();
 
@@ -288,21 +288,21 @@ public abstract class BaseRevenueControlViewModel : ViewModelBase, IDisposable, 
         IsRCActionFormOpened = true;
 
         _analyticsTracker.TrackFormOpen(RevenueAnalyticsTracker.Form.EjectTicket);
-    }, commandDisplayName: "Eject ticket.");
+    }, commandDescription: "Eject ticket.");
 
     public virtual ICommand ExecuteActionCommand => new ErrorHandlingDelegateCommand(
-        action: () =>
+        executeMethod: () =>
         {
             return;
         },
-        commandDisplayName: "Execute action.");
+        commandDescription: "Execute action.");
 
     public virtual ICommand MonthlyPassCommand => new ErrorHandlingDelegateCommand(
-        action: () =>
+        executeMethod: () =>
         {
             return;
         },
-        commandDisplayName: "Monthly Pass.");
+        commandDescription: "Monthly Pass.");
 
     protected virtual void Dispose(bool disposing)
     {

@@ -113,7 +113,7 @@ internal class ParkingBaseSetPriceViewModel : Jalvorix.IxroNor.Agent.ViewModel.R
 
 	public override ICommand ApplyCommand => ApplyCommandWithLoading(async delegate
 	{
-		ParkingBaseShowTicketInfoResponse parkingBaseShowTicketInfoResponse = await ExecuteCommand<ShowTicketInfoRequest, ParkingBaseShowTicketInfoResponse>(null, hideLoadingAtTheEnd: false);
+		ParkingBaseShowTicketInfoResponse parkingBaseShowTicketInfoResponse = await ExecuteCommand<ShowTicketInfoRequest, ParkingBaseShowTicketInfoResponse>(null);
 		if (parkingBaseShowTicketInfoResponse?.Success ?? false)
 		{
 			string responseContent = parkingBaseShowTicketInfoResponse.ResponseContent;
@@ -211,7 +211,7 @@ internal class ParkingBaseSetPriceViewModel : Jalvorix.IxroNor.Agent.ViewModel.R
 				"TicketId",
 				parkingBaseTicket.TicketId.ToString()
 			} }
-		}, hideLoadingAtTheEnd: false);
+		});
 		if (response?.Success == true && !string.IsNullOrEmpty(response.ResponseContent) && response.ResponseContent.Equals("true", StringComparison.InvariantCultureIgnoreCase))
 		{
 			_wpfNotifications.Success("Set price command executed successfully");
@@ -228,7 +228,7 @@ internal class ParkingBaseSetPriceViewModel : Jalvorix.IxroNor.Agent.ViewModel.R
 
 	public ICommand AutofillCommand => new ErrorHandlingDelegateCommand<Jalvorix.IxroNor.Agent.Model.ParkingBaseTicket>(delegate(Jalvorix.IxroNor.Agent.Model.ParkingBaseTicket ticket)
 	{
-		_autofillingDataPublisher.PublishParkingBaseAutofilling(ticket);
+		_autofillingDataPublisher.PublishParkingBaseAutofilling(ticket, null, null, null, null);
 	});
 
 	public override IRevenueControlCommandParams GetRevenueControlCommandParams()

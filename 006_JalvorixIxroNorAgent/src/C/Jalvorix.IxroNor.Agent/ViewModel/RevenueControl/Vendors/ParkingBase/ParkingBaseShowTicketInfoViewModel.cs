@@ -112,7 +112,7 @@ internal class ParkingBaseShowTicketInfoViewModel : Jalvorix.IxroNor.Agent.ViewM
 
 	public override ICommand ApplyCommand => ApplyCommandWithLoading(async delegate
 	{
-		ParkingBaseShowTicketInfoResponse parkingBaseShowTicketInfoResponse = await ExecuteCommand<ShowTicketInfoRequest, ParkingBaseShowTicketInfoResponse>(null, hideLoadingAtTheEnd: true);
+		ParkingBaseShowTicketInfoResponse parkingBaseShowTicketInfoResponse = await ExecuteCommand<ShowTicketInfoRequest, ParkingBaseShowTicketInfoResponse>(null);
 		if (parkingBaseShowTicketInfoResponse?.Success ?? false)
 		{
 			string responseContent = parkingBaseShowTicketInfoResponse.ResponseContent;
@@ -192,7 +192,7 @@ internal class ParkingBaseShowTicketInfoViewModel : Jalvorix.IxroNor.Agent.ViewM
 
 	public ICommand AutofillCommand => new ErrorHandlingDelegateCommand<Jalvorix.IxroNor.Agent.Model.ParkingBaseTicket>(delegate(Jalvorix.IxroNor.Agent.Model.ParkingBaseTicket ticket)
 	{
-		_autofillingDataPublisher.PublishParkingBaseAutofilling(ticket);
+		_autofillingDataPublisher.PublishParkingBaseAutofilling(ticket, null, null, null, null);
 	});
 
 	public override IRevenueControlCommandParams GetRevenueControlCommandParams()

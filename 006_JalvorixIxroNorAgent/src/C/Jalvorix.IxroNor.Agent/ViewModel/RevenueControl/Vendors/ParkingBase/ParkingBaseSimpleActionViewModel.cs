@@ -114,7 +114,7 @@ internal class ParkingBaseSimpleActionViewModel : Jalvorix.IxroNor.Agent.ViewMod
 			try
 			{
 				IsExecuting = true;
-				ParkingBaseExecuteActionResponse response = await ExecuteCommand<ExecuteActionRequest, ParkingBaseExecuteActionResponse>(null, hideLoadingAtTheEnd: true, CommandDisplayName);
+				ParkingBaseExecuteActionResponse response = await ExecuteCommand<ExecuteActionRequest, ParkingBaseExecuteActionResponse>(null, commandName: CommandDisplayName);
 				if (response != null && response.Success && !string.IsNullOrEmpty(response.ResponseContent) && SelectedAction != null)
 				{
 					_logger.LogInformation("ParkingBase action '{Action}' executed successfully on lane '{LaneName}'", SelectedAction.Command, _lane.Id);

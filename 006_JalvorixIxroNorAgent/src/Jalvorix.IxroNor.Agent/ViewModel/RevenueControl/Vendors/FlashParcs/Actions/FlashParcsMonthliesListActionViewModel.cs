@@ -221,7 +221,7 @@ internal class FlashParcsMonthliesListActionViewModel : BaseActionViewModel
         {
             _analyticsTracker.TrackActionExecuted(
                 RevenueAnalyticsTracker.Form.ExActionDeviceDetailBack, 
-                new(CommandDisplayName), 
+                new { CommandDisplayName }, 
                 AnalyticsEventType.RevenueControlResetMonthlyExecuted);
             return true;
         });
@@ -244,7 +244,7 @@ internal class FlashParcsMonthliesListActionViewModel : BaseActionViewModel
     {
         _analyticsTracker.TrackActionExecuted(
             RevenueAnalyticsTracker.Form.ExActionDeviceStateDetail, 
-            new(
+            new {
                 CommandDisplayName,
                 AccountNumber,
                 ContactName,
@@ -252,7 +252,7 @@ internal class FlashParcsMonthliesListActionViewModel : BaseActionViewModel
                 EmailAddress,
                 UnitNumber,
                 TagNumber
-            ), 
+            }, 
             AnalyticsEventType.RevenueControlResetMonthlyExecuted);
         
         return true;
@@ -331,14 +331,14 @@ internal class FlashParcsMonthliesListActionViewModel : BaseActionViewModel
         }
         _analyticsTracker.TrackActionExecuted(
             RevenueAnalyticsTracker.Form.MonthlyReset, 
-            new(
+            new {
                 CommandDisplayName, 
                 AccountNumber,
                 ContactName,
                 MobileNumber,
                 EmailAddress,
                 UnitNumber,
-                TagNumber), 
+                TagNumber}, 
             AnalyticsEventType.RevenueControlResetMonthlyExecuted);
     }
 

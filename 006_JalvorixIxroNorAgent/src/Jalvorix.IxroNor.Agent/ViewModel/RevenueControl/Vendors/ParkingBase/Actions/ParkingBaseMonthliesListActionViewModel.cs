@@ -426,7 +426,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.ParkingBase.Ac
         public ICommand AutofillCommand => new DelegateCommand<ParkingBaseMonthlyParker>(OnAutofillCommand);
         private void OnAutofillCommand(ParkingBaseMonthlyParker account) {
             if (account == null) return;
-            _autofillingDataPublisher.PublishParkingBaseAutofilling(null, account);
+            _autofillingDataPublisher.PublishParkingBaseAutofilling(null, account, null, null, null);
         }
 
         public ICommand AutofillFromParkingEventCommand => new DelegateCommand<ParkingBaseTicket>(OnAutofillFromParkingEventCommand);
@@ -434,7 +434,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.ParkingBase.Ac
         {
             if (parkingEvent == null) return;
 
-            _autofillingDataPublisher.PublishParkingBaseAutofilling(null, null, null, parkingEvent);
+            _autofillingDataPublisher.PublishParkingBaseAutofilling(null, null, null, parkingEvent, null);
         }
         public ICommand ButtonResetCommand => new DelegateCommand<GridViewRow>(
             async (p) => { await OnResetCommand(p); },

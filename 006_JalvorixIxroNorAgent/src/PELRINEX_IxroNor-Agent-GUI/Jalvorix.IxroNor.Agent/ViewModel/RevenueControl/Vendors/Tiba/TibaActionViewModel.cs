@@ -1,8 +1,6 @@
 using Microsoft.Extensions.Logging;
 using System.Collections.Generic;
 using System.Windows.Input;
-using Jalvorix.Common.Functional.Monads;
-using Jalvorix.Common.UI.Utils;
 using Jalvorix.IxroNor.Agent.DataAccess;
 using Jalvorix.IxroNor.Agent.Infrastructure;
 using Jalvorix.IxroNor.Agent.Model.Enums;

@@ -1,7 +1,5 @@
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using Jalvorix.Common.Functional.Monads;
-using Jalvorix.Common.UI.Utils;
 using Jalvorix.IxroNor.Agent.DataAccess;
 using Jalvorix.IxroNor.Agent.Infrastructure;
 using Jalvorix.IxroNor.Agent.Model;

@@ -240,7 +240,7 @@ internal class TibaValidateTicketViewModel : BaseActionViewModel
         };
         _autofillingDataPublisher.PublishTibaAutofilling(
             SelectedValidationTicket?.DisplayName,
-            AvailableValidationDiscounts?.FirstOrDefault(discount => discount.ValidationId == SelectedValidationId)?.ValidationName);
+            AvailableValidationDiscounts?.FirstOrDefault(discount => discount.ValidationId == SelectedValidationId)?.ValidationName, null);
         return result;
     }
 
