@@ -63,7 +63,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Common
             {
                 return ApplyCommandWithLoading(async () =>
                 {
-                    await ExecuteCommand<OpenGateRequest>();
+                    await ExecuteCommand<SetLostTicketRequest>();
                     _analyticsTracker.TrackActionExecuted(RevenueAnalyticsTracker.Form.LostTicket);
                 }, CommandDisplayName);
             }

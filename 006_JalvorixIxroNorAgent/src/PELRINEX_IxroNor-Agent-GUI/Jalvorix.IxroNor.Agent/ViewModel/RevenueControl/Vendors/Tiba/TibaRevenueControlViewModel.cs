@@ -118,7 +118,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.Tiba
             _analyticsTracker.TrackFormOpen(RevenueAnalyticsTracker.Form.ExecuteAction);
         }, "Tiba Execute Action");
 
-        public override bool IsExecuteActionEnabled => base.IsExecuteActionEnabled && (UserControl.ActionControlPanel.Children.OfType<TibaActionUserControl>().FirstOrDefault()?.DataContext as TibaActionViewModel)?.Actions.Count > 0;
+        public override bool IsExecuteActionEnabled => base.IsExecuteActionEnabled && (UserControl?.ActionControlPanel.Children.OfType<TibaActionUserControl>().FirstOrDefault()?.DataContext as TibaActionViewModel)?.Actions.Count > 0;
 
         public override ICommand MonthlyPassCommand => new ErrorHandlingDelegateCommand(() =>
         {

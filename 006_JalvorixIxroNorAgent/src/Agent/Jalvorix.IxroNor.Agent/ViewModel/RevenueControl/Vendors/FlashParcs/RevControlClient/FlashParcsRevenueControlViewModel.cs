@@ -127,7 +127,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.FlashParcs
 					return false;
 				}
 
-				var currentActionPanel = UserControl.ActionControlPanel.Children.OfType<FlashParcsActionUserControl>().FirstOrDefault();
+				var currentActionPanel = UserControl?.ActionControlPanel.Children.OfType<FlashParcsActionUserControl>().FirstOrDefault();
 				var vm = currentActionPanel?.DataContext as FlashParcsActionViewModel;
 				return vm?.Actions.Count > 0;
 			}
