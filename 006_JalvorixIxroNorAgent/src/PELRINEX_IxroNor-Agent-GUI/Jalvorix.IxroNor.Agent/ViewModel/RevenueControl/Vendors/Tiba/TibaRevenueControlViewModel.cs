@@ -1,7 +1,5 @@
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using Jalvorix.Common.Functional.Monads;
-using Jalvorix.Common.UI.Utils;
 using Jalvorix.IxroNor.Agent.DataAccess;
 using Jalvorix.IxroNor.Agent.Infrastructure;
 using Jalvorix.IxroNor.Agent.Model;
@@ -120,7 +118,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.Tiba
             _analyticsTracker.TrackFormOpen(RevenueAnalyticsTracker.Form.ExecuteAction);
         }, "Tiba Execute Action");
 
-        public override bool IsExecuteActionEnabled => base.IsExecuteActionEnabled && (UserControl.ActionControlPanel.Children.OfType<TibaActionUserControl>().FirstOrDefault()?.DataContext as TibaActionViewModel)?.Actions.Count > 0;
+        public override bool IsExecuteActionEnabled => base.IsExecuteActionEnabled && (UserControl?.ActionControlPanel.Children.OfType<TibaActionUserControl>().FirstOrDefault()?.DataContext as TibaActionViewModel)?.Actions.Count > 0;
 
         public override ICommand MonthlyPassCommand => new ErrorHandlingDelegateCommand(() =>
         {
