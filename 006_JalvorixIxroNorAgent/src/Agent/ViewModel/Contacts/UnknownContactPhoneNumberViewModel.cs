@@ -1,3 +1,4 @@
+using Jalvorix.IxroNor.Agent.ViewModel.Controls;
 #nullable enable
 
 namespace Jalvorix.IxroNor.Agent.ViewModel

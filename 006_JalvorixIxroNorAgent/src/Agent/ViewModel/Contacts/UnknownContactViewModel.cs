@@ -1,3 +1,4 @@
+using Jalvorix.IxroNor.Agent.ViewModel.Controls;
 using System.Collections.Generic;
 using Jalvorix.IxroNor.CC4All.Models;
 
