@@ -83,7 +83,7 @@ internal static class ApiRoutes
 
             var text = Text(search["searchText"]) ?? string.Empty;
             var found = new JsonArray(rows.Where(r => r!.ToJsonString().Contains(text, StringComparison.OrdinalIgnoreCase)).Select(r => r!.DeepClone()).ToArray());
-            return Reply(("searchResult", new JsonObject { ["callbackId"] = Text(search["callbackId"]), ["data"] = found.ToJsonString(), ["isError"] = false }));
+            return Reply(("searchResult", new JsonObject { ["callbackId"] = Text(search["callbackId"]), ["data"] = new JsonObject { ["text"] = found.ToJsonString() }.ToJsonString(), ["isError"] = false }));
         });
         api.MapGet("RepositoryVersion/{table}", (string table) => Reply(("tableName", table), ("version", store.Version(table))));
 
