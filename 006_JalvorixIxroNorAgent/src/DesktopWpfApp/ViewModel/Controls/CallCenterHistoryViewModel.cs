@@ -464,8 +464,8 @@ public class CallCenterHistoryViewModel : ViewModelBase
         }
 
         _isFilterChanging = true;
-        From = range.Value.From;
-        To = range.Value.To;
+        From = range.Value.FromDate;
+        To = range.Value.ToDate;
         _isFilterChanging = false;
     }
 

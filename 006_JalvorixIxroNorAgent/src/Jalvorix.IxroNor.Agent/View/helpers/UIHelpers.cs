@@ -59,7 +59,7 @@ namespace Jalvorix.IxroNor.Agent.View.Helpers
             }
         }
 
-        public static T TryFindFromPoint<T>(UIElement reference, Point point) where T : DependencyObject
+        public static T TryFindFromPoint<T>(this UIElement reference, Point point) where T : DependencyObject
         {
             DependencyObject element = reference.InputHitTest(point) as DependencyObject;
             if (element == null) return null;

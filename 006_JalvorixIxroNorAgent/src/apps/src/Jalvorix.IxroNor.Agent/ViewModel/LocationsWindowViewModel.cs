@@ -204,7 +204,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel
             if (SelectedLot == null)
                 return false;
 
-            RevenueControl revenueControl;
+            Model.RevenueControl revenueControl;
             revenueControl = _callCenterService.RevenueControls.FirstOrDefault(rc =>
                 rc.Id == SelectedLot.RevenueControlManufacturerId);
             return SelectedLot.RevenueControlEnabled && revenueControl?.IsIntegrated == true &&
