@@ -183,7 +183,7 @@ namespace Jalvorix.IxroNor.Agent.Services.Implementation
             var ruleSet = _rulesService.RuleSets.FirstOrDefault(p => p.IsNoodoeDefault);
             if (ruleSet == null)
             {
-                var problem = _rulesService.Problems.FirstOrDefault(p => p.CategoryId == (long)RuleSetCategoryType.NoodoeProblem);
+                var problem = _rulesService.Problems.FirstOrDefault(p => p.CategoryId == (long)ProblemCategoryType.EVCharger);
                 if (problem != null)
                 {
                     ruleSet = _rulesService.RuleSets.FirstOrDefault(rs => rs.Id == problem.RuleSetId);
