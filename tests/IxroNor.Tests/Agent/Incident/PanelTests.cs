@@ -8,6 +8,7 @@ using Jalvorix.IxroNor.Agent.ViewModel.Controls;
 using Jalvorix.IxroNor.Agent.ViewModel.Controls.Noodoe;
 using Jalvorix.IxroNor.Agent.ViewModel.Controls.Parkchirp;
 using Jalvorix.IxroNor.Agent.ViewModel.Controls.Mitte;
+using Jalvorix.IxroNor.Agent.Services.Implementation.Autofilling;
 using IxroNor.Tests.Agent.Client;
 using Microsoft.Extensions.Logging.Abstractions;
 using Prism.Events;
@@ -65,15 +66,25 @@ public class PanelTests(IxroNorClientFixture f) : IClassFixture<IxroNorClientFix
     }
 
     [Fact]
-    public async Task Parkchirp_panel_loads_the_lot_transactions()
+    public async Task Parkchirp_panel_loads_transactions_and_autofills_a_field_from_one()
     {
-        var panel = new ParkchirpUserControlViewModel(_time, f.Get<IParkchirpClient>(), _toasts, await Harbor(), null!);
+        var publisher = new AutofillingDataPublisher(_events);
+        var panel = new ParkchirpUserControlViewModel(_time, f.Get<IParkchirpClient>(), _toasts, await Harbor(), publisher);
+        (string source, object data)? published = null;
+        _events.GetEvent<AutofillDataRecievedEvent>().Subscribe(p => published = p);
 
         panel.RefreshCommand.Execute(null);
-
         await Eventually(() => panel.Transactions?.Any() == true, "transactions loaded");
-        Assert.Contains(panel.Transactions, t => t.LicensePlateNumber == "ABC123");
+        panel.AutofillCommand.Execute(panel.Transactions.First(t => t.LicensePlateNumber == "ABC123"));
+
+        // The incident window maps the published record to its fields through the handler registry.
+        Assert.NotNull(published);
         Assert.Contains(panel.Transactions, t => t.LicensePlateNumber == "KIM100");
+        var values = new AutofillHandlersRegistry().GetHandler(published.Value.source).GetValues(published.Value.data);
+        var plate = (await f.Get<IRulesClient>().GetFieldsAsync()).Data!.First(x => x.FieldName == "LicensePlate");
+        var control = new StringFieldControlViewModel(plate);
+        Assert.True(control.TrySetValue(values["ParkChirp.LicensePlateNumber"], out _, isAutofill: true));
+        Assert.Equal("ABC123", control.Value);
     }
 
     [Fact]
