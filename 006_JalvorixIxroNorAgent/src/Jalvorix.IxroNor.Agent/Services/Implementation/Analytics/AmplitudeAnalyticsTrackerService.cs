@@ -77,7 +77,7 @@ namespace Jalvorix.IxroNor.Agent.Services.Implementation.Analytics
                 await Task.Delay(_uploadingInterval);
 
                 var events = new List<AmplitudeEvent>();
-                for (var i = 0; i <= _settings.BatchSize; i++)
+                for (var i = 0; i < _settings.BatchSize; i++)
                 {
                     if (!_eventsQueue.TryDequeue(out var @event))
                     {
