@@ -1,0 +1,219 @@
+using CC4All.Server;
+using IxroNor.Server;
+using Jalvorix.IxroNor.Agent;
+using Jalvorix.IxroNor.Agent.DataAccess;
+using Jalvorix.IxroNor.Agent.DataAccess.Implementation;
+using Jalvorix.IxroNor.Agent.Helpers;
+using Jalvorix.IxroNor.Agent.Model;
+using Jalvorix.IxroNor.Agent.Model.Events;
+using Jalvorix.IxroNor.Agent.Services;
+using Jalvorix.IxroNor.Agent.Services.Implementation;
+using Jalvorix.IxroNor.Agent.Services.Implementation.Analytics;
+using Jalvorix.IxroNor.Agent.Settings;
+using Jalvorix.IxroNor.Agent.Softphone;
+using Jalvorix.IxroNor.Agent.Softphone.StatusManagement;
+using Jalvorix.IxroNor.Agent.Utils;
+using Jalvorix.IxroNor.Agent.Utils.Extensions;
+using Jalvorix.IxroNor.CC4All.Helpers;
+using Jalvorix.IxroNor.Common.Models;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Prism.Events;
+using RestSharp;
+using Xunit;
+
+namespace IxroNor.Tests.Agent.Services;
+
+/// <summary>
+/// The Agent's services as Program.RegisterServices registers them (its settings file, AddUtils, AddCc4All,
+/// AddMultiVideoStreaming, the IxroNor client, the services, AddAmplitudeAnalyticsTracker), pointed at the IxroNor
+/// stand-in server and, when asked, the CC4All stand-in, all on 127.0.0.1. What reads the Windows registry or opens
+/// windows is left out: the application info is answered here (as ApplicationInfoProvider gives it after start).
+/// </summary>
+internal sealed class AgentServices : IAsyncDisposable
+{
+    private readonly WebApplication? _cc4All;
+
+    private AgentServices(IxroNorServer server, WebApplication? cc4All, ServiceProvider provider)
+    {
+        Server = server;
+        _cc4All = cc4All;
+        Provider = provider;
+    }
+
+    public IxroNorServer Server { get; }
+
+    public ServiceProvider Provider { get; }
+
+    public ContactCentre Centre => Cc4AllServer.Centre(_cc4All!);
+
+    public IEventAggregator Events => Get<IEventAggregator>();
+
+    public T Get<T>() where T : notnull => Provider.GetRequiredService<T>();
+
+    public static async Task<AgentServices> StartAsync(bool withCc4All = false, Dictionary<string, string?>? settings = null)
+    {
+        var server = await IxroNorServer.StartAsync();
+        var cc4All = withCc4All ? await Cc4AllServer.StartAsync() : null;
+        var cc4AllUrl = cc4All != null ? Cc4AllServer.BaseUrl(cc4All) : "http://127.0.0.1:9";
+
+        var overrides = new Dictionary<string, string?>
+        {
+            ["Serilog:MinimumLevel:Default"] = "Warning",
+            ["JalvorixLogging:AppName"] = "IxroNor Agent",
+            ["SignalR:HubName"] = server.HubName,
+            ["CC4All:ApiVersion"] = "V2",
+            ["CC4All:CallCenterApiUrl"] = cc4AllUrl + "/api",
+            ["CC4All:SignalRUrl"] = cc4AllUrl + "/signalr",
+            ["CC4All:SocketUrl"] = "http://127.0.0.1:9",
+            ["CC4All:DtmfToneDelayMs"] = "1",
+            ["Amplitude:Url"] = "http://127.0.0.1:9/",
+            ["Amplitude:UploadingIntervalSecs"] = "1",
+            ["AzureAd:Instance"] = "https://127.0.0.1:9/{0}",
+        };
+        foreach (var (key, value) in settings ?? new())
+        {
+            overrides[key] = value;
+        }
+
+        var configuration = new ConfigurationBuilder()
+            .AddJsonFile(Path.Combine(AppContext.BaseDirectory, "Settings", "settings.json"), false)
+            .AddInMemoryCollection(overrides)
+            .Build();
+
+        var services = new ServiceCollection();
+        Register(services, configuration, server.BaseUri);
+        var provider = services.BuildServiceProvider();
+        provider.GetRequiredService<IIxroNorClient>().SetServiceUrl(server.BaseUri);
+        return new AgentServices(server, cc4All, provider);
+    }
+
+    /// <summary>Program.RegisterSettings and the non-window part of Program.RegisterServices.</summary>
+    private static void Register(IServiceCollection services, IConfiguration configuration, Uri serviceUrl)
+    {
+        services.AddSingleton(_ => configuration);
+        services.Configure<AppSettings>(configuration.GetSection("App"));
+        services.Configure<SignalRSettings>(configuration.GetSection("SignalR"));
+        services.Configure<TickerSettings>(configuration.GetSection("Ticker"));
+        services.Configure<UpdateSettings>(configuration.GetSection("Update"));
+        services.Configure<AzureSettings>(configuration.GetSection("AzureAd"));
+        services.Configure<AmplitudeSettings>(configuration.GetSection("Amplitude"));
+
+        services.AddUtils(configuration);
+        services.AddCc4All(configuration);
+        services.AddTransient(provider => new RestClient());
+
+        services.AddSingleton<IxroNorClient>();
+        services.AddSingleton<IIxroNorClient>(c => c.GetRequiredService<IxroNorClient>());
+        services.AddSingleton<IRulesClient>(i => i.GetRequiredService<IxroNorClient>());
+        services.AddSingleton<ICallCenterClient>(l => l.GetRequiredService<IxroNorClient>());
+        services.AddSingleton<ICallCenterLiteClient>(x => x.GetRequiredService<IxroNorClient>());
+        services.AddSingleton<ICustomerConfigClient>(y => y.GetRequiredService<IxroNorClient>());
+        services.AddSingleton<IVoiceBotClient>(ap => ap.GetRequiredService<IxroNorClient>());
+        services.AddSingleton<IWebRtcClient>(cp => cp.GetRequiredService<IxroNorClient>());
+        services.AddSingleton<IVoicePlatformClient>(dc => dc.GetRequiredService<IxroNorClient>());
+        services.AddAutoMapper(config =>
+        {
+            config.AddProfile<RulesProfile>();
+            config.AddProfile<ReceiptProfile>();
+            config.AddProfile<SignalRProfile>();
+        });
+
+        services.AddSingleton<IVoiceBotService, VoiceBotService>();
+        services.AddSingleton<WatchDog>();
+        services.AddTransient<IxroNorRegistryHelper>();
+        services.AddSingleton<IAppStateService, AppStateService>();
+        services.AddSingleton<IRulesService, RulesService>();
+        services.AddSingleton<IRegionService, RegionService>();
+        services.AddSingleton<ILocationDataProvider, LocationDataProvider>();
+        services.AddSingleton<IApplicationInfoProvider>(new AppInfo(serviceUrl));
+        services.AddSingleton<ISignalRService, SignalRService>();
+        services.AddSingleton<IAuthenticationService, AuthenticationService>();
+        services.AddSingleton<ICallCenterService, CallCenterService>();
+        services.AddSingleton<IWpfNotificationsService, NoNotifications>();
+        services.AddSingleton<IQueueMonitorService, QueueMonitorService>();
+        services.AddSingleton<Cc4AllExtendedCallService>();
+        services.AddSingleton<Cc4AllCallService>();
+        services.AddSingleton<IxroNorSipCallService>();
+        services.AddSingleton<ICallService, DynamicCallService>();
+        services.AddSingleton<ISoftphoneService, SoftphoneService>();
+        services.AddSingleton<ISoftphoneAgentStatusManager, SoftphoneAgentStatusManager>();
+        services.AddSingleton<ICallCenterTimeOffsetProvider, CallCenterTimeOffsetProvider>();
+        services.AddSingleton<ILocationIncidentWindowStateProvider, LocationIncidentWindowStateProvider>();
+        services.AddAmplitudeAnalyticsTracker(configuration.GetSection("Amplitude").Get<AmplitudeSettings>()!);
+        services.AddSingleton<ICustomerConfigProvider, CustomerConfigProvider>();
+        services.AddSingleton<IWebRtcConfigProvider, WebRtcConfigProvider>();
+        services.AddSingleton<IWorkflowTracker, WorkflowTracker>();
+
+        // Services that open windows (dialogs, the locations and ticker windows) are not built here.
+        services.AddSingleton<IDialogService>(_ => null!);
+        services.AddSingleton<ILocationService>(_ => null!);
+        services.AddSingleton<INotificationsService>(_ => null!);
+    }
+
+    /// <summary>Waits for the next <typeparamref name="TEvent"/> whose payload passes <paramref name="match"/>.</summary>
+    public Task<T> Next<TEvent, T>(Func<T, bool>? match = null) where TEvent : PubSubEvent<T>, new()
+    {
+        var received = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+        Events.GetEvent<TEvent>().Subscribe(p =>
+        {
+            if (match == null || match(p))
+            {
+                received.TrySetResult(p);
+            }
+        }, true);
+        return received.Task.WaitAsync(TimeSpan.FromSeconds(15));
+    }
+
+    /// <summary>Logs in to the IxroNor server with the user's credentials, as the login screen does.</summary>
+    public async Task LogInAsync(string user)
+    {
+        // AuthenticationService.IxroNorAuthenticateAsync does this, and shows a message box when it fails (WPF).
+        var login = await Get<IIxroNorClient>().AuthorizeByCredentialsAsync(user, user + "-pass");
+        Assert.NotNull(login.Value);
+        Get<IAuthenticationService>().AuthInfo = login.Value;
+    }
+
+    public async ValueTask DisposeAsync()
+    {
+        await Provider.DisposeAsync();
+        await Server.DisposeAsync();
+        if (_cc4All != null)
+        {
+            await _cc4All.DisposeAsync();
+        }
+    }
+
+    /// <summary>What ApplicationInfoProvider holds after start (it reads the registry, so it cannot run here).</summary>
+    public sealed class AppInfo(Uri serviceUrl) : IApplicationInfoProvider
+    {
+        public string AppName => "IxroNor Agent";
+        public string Domain => "localhost";
+        public Uri IxroNorUrl { get; } = serviceUrl;
+        public string Version => "1.0.0.0";
+        public string Architecture => "X64";
+        public string OsVersion => Environment.OSVersion.VersionString;
+        public string MachineName => Environment.MachineName;
+        public string WindowsUserName => Environment.UserName;
+        public string WindowsUserDomain => Environment.UserDomainName;
+        public string AgentSip { get; set; } = "";
+        public string DeploymentKey => "";
+        public CCType CallCenterType { get; set; }
+        public Task InitializeAsync() => Task.CompletedTask;
+        public Task UpdateCallCenterTypeAsync() => Task.CompletedTask;
+    }
+
+    /// <summary>Desktop alerts are windows: not shown here.</summary>
+    public sealed class NoNotifications : IWpfNotificationsService
+    {
+        public void Success(string message) { }
+        public void SuccessGlobal(string message) { }
+        public void Info(string message) { }
+        public void InfoGlobal(string message) { }
+        public void Warning(string message) { }
+        public void WarningGlobal(string message) { }
+        public void Error(string message) { }
+        public void ErrorGlobal(string message) { }
+    }
+}

@@ -1,0 +1,113 @@
+using CC4All.Server;
+using Jalvorix.IxroNor.Agent.Model;
+using Jalvorix.IxroNor.Agent.Model.Events;
+using Jalvorix.IxroNor.Agent;
+using Jalvorix.IxroNor.Agent.Services;
+using Jalvorix.IxroNor.Agent.Services.Implementation;
+using Jalvorix.IxroNor.CC4All.Events;
+using Jalvorix.IxroNor.CC4All.Models.Enums;
+using Jalvorix.IxroNor.Common.Events;
+using Jalvorix.IxroNor.Common.Models;
+using Xunit;
+
+namespace IxroNor.Tests.Agent.Services;
+
+/// <summary>
+/// The call-centre connection as InitializationService makes it after login: DynamicCallService asks the IxroNor
+/// server for the call-centre settings and picks the call service by their type, then authenticates and initializes.
+/// </summary>
+public class CallServiceTests
+{
+    /// <summary>An Azure AD id token as the Agent's login hands it to CC4All (only its shape and "tid" are read).</summary>
+    private static readonly string AzureToken = string.Join('.', B64("{\"alg\":\"none\"}"), B64("{\"tid\":\"t-1\",\"name\":\"Agent One\"}"), "");
+
+    private static async Task<(AgentServices, ICallService)> ConnectExtendedAsync()
+    {
+        var agent = await AgentServices.StartAsync(withCc4All: true);
+        await agent.LogInAsync("carol");
+        var callService = agent.Get<ICallService>();
+
+        Assert.True(await callService.StartAsync());
+        Assert.True(await callService.AuthenticateAsync(AzureToken, "azure-user"));
+        await callService.InitializeAsync();
+        await SignalRServiceTests.WaitForAsync(() => agent.Centre.JoinedRooms.ContainsKey("v2." + ContactCentre.UserId));
+        return (agent, callService);
+    }
+
+    [Fact]
+    public async Task PicksTheCallServiceOfTheCallCentreAndAuthenticates()
+    {
+        var (agent, callService) = await ConnectExtendedAsync();
+        await using var _ = agent;
+
+        Assert.Equal(CCType.Cc4All_Extended.ToString(), callService.CallServiceType);
+        Assert.Equal(CCType.Cc4All_Extended, agent.Get<IApplicationInfoProvider>().CallCenterType);
+        Assert.Equal(ContactCentre.Sip, agent.Get<IApplicationInfoProvider>().AgentSip);
+        Assert.Equal("Available", agent.Centre.Availability);
+    }
+
+    [Fact]
+    public async Task ExtendedServiceHoldsResumesAndHangsUpThroughCc4All()
+    {
+        var (agent, callService) = await ConnectExtendedAsync();
+        await using var _ = agent;
+        var started = agent.Next<CallStartedEvent, Call>();
+        var call = await agent.Centre.RingAsync("Lane 2 intercom", "+15550123");
+        Assert.Equal(call.Id, (await started).ConversationKey);
+
+        var held = agent.Next<CallHolded, ICallInfo>();
+        Assert.True(await callService.HoldCallAsync());
+        await held;
+        Assert.True(call.OnHold);
+
+        var resumed = agent.Next<CallResumed, ICallInfo>();
+        Assert.True(await callService.ResumeCallAsync());
+        await resumed;
+        Assert.False(call.OnHold);
+
+        var ended = agent.Next<CallEndedEvent, Call>();
+        Assert.Equal(HangUpResult.Success, await callService.HangupAsync());
+        Assert.Equal(call.Id, (await ended).ConversationKey);
+        Assert.Null(agent.Centre.CurrentCall);
+    }
+
+    [Fact]
+    public async Task SipCallServiceTurnsTheSoftphoneCallEventsIntoCallStartAndEnd()
+    {
+        await using var agent = await AgentServices.StartAsync();
+        await agent.LogInAsync("bob");
+        var callService = agent.Get<ICallService>();
+        Assert.True(await callService.StartAsync());
+        Assert.True(callService.IsIxroNorSIP());
+
+        var started = agent.Next<CallStartedEvent, Call>();
+        var info = new CallInfo { SessionId = "s-1", CallId = "c-1", CallerUri = "sip:+15550101001@127.0.0.1", CallCenterType = CCType.Softphone, MessageDate = DateTime.UtcNow };
+        agent.Events.GetEvent<CallQueued>().Publish(info);
+        agent.Events.GetEvent<CallAccepted>().Publish(info);
+        var call = await started;
+        Assert.Equal("c-1", call.ConversationKey);
+        Assert.Same(call, callService.CurrentCall);
+
+        var ended = agent.Next<CallEndedEvent, Call>();
+        agent.Events.GetEvent<CallTerminated>().Publish(info);
+        Assert.True((await ended).IsCallTerminated);
+        Assert.Null(callService.CurrentCall);
+    }
+
+    [Fact]
+    public async Task SipHangUpReachesTheSoftphone()
+    {
+        await using var agent = await AgentServices.StartAsync();
+        await agent.LogInAsync("bob");
+        var callService = agent.Get<ICallService>();
+        Assert.True(await callService.StartAsync());
+        var hangup = new TaskCompletionSource();
+        agent.Events.GetEvent<HangupCallEvent>().Subscribe(() => hangup.TrySetResult());
+
+        Assert.Equal(HangUpResult.Success, await callService.HangupAsync());
+
+        await hangup.Task.WaitAsync(TimeSpan.FromSeconds(5));
+    }
+
+    private static string B64(string s) => Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(s)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+}

@@ -1,0 +1,87 @@
+using System.Collections.Concurrent;
+using System.Text.Json.Nodes;
+using Jalvorix.IxroNor.Agent;
+using Jalvorix.IxroNor.Agent.Jobs;
+using Jalvorix.IxroNor.Agent.Model;
+using Jalvorix.IxroNor.Agent.Model.Events;
+using Jalvorix.IxroNor.Agent.Services;
+using Jalvorix.IxroNor.CC4All.Events;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
+using Xunit;
+
+namespace IxroNor.Tests.Agent.Services;
+
+/// <summary>What runs in the background after login: queue monitoring, the agent statistics job, analytics.</summary>
+public class MonitoringTests
+{
+    [Fact]
+    public async Task QueueMonitorPublishesTheWaitingCallsAndRefreshesWhenTheQueueChanges()
+    {
+        await using var agent = await AgentServices.StartAsync(withCc4All: true);
+        await agent.LogInAsync("carol");
+        var callService = agent.Get<ICallService>();
+        Assert.True(await callService.StartAsync());
+        var monitor = (IHostedService)agent.Get<IQueueMonitorService>();
+
+        var first = agent.Next<CallsInQueueUpdateIU, int>();
+        await monitor.StartAsync(CancellationToken.None);
+        Assert.Equal(0, await first);
+
+        // A queue change forces a new reading well before the 10 s period.
+        var forced = agent.Next<CallsInQueueUpdateIU, int>();
+        agent.Events.GetEvent<CallsInQueueChanged>().Publish(1);
+        Assert.Equal(0, await forced.WaitAsync(TimeSpan.FromSeconds(5)));
+        await monitor.StopAsync(CancellationToken.None);
+    }
+
+    [Fact]
+    public async Task AgentStatisticJobPublishesTheServerStatistics()
+    {
+        await using var agent = await AgentServices.StartAsync();
+        await agent.LogInAsync("alice");
+        var published = agent.Next<UpdateStatisticEvent, AgentStatistic>();
+
+        await new UpdateAgentStatisticJob(agent.Get<ICallCenterService>()).Execute(null!);
+
+        var statistic = await published;
+        Assert.Equal(14, statistic.AvgQueue);
+        Assert.Equal(61, statistic.LongestQueue);
+    }
+
+    [Fact]
+    public async Task AmplitudeTrackerPostsQueuedEventsInBatches()
+    {
+        var batches = new ConcurrentQueue<JsonObject>();
+        var amplitude = WebApplication.CreateBuilder();
+        amplitude.WebHost.UseUrls("http://127.0.0.1:0");
+        await using var app = amplitude.Build();
+        app.MapPost("/batch", async (HttpContext c) =>
+        {
+            batches.Enqueue((JsonObject)(await JsonNode.ParseAsync(c.Request.Body))!);
+            return Results.Ok();
+        });
+        await app.StartAsync();
+
+        await using var agent = await AgentServices.StartAsync(settings: new()
+        {
+            ["Amplitude:Url"] = app.Urls.First().TrimEnd('/') + "/",
+            ["Amplitude:ApiKey"] = "test-key",
+            ["Amplitude:BatchSize"] = "2",
+            ["Amplitude:UploadingIntervalSecs"] = "1",
+        });
+        var tracker = agent.Get<IAnalyticsTrackerService>();
+        tracker.TrackLoggedInEvent("Alice");
+        tracker.TrackEvent(AnalyticsEventType.Hold);
+        tracker.TrackEvent(AnalyticsEventType.UnHold);
+
+        await SignalRServiceTests.WaitForAsync(() => batches.Sum(b => b["events"]!.AsArray().Count) == 3);
+        Assert.All(batches, b => Assert.Equal("test-key", (string?)b["api_key"]));
+        Assert.All(batches, b => Assert.InRange(b["events"]!.AsArray().Count, 1, 2));
+        var events = batches.SelectMany(b => b["events"]!.AsArray()).ToList();
+        Assert.Equal(["Log In", "Hold", "Un Hold"], events.Select(e => (string?)e!["event_type"]));
+        Assert.All(events, e => Assert.Equal("Alice", (string?)e!["user_id"]));
+    }
+}
