@@ -70,7 +70,6 @@ internal sealed class AgentServices : IAsyncDisposable
             ["CC4All:DtmfToneDelayMs"] = "1",
             ["Amplitude:Url"] = "http://127.0.0.1:9/",
             ["Amplitude:UploadingIntervalSecs"] = "1",
-            ["AzureAd:Instance"] = "https://127.0.0.1:9/{0}",
         };
         foreach (var (key, value) in settings ?? new())
         {
