@@ -1,9 +1,13 @@
 using CC4All.Server;
 using Jalvorix.IxroNor.Agent.Model;
 using Jalvorix.IxroNor.Agent.Model.Events;
+using Jalvorix.IxroNor.Agent.Model.Rest;
 using Jalvorix.IxroNor.Agent;
 using Jalvorix.IxroNor.Agent.Services;
 using Jalvorix.IxroNor.Agent.Services.Implementation;
+using Jalvorix.IxroNor.Agent.Helpers;
+using Jalvorix.IxroNor.Agent.Softphone.StatusManagement;
+using Jalvorix.IxroNor.Agent.Utils.Enums;
 using Jalvorix.IxroNor.CC4All.Events;
 using Jalvorix.IxroNor.CC4All.Models.Enums;
 using Jalvorix.IxroNor.Common.Events;
@@ -108,6 +112,29 @@ public class CallServiceTests
 
         await hangup.Task.WaitAsync(TimeSpan.FromSeconds(5));
     }
+
+    [Fact]
+    public async Task SipPresenceChangesTheCallCentreLiteAgentStatus()
+    {
+        await using var agent = await AgentServices.StartAsync();
+        await agent.LogInAsync("bob");
+        Assert.True(await agent.Get<ICallService>().StartAsync());
+        await agent.Get<ISoftphoneAgentStatusManager>().Activate();
+        Assert.Equal(CCLQueueStatus.LoggedIn, QueueStatus(agent));
+        Assert.Equal(CCLAgentStatus.Available, AgentStatus(agent));
+
+        agent.Events.GetEvent<ChangePresenceEvent>().Publish(AgentPresence.SetPresence(Presence.Busy, "On a call"));
+
+        await SignalRServiceTests.WaitForAsync(() => AgentStatus(agent) == CCLAgentStatus.Busy);
+        await agent.Get<ISoftphoneAgentStatusManager>().Deactivate();
+        Assert.Equal(CCLQueueStatus.LoggedOut, QueueStatus(agent));
+    }
+
+    private static CCLQueueStatus QueueStatus(AgentServices agent) =>
+        (CCLQueueStatus)(int)agent.Server.LastRequest("CallCenter/Lite/SetQueueStatus")!.Json!["queueStatus"]!;
+
+    private static CCLAgentStatus AgentStatus(AgentServices agent) =>
+        (CCLAgentStatus)(int)agent.Server.LastRequest("CallCenter/Lite/SetAgentStatus")!.Json!["agentStatus"]!;
 
     private static string B64(string s) => Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(s)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
 }

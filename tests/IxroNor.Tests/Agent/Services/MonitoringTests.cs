@@ -6,6 +6,8 @@ using Jalvorix.IxroNor.Agent.Model;
 using Jalvorix.IxroNor.Agent.Model.Events;
 using Jalvorix.IxroNor.Agent.Services;
 using Jalvorix.IxroNor.CC4All.Events;
+using Jalvorix.IxroNor.CC4All.Models;
+using Jalvorix.IxroNor.CC4All.Models.Enums;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
@@ -30,9 +32,11 @@ public class MonitoringTests
         await monitor.StartAsync(CancellationToken.None);
         Assert.Equal(0, await first);
 
-        // A queue change forces a new reading well before the 10 s period.
+        // A call entering the queue (as CC4All reports it) counts, and forces a new reading well before the 10 s period.
+        var counted = agent.Next<CallsInQueueChanged, int>();
         var forced = agent.Next<CallsInQueueUpdateIU, int>();
-        agent.Events.GetEvent<CallsInQueueChanged>().Publish(1);
+        agent.Events.GetEvent<QueuesCallsChanged>().Publish(new CallSession { SessionId = "q-1", StartDate = DateTime.Now, ConferenceAction = ConferenceStatusAction.Offering });
+        Assert.Equal(1, await counted);
         Assert.Equal(0, await forced.WaitAsync(TimeSpan.FromSeconds(5)));
         await monitor.StopAsync(CancellationToken.None);
     }
