@@ -83,7 +83,7 @@ internal sealed class AgentServices : IAsyncDisposable
 
         var services = new ServiceCollection();
         Register(services, configuration, server.BaseUri);
-        var provider = services.BuildServiceProvider();
+        var provider = services.BuildServiceProvider(new ServiceProviderOptions { ValidateOnBuild = true });
         provider.GetRequiredService<IIxroNorClient>().SetServiceUrl(server.BaseUri);
         return new AgentServices(server, cc4All, provider);
     }
@@ -105,8 +105,12 @@ internal sealed class AgentServices : IAsyncDisposable
 
         services.AddSingleton<IxroNorClient>();
         services.AddSingleton<IIxroNorClient>(c => c.GetRequiredService<IxroNorClient>());
+        services.AddSingleton<ILocationClient>(f => f.GetRequiredService<IxroNorClient>());
         services.AddSingleton<IRulesClient>(i => i.GetRequiredService<IxroNorClient>());
         services.AddSingleton<ICallCenterClient>(l => l.GetRequiredService<IxroNorClient>());
+        services.AddSingleton<IIncidentClient>(n => n.GetRequiredService<IxroNorClient>());
+        services.AddSingleton<INotificationsClient>(v => v.GetRequiredService<IxroNorClient>());
+        services.AddSingleton<IRevenueControlClient>(w => w.GetRequiredService<IxroNorClient>());
         services.AddSingleton<ICallCenterLiteClient>(x => x.GetRequiredService<IxroNorClient>());
         services.AddSingleton<ICustomerConfigClient>(y => y.GetRequiredService<IxroNorClient>());
         services.AddSingleton<IVoiceBotClient>(ap => ap.GetRequiredService<IxroNorClient>());
@@ -121,6 +125,7 @@ internal sealed class AgentServices : IAsyncDisposable
 
         services.AddSingleton<IVoiceBotService, VoiceBotService>();
         services.AddSingleton<WatchDog>();
+        services.AddTransient<TeamsProcessWatcher>();
         services.AddTransient<IxroNorRegistryHelper>();
         services.AddSingleton<IAppStateService, AppStateService>();
         services.AddSingleton<IRulesService, RulesService>();

@@ -3,6 +3,7 @@ using CommandLine;
 using Jalvorix.IxroNor.Agent;
 using Jalvorix.IxroNor.Agent.Helpers;
 using Jalvorix.IxroNor.Agent.Services;
+using Jalvorix.IxroNor.Agent.Services.Implementation;
 using Jalvorix.IxroNor.Agent.Settings;
 using Jalvorix.IxroNor.Agent.Softphone;
 using Jalvorix.IxroNor.Agent.Utils;
@@ -72,22 +73,18 @@ public class StartTests
     }
 
     [Fact]
-    public async Task EveryServiceTheStartResolvesIsRegistered()
+    public async Task EveryConstructorDependencyOfTheServicesIsRegistered()
     {
+        // AgentServices builds the provider with ValidateOnBuild: a service whose constructor needs an unregistered
+        // type fails here. Then the start's call-centre, hub and background services resolve.
         await using var agent = await AgentServices.StartAsync(withCc4All: true);
 
-        // Everything the start path resolves that opens no window.
-        Assert.NotNull(agent.Get<ICallService>());
+        Assert.IsType<DynamicCallService>(agent.Get<ICallService>());
         Assert.NotNull(agent.Get<ISignalRService>());
-        Assert.NotNull(agent.Get<IAppStateService>());
         Assert.NotNull(agent.Get<ICallCenterService>());
         Assert.NotNull(agent.Get<IQueueMonitorService>());
         Assert.NotNull(agent.Get<ISoftphoneService>());
-        Assert.NotNull(agent.Get<IAnalyticsTrackerService>());
         Assert.NotNull(agent.Get<ICustomerConfigProvider>());
         Assert.NotNull(agent.Get<IWebRtcConfigProvider>());
-        Assert.NotNull(agent.Get<ICallCenterTimeOffsetProvider>());
-        Assert.NotNull(agent.Get<IWorkflowTracker>());
-        Assert.NotNull(agent.Get<IOptions<UpdateSettings>>().Value.UpdatesPath);
     }
 }
