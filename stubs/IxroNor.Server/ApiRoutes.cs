@@ -375,7 +375,8 @@ internal static class ApiRoutes
         }
 
         var commandParams = request["commandParams"] as JsonObject;
-        var typeName = Text(commandParams?["typeName"]);
+        // The agent names the parameters' type in "__type" ("grm.service.model.RevenueControl.<TypeName>, GRM.Service.Model").
+        var typeName = Text(commandParams?["typeName"]) ?? Text(commandParams?["__type"])?.Split(',')[0].Split('.')[^1];
         var action = Text(commandParams?["command"]) ?? Text(commandParams?["action"]);
         var content = store.Section($"revenueControl.actionResults.{typeName}:{action}") ?? store.Section($"revenueControl.actionResults.{typeName}");
         store.Save("revenueCommands", new JsonObject { ["command"] = command, ["vendor"] = Text(vendor!["name"]), ["request"] = request.DeepClone() });

@@ -99,7 +99,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Common
             where T : IRevenueControlCommandRequest
             where TResponse : Response
         {
-            return await ExecuteCommand<T, TResponse>(commandParams ?? GetRevenueControlCommandParams(),
+            return await base.ExecuteCommand<T, TResponse>(commandParams ?? GetRevenueControlCommandParams(),
                 commandName: commandName ?? CommandDisplayName,
                 showSuccessNotification: showSuccessNotification);
         }
