@@ -1,0 +1,157 @@
+using System.Collections.ObjectModel;
+using IxroNor.Tests.Agent.Client;
+using Jalvorix.IxroNor.Agent.DataAccess;
+using Jalvorix.IxroNor.Agent.Model;
+using Jalvorix.IxroNor.Agent.Model.Events;
+using Jalvorix.IxroNor.Agent.Services;
+using Jalvorix.IxroNor.Agent.ViewModel;
+using Jalvorix.IxroNor.Agent.ViewModel.Controls;
+using Jalvorix.IxroNor.Agent.ViewModel.Dialogs;
+using Jalvorix.IxroNor.Common.Models;
+using Microsoft.Extensions.Logging.Abstractions;
+using Prism.Events;
+using Xunit;
+
+namespace IxroNor.Tests.Agent.Windows;
+
+/// <summary>
+/// The windows' and dialogs' view-models against the IxroNor stand-in server, on the paths that touch no WPF type
+/// (commands whose parameter is a window, and view-models holding images or WPF values, cannot run here).
+/// </summary>
+public class WindowsViewModelTests(IxroNorClientFixture f) : IClassFixture<IxroNorClientFixture>
+{
+    private static async Task Until(Func<bool> condition)
+    {
+        for (var i = 0; i < 100 && !condition(); i++)
+        {
+            await Task.Delay(50);
+        }
+
+        Assert.True(condition());
+    }
+
+    [Fact]
+    public async Task Locations_search_and_lane_selection_publish_the_calls_location()
+    {
+        var client = f.Get<ILocationClient>();
+        var lots = new ObservableCollection<Lot>((await client.GetLotsAsync()).Data!);
+        var lanes = new ObservableCollection<Lane>((await client.GetLanesAsync()).Data!);
+        var events = new EventAggregator();
+        var (analytics, tracked) = Fake<IAnalyticsTrackerService>.Create();
+        var vm = new LocationsWindowViewModel(events, f.Get<IRevenueControlClient>(),
+            Fake<ICallCenterService>.Create(("RevenueControls", new ObservableCollection<RevenueControl>())).Service,
+            NullLogger<LocationsWindowViewModel>.Instance, Fake<ILocationDataProvider>.Create().Service, analytics);
+        ResolvedLocationEventArgs? published = null;
+        events.GetEvent<LocationCallEvent>().Subscribe(args => published = args);
+        var call = new Call { SessionId = "s-1", CallerUri = "+15550100" };
+
+        vm.Load(lots, lanes, call);
+        vm.SearchCommand.Execute("airport");
+        vm.SelectedLot = Assert.Single(vm.FilteredLots);
+        var lane = vm.SelectedLotLanes.First();
+        vm.LaneSelectedCommand.Execute(lane);
+
+        Assert.Equal("Airport Long Term", vm.SelectedLot.Name);
+        Assert.All(vm.SelectedLotLanes, l => Assert.Equal(vm.SelectedLot.Id, l.LotId));
+        Assert.Same(vm.SelectedLot, published!.Lot);
+        Assert.Same(lane, published.Lane);
+        Assert.Same(call, published.Call);
+        Assert.Contains(tracked.Calls, c => c.Args[0] == AnalyticsEventType.LocationDirectoryLaneSelected);
+        Assert.False(vm.IsReCallButtonVisible);
+    }
+
+    [Fact]
+    public void Server_url_dialog_normalises_the_url()
+    {
+        var vm = new SetupIxroNorUrlViewModel();
+        var closed = new List<Uri?>();
+        vm.Close = closed.Add;
+
+        vm.ServiceUrl = "ixronor.example.com/api";
+        vm.Ok.Execute(null);
+        vm.ServiceUrl = "localhost:5080";
+        vm.Ok.Execute(null);
+        vm.ServiceUrl = "http://bad host";
+        vm.Ok.Execute(null);
+        vm.CloseCommand.Execute(null);
+
+        Assert.Equal(["https://ixronor.example.com/api", "http://localhost:5080/", null], closed.Select(u => u?.ToString()));
+        Assert.True(vm.IsError);
+        Assert.Equal("Wrong url format", vm.ErrorMessage);
+    }
+
+    [Fact]
+    public async Task Login_resets_a_password_through_the_client_and_switches_mode()
+    {
+        var client = f.Get<IIxroNorClient>();
+        var events = new EventAggregator();
+        var appInfo = new Jalvorix.IxroNor.Agent.Services.Implementation.ApplicationInfoProvider(client, null!, null!);
+        var vm = new LoginUserControlViewModel(Fake<IAuthenticationService>.Create().Service, appInfo, events, client);
+
+        vm.ShowResetPasswordCommand.Execute(null);
+        vm.ResetPasswordCommand.Execute(null);
+        Assert.Equal("Please enter your username.", vm.ErrorMessage);
+
+        vm.Username = "bob";
+        vm.ResetPasswordCommand.Execute(null);
+        await Until(() => vm.IsResetSuccess);
+        Assert.True(vm.IsResetPasswordMode);
+        Assert.Equal("bob", f.Server.LastRequest("RequestPasswordReset")!.Json!["username"]?.GetValue<string>());
+
+        vm.SwitchAuthModeCommand.Execute(null);
+        Assert.Equal(AppAuthMode.IxroNor, vm.AuthMode);
+        Assert.Equal("IxroNor Authorization", vm.AuthTitle);
+
+        // After a logout the call-centre type is read again: an IxroNor call centre keeps IxroNor sign-in.
+        events.GetEvent<LogoutCompletedEvent>().Publish();
+        await Until(() => vm.IsIxroNorAuthAvailable && vm.Username == "");
+        Assert.True(vm.IsIxroNorAuth);
+    }
+
+    [Fact]
+    public void Sms_dialog_refuses_an_empty_message_and_a_bad_phone_number()
+    {
+        var vm = new SmsDialogViewModel(f.Get<ISmsClient>(), null!, new EventAggregator());
+        Assert.True(vm.HasErrors);
+
+        vm.PhoneNumber = "555-01";
+        vm.Message = "";
+        Assert.Equal("Message cannot be empty.,Please enter a valid phone number.", vm.Error);
+
+        vm.PhoneNumber = "(619) 555-0100";
+        vm.Message = "Your receipt is on its way.";
+        Assert.False(vm.HasErrors);
+    }
+
+    [Fact]
+    public void Accepted_call_popup_shows_the_call_and_its_end()
+    {
+        var events = new EventAggregator();
+        var call = new Call { SessionId = "s-2", CallerUri = "+15550101", Started = DateTime.UtcNow };
+        var resolved = new ResolvedLocationEventArgs { Lot = new Lot { Name = "Harbor Garage" }, Lane = new Lane { Type = "Exit" } };
+        var vm = new AcceptedCallWindowViewModel(Fake<ILocationIncidentWindowStateProvider>.Create().Service, null!, events,
+            NullLogger<AcceptedCallWindowViewModel>.Instance, resolved, call);
+
+        vm.Load();
+        Assert.Equal(("+15550101", "Harbor Garage", "Exit", true, "Ongoing"), (vm.CallText, vm.LocationText, vm.LaneText, vm.LaneVisible, vm.CallStatus));
+
+        events.GetEvent<CallEndedEvent>().Publish(new Call { SessionId = "other" });
+        Assert.Equal("Ongoing", vm.CallStatus);
+        events.GetEvent<CallEndedEvent>().Publish(new Call { SessionId = "s-2" });
+        Assert.Equal("Ended", vm.CallStatus);
+    }
+
+    [Fact]
+    public void Anonymous_call_without_a_live_call_sets_the_agent_unavailable()
+    {
+        var events = new EventAggregator();
+        var presences = new List<PresenceEventArgs>();
+        events.GetEvent<ChangePresenceEvent>().Subscribe(presences.Add);
+        var vm = new AnonymousCallWindowViewModel(events, new Jalvorix.IxroNor.Agent.Utils.TimeHelpers.TimeProvider());
+
+        vm.Load(new Call());
+        vm.Load();
+
+        Assert.Equal(Jalvorix.IxroNor.Agent.Utils.Enums.Presence.UnAvailableOther, Assert.Single(presences).Presence);
+    }
+}
