@@ -154,4 +154,21 @@ public class WindowsViewModelTests(IxroNorClientFixture f) : IClassFixture<IxroN
 
         Assert.Equal(Jalvorix.IxroNor.Agent.Utils.Enums.Presence.UnAvailableOther, Assert.Single(presences).Presence);
     }
-}
+
+    [Fact]
+    public void History_pager_moves_through_the_report_and_asks_for_each_page()
+    {
+        var asked = new List<int>();
+        CallHistoryPagedCollectionView view = null!;
+        view = new CallHistoryPagedCollectionView(() => asked.Add(view.PageIndex));
+        view.SetItems(Enumerable.Range(1, 25).Cast<object>().ToList(), 60);
+
+        view.MoveToNextPage();
+        view.MoveToLastPage();
+        view.PageSize = 10;
+        view.PageChanging += (_, e) => e.Cancel = true;
+
+        Assert.False(view.MoveToNextPage());
+        Assert.Equal([1, 2, 0], asked);
+        Assert.Equal((60, 25), (view.TotalItemCount, view.Cast<object>().Count()));
+    }}
