@@ -1,8 +1,11 @@
 using System.Collections.ObjectModel;
+using System.Text.Json.Nodes;
+using IxroNor.Server;
 using IxroNor.Tests.Agent.Client;
 using Jalvorix.IxroNor.Agent.DataAccess;
 using Jalvorix.IxroNor.Agent.Model;
 using Jalvorix.IxroNor.Agent.Model.Events;
+using Jalvorix.IxroNor.Agent.Model.Rest;
 using Jalvorix.IxroNor.Agent.Services;
 using Jalvorix.IxroNor.Agent.ViewModel;
 using Jalvorix.IxroNor.Agent.ViewModel.Controls;
@@ -171,4 +174,36 @@ public class WindowsViewModelTests(IxroNorClientFixture f) : IClassFixture<IxroN
         Assert.False(view.MoveToNextPage());
         Assert.Equal([1, 2, 0], asked);
         Assert.Equal((60, 25), (view.TotalItemCount, view.Cast<object>().Count()));
-    }}
+    }
+
+    [Fact]
+    public async Task Locations_recall_of_an_amano_one_lane_reaches_the_server()
+    {
+        await f.Server.ChangeEntityAsync("Lot", EntityChange.Created, new JsonObject
+        {
+            ["id"] = 50, ["lotName"] = "Pier Lot", ["lotNumber"] = "5001", ["isActive"] = true, ["isDeleted"] = false,
+            ["fkRevenueControlManufacturer"] = 6, ["revenueControlEnabled"] = true
+        });
+        await f.Server.ChangeEntityAsync("Lane", EntityChange.Created, new JsonObject
+        {
+            ["id"] = 501, ["isActive"] = true, ["Lane_Number"] = 1, ["Lane_Type"] = "Exit", ["fkLot"] = 50, ["facilityLaneCode"] = "A1-EXIT"
+        });
+        var client = f.Get<ILocationClient>();
+        var revenueControls = new ObservableCollection<RevenueControl>((await f.Get<ICallCenterClient>().GetRevenueControlsAsync()).Data!);
+        var vm = new LocationsWindowViewModel(new EventAggregator(), f.Get<IRevenueControlClient>(),
+            Fake<ICallCenterService>.Create(("RevenueControls", revenueControls)).Service, NullLogger<LocationsWindowViewModel>.Instance,
+            Fake<ILocationDataProvider>.Create().Service, Fake<IAnalyticsTrackerService>.Create().Service);
+        vm.Load(new ObservableCollection<Lot>((await client.GetLotsAsync()).Data!), new ObservableCollection<Lane>((await client.GetLanesAsync()).Data!));
+
+        vm.SearchCommand.Execute("5001");
+        vm.SelectedLot = Assert.Single(vm.FilteredLots);
+        Assert.True(vm.IsReCallButtonVisible);
+        vm.ReCallCommand.Execute(Assert.Single(vm.SelectedLotLanes));
+
+        await Until(() => f.Server.LastRequest("/RevenueControl/ExecuteAction") != null && !vm.IsExecuting);
+        var request = f.Body("/RevenueControl/ExecuteAction");
+        Assert.Equal((50, 501), (request["lotId"]!.GetValue<long>(), request["laneId"]!.GetValue<long>()));
+        Assert.Equal("A1-EXIT", request["commandParams"]!["deviceID"]!.GetValue<string>());
+        Assert.Contains(request["commandParams"]!["command"]!.ToJsonString(), new[] { "\"ReCall\"", ((int)AmanoOneCommand.ReCall).ToString() });
+    }
+}
