@@ -17,6 +17,8 @@ using Xunit;
 
 namespace IxroNor.Tests.Agent.Windows;
 
+using RevenueControl = Jalvorix.IxroNor.Agent.Model.RevenueControl;
+
 /// <summary>
 /// The windows' and dialogs' view-models against the IxroNor stand-in server, on the paths that touch no WPF type
 /// (commands whose parameter is a window, and view-models holding images or WPF values, cannot run here).
