@@ -8,6 +8,7 @@ using Jalvorix.IxroNor.Agent.ViewModel.Controls;
 using Jalvorix.IxroNor.Agent.ViewModel.Controls.Noodoe;
 using Jalvorix.IxroNor.Agent.ViewModel.Controls.Parkchirp;
 using Jalvorix.IxroNor.Agent.ViewModel.Controls.Mitte;
+using Jalvorix.IxroNor.Agent.ViewModel.UserControls;
 using Jalvorix.IxroNor.Agent.Services.Implementation.Autofilling;
 using IxroNor.Tests.Agent.Client;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -151,5 +152,22 @@ public class PanelTests(IxroNorClientFixture f) : IClassFixture<IxroNorClientFix
         var (ok, error) = await f.Get<INoodoeClient>().SetMaintenanceModeNoodoeStationAsync("st-1", true);
         Assert.True(ok, error);
         Assert.NotNull(f.Server.LastRequest("/noodoe/stations/st-1/settings/maintenanceMode"));
+    }
+    [Fact]
+    public void Voice_bot_transcript_lists_the_call_segments_and_filters_them()
+    {
+        var transcript = new VoiceBotTranscriptUserControlViewModel();
+        transcript.Load(new VoiceBotCallInfo
+        {
+            Started = DateTimeOffset.Now,
+            CallSegments = [new CallSegment { Text = "How can I help?", IsBot = true }, new CallSegment { Text = "The gate is stuck", Offset = 4 }]
+        });
+
+        Assert.Equal(2, transcript.MessageList.Count);
+        Assert.True(transcript.MessageList[0].IsFirst);
+        transcript.SearchString = "GATE";
+        Assert.Equal("The gate is stuck", Assert.Single(transcript.MessageList).Message);
+        transcript.SearchString = "";
+        Assert.Equal(2, transcript.MessageList.Count);
     }
 }
