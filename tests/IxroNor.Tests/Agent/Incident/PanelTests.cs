@@ -153,6 +153,7 @@ public class PanelTests(IxroNorClientFixture f) : IClassFixture<IxroNorClientFix
         Assert.True(ok, error);
         Assert.NotNull(f.Server.LastRequest("/noodoe/stations/st-1/settings/maintenanceMode"));
     }
+
     [Fact]
     public void Voice_bot_transcript_lists_the_call_segments_and_filters_them()
     {
