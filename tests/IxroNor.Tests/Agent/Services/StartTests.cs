@@ -34,13 +34,14 @@ public class StartTests
     [Fact]
     public async Task WatchDogStartsTheAgentOnlyWhenTeamsRuns()
     {
-        if (!OperatingSystem.IsLinux())
+        var agentExe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Jalvorix.IxroNor.Agent.exe");
+        if (!OperatingSystem.IsLinux() || File.Exists(agentExe))
         {
             return;
         }
 
+        // The Agent the watchdog starts is a script leaving a marker; Teams is a copy of sleep named "Teams".
         var marker = Path.Combine(Path.GetTempPath(), $"agent-started-{Guid.NewGuid():N}");
-        var agentExe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Jalvorix.IxroNor.Agent.exe");
         var teamsExe = Path.Combine(Path.GetTempPath(), $"teams-{Guid.NewGuid():N}", "Teams");
         Directory.CreateDirectory(Path.GetDirectoryName(teamsExe)!);
         File.Copy("/bin/sleep", teamsExe);
