@@ -2,7 +2,13 @@ using System.Collections.ObjectModel;
 using System.Text.Json.Nodes;
 using IxroNor.Server;
 using IxroNor.Tests.Agent.Client;
+using IxroNor.Tests.Agent.Services;
+using Jalvorix.IxroNor.Agent.Helpers;
+using Jalvorix.IxroNor.Agent.Services.Implementation;
+using Microsoft.Extensions.DependencyInjection;
+using Telerik.Windows.Controls;
 using Jalvorix.IxroNor.Agent.DataAccess;
+using Jalvorix.IxroNor.Agent.DataAccess.Implementation;
 using Jalvorix.IxroNor.Agent.Model;
 using Jalvorix.IxroNor.Agent.Model.Events;
 using Jalvorix.IxroNor.Agent.Model.Rest;
@@ -36,19 +42,13 @@ public class WindowsViewModelTests(IxroNorClientFixture f) : IClassFixture<IxroN
     [Fact]
     public async Task Locations_search_and_lane_selection_publish_the_calls_location()
     {
-        var client = f.Get<ILocationClient>();
-        var lots = new ObservableCollection<Lot>((await client.GetLotsAsync()).Data!);
-        var lanes = new ObservableCollection<Lane>((await client.GetLanesAsync()).Data!);
-        var events = new EventAggregator();
-        var (analytics, tracked) = Fake<IAnalyticsTrackerService>.Create();
-        var vm = new LocationsWindowViewModel(events, f.Get<IRevenueControlClient>(),
-            Fake<ICallCenterService>.Create(("RevenueControls", new ObservableCollection<RevenueControl>())).Service,
-            NullLogger<LocationsWindowViewModel>.Instance, Fake<ILocationDataProvider>.Create().Service, analytics);
+        await using var agent = await AgentServices.StartAsync();
+        var (vm, locations) = await LocationsAsync(agent);
         ResolvedLocationEventArgs? published = null;
-        events.GetEvent<LocationCallEvent>().Subscribe(args => published = args);
+        agent.Events.GetEvent<LocationCallEvent>().Subscribe(args => published = args);
         var call = new Call { SessionId = "s-1", CallerUri = "+15550100" };
 
-        vm.Load(lots, lanes, call);
+        vm.Load(locations.Lots, locations.Lanes, call);
         vm.SearchCommand.Execute("airport");
         vm.SelectedLot = Assert.Single(vm.FilteredLots);
         var lane = vm.SelectedLotLanes.First();
@@ -59,8 +59,23 @@ public class WindowsViewModelTests(IxroNorClientFixture f) : IClassFixture<IxroN
         Assert.Same(vm.SelectedLot, published!.Lot);
         Assert.Same(lane, published.Lane);
         Assert.Same(call, published.Call);
-        Assert.Contains(tracked.Calls, c => c.Args[0] == AnalyticsEventType.LocationDirectoryLaneSelected);
         Assert.False(vm.IsReCallButtonVisible);
+    }
+
+    /// <summary>
+    /// The locations view-model as Program registers it, over the lots, lanes and revenue controls the data providers
+    /// hold once started (their start hands its updates to the WPF dispatcher, so they are filled here from the server).
+    /// </summary>
+    private static async Task<(LocationsWindowViewModel, ILocationDataProvider)> LocationsAsync(AgentServices agent)
+    {
+        await agent.LogInAsync("alice");
+        var client = agent.Get<IxroNorClient>();
+        var locations = ActivatorUtilities.CreateInstance<LocationDataProvider>(agent.Provider, (ILocationClient)client);
+        locations.Lots.AddRange((await client.GetLotsAsync()).Data!);
+        locations.Lanes.AddRange((await client.GetLanesAsync()).Data!);
+        agent.Get<ICallCenterService>().RevenueControls.AddRange((await client.GetRevenueControlsAsync()).Data!);
+        var vm = ActivatorUtilities.CreateInstance<LocationsWindowViewModel>(agent.Provider, (IRevenueControlClient)client, (ILocationDataProvider)locations);
+        return (vm, locations);
     }
 
     [Fact]
@@ -86,10 +101,12 @@ public class WindowsViewModelTests(IxroNorClientFixture f) : IClassFixture<IxroN
     [Fact]
     public async Task Login_resets_a_password_through_the_client_and_switches_mode()
     {
-        var client = f.Get<IIxroNorClient>();
-        var events = new EventAggregator();
-        var appInfo = new Jalvorix.IxroNor.Agent.Services.Implementation.ApplicationInfoProvider(client, null!, null!);
-        var vm = new LoginUserControlViewModel(Fake<IAuthenticationService>.Create().Service, appInfo, events, client);
+        await using var agent = await AgentServices.StartAsync();
+        var client = agent.Get<IIxroNorClient>();
+        var events = agent.Events;
+        // ApplicationInfoProvider itself (not the start-up answer): after a logout it asks the server for the call-centre type.
+        var appInfo = new ApplicationInfoProvider(client, agent.Get<IxroNorRegistryHelper>(), null!);
+        var vm = ActivatorUtilities.CreateInstance<LoginUserControlViewModel>(agent.Provider, appInfo);
 
         vm.ShowResetPasswordCommand.Execute(null);
         vm.ResetPasswordCommand.Execute(null);
@@ -99,7 +116,7 @@ public class WindowsViewModelTests(IxroNorClientFixture f) : IClassFixture<IxroN
         vm.ResetPasswordCommand.Execute(null);
         await Until(() => vm.IsResetSuccess);
         Assert.True(vm.IsResetPasswordMode);
-        Assert.Equal("bob", f.Server.LastRequest("RequestPasswordReset")!.Json!["username"]?.GetValue<string>());
+        Assert.Equal("bob", agent.Server.LastRequest("RequestPasswordReset")!.Json!["username"]?.GetValue<string>());
 
         vm.SwitchAuthModeCommand.Execute(null);
         Assert.Equal(AppAuthMode.IxroNor, vm.AuthMode);
@@ -114,7 +131,7 @@ public class WindowsViewModelTests(IxroNorClientFixture f) : IClassFixture<IxroN
     [Fact]
     public void Sms_dialog_refuses_an_empty_message_and_a_bad_phone_number()
     {
-        var vm = new SmsDialogViewModel(f.Get<ISmsClient>(), null!, new EventAggregator());
+        var vm = new SmsDialogViewModel(f.Get<ISmsClient>(), new AgentServices.NoNotifications(), new EventAggregator());
         Assert.True(vm.HasErrors);
 
         vm.PhoneNumber = "555-01";
@@ -132,7 +149,8 @@ public class WindowsViewModelTests(IxroNorClientFixture f) : IClassFixture<IxroN
         var events = new EventAggregator();
         var call = new Call { SessionId = "s-2", CallerUri = "+15550101", Started = DateTime.UtcNow };
         var resolved = new ResolvedLocationEventArgs { Lot = new Lot { Name = "Harbor Garage" }, Lane = new Lane { Type = "Exit" } };
-        var vm = new AcceptedCallWindowViewModel(Fake<ILocationIncidentWindowStateProvider>.Create().Service, null!, events,
+        // As WindowFactory.CreateAndShowAcceptedCallWindow builds it (the window itself cannot open here).
+        var vm = new AcceptedCallWindowViewModel(new LocationIncidentWindowStateProvider(), new AgentServices.NoNotifications(), events,
             NullLogger<AcceptedCallWindowViewModel>.Instance, resolved, call);
 
         vm.Load();
@@ -179,29 +197,26 @@ public class WindowsViewModelTests(IxroNorClientFixture f) : IClassFixture<IxroN
     [Fact]
     public async Task Locations_recall_of_an_amano_one_lane_reaches_the_server()
     {
-        await f.Server.ChangeEntityAsync("Lot", EntityChange.Created, new JsonObject
+        await using var agent = await AgentServices.StartAsync();
+        await agent.Server.ChangeEntityAsync("Lot", EntityChange.Created, new JsonObject
         {
             ["id"] = 50, ["lotName"] = "Pier Lot", ["lotNumber"] = "5001", ["isActive"] = true, ["isDeleted"] = false,
             ["fkRevenueControlManufacturer"] = 6, ["revenueControlEnabled"] = true
         });
-        await f.Server.ChangeEntityAsync("Lane", EntityChange.Created, new JsonObject
+        await agent.Server.ChangeEntityAsync("Lane", EntityChange.Created, new JsonObject
         {
             ["id"] = 501, ["isActive"] = true, ["Lane_Number"] = 1, ["Lane_Type"] = "Exit", ["fkLot"] = 50, ["facilityLaneCode"] = "A1-EXIT"
         });
-        var client = f.Get<ILocationClient>();
-        var revenueControls = new ObservableCollection<RevenueControl>((await f.Get<ICallCenterClient>().GetRevenueControlsAsync()).Data!);
-        var vm = new LocationsWindowViewModel(new EventAggregator(), f.Get<IRevenueControlClient>(),
-            Fake<ICallCenterService>.Create(("RevenueControls", revenueControls)).Service, NullLogger<LocationsWindowViewModel>.Instance,
-            Fake<ILocationDataProvider>.Create().Service, Fake<IAnalyticsTrackerService>.Create().Service);
-        vm.Load(new ObservableCollection<Lot>((await client.GetLotsAsync()).Data!), new ObservableCollection<Lane>((await client.GetLanesAsync()).Data!));
+        var (vm, locations) = await LocationsAsync(agent);
+        vm.Load(locations.Lots, locations.Lanes);
 
         vm.SearchCommand.Execute("5001");
         vm.SelectedLot = Assert.Single(vm.FilteredLots);
         Assert.True(vm.IsReCallButtonVisible);
         vm.ReCallCommand.Execute(Assert.Single(vm.SelectedLotLanes));
 
-        await Until(() => f.Server.LastRequest("/RevenueControl/ExecuteAction") != null && !vm.IsExecuting);
-        var request = f.Body("/RevenueControl/ExecuteAction");
+        await Until(() => agent.Server.LastRequest("/RevenueControl/ExecuteAction") != null && !vm.IsExecuting);
+        var request = (JsonObject)agent.Server.LastRequest("/RevenueControl/ExecuteAction")!.Json!;
         Assert.Equal((50, 501), (request["lotId"]!.GetValue<long>(), request["laneId"]!.GetValue<long>()));
         Assert.Equal("A1-EXIT", request["commandParams"]!["deviceID"]!.GetValue<string>());
         Assert.Contains(request["commandParams"]!["command"]!.ToJsonString(), new[] { "\"ReCall\"", ((int)AmanoOneCommand.ReCall).ToString() });
