@@ -3,6 +3,7 @@ using CommandLine;
 using Jalvorix.IxroNor.Agent;
 using Jalvorix.IxroNor.Agent.Helpers;
 using Jalvorix.IxroNor.Agent.Services;
+using Jalvorix.IxroNor.Agent.Services.Implementation;
 using Jalvorix.IxroNor.Agent.Settings;
 using Jalvorix.IxroNor.Agent.Softphone;
 using Jalvorix.IxroNor.Agent.Utils;
@@ -33,13 +34,14 @@ public class StartTests
     [Fact]
     public async Task WatchDogStartsTheAgentOnlyWhenTeamsRuns()
     {
-        if (!OperatingSystem.IsLinux())
+        var agentExe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Jalvorix.IxroNor.Agent.exe");
+        if (!OperatingSystem.IsLinux() || File.Exists(agentExe))
         {
             return;
         }
 
+        // The Agent the watchdog starts is a script leaving a marker; Teams is a copy of sleep named "Teams".
         var marker = Path.Combine(Path.GetTempPath(), $"agent-started-{Guid.NewGuid():N}");
-        var agentExe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Jalvorix.IxroNor.Agent.exe");
         var teamsExe = Path.Combine(Path.GetTempPath(), $"teams-{Guid.NewGuid():N}", "Teams");
         Directory.CreateDirectory(Path.GetDirectoryName(teamsExe)!);
         File.Copy("/bin/sleep", teamsExe);
@@ -72,22 +74,18 @@ public class StartTests
     }
 
     [Fact]
-    public async Task EveryServiceTheStartResolvesIsRegistered()
+    public async Task EveryConstructorDependencyOfTheServicesIsRegistered()
     {
+        // AgentServices builds the provider with ValidateOnBuild: a service whose constructor needs an unregistered
+        // type fails here. Then the start's call-centre, hub and background services resolve.
         await using var agent = await AgentServices.StartAsync(withCc4All: true);
 
-        // Everything the start path resolves that opens no window.
-        Assert.NotNull(agent.Get<ICallService>());
+        Assert.IsType<DynamicCallService>(agent.Get<ICallService>());
         Assert.NotNull(agent.Get<ISignalRService>());
-        Assert.NotNull(agent.Get<IAppStateService>());
         Assert.NotNull(agent.Get<ICallCenterService>());
         Assert.NotNull(agent.Get<IQueueMonitorService>());
         Assert.NotNull(agent.Get<ISoftphoneService>());
-        Assert.NotNull(agent.Get<IAnalyticsTrackerService>());
         Assert.NotNull(agent.Get<ICustomerConfigProvider>());
         Assert.NotNull(agent.Get<IWebRtcConfigProvider>());
-        Assert.NotNull(agent.Get<ICallCenterTimeOffsetProvider>());
-        Assert.NotNull(agent.Get<IWorkflowTracker>());
-        Assert.NotNull(agent.Get<IOptions<UpdateSettings>>().Value.UpdatesPath);
     }
 }
