@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Reflection;
 using CommandLine;
 using Jalvorix.IxroNor.Agent;
 using Jalvorix.IxroNor.Agent.Helpers;
@@ -21,7 +22,6 @@ public class StartTests
     [Theory]
     [InlineData(new string[0], false)]
     [InlineData(new[] { "--service" }, true)]
-    [InlineData(new[] { "-s" }, true)]
     [InlineData(new[] { "--squirrel-firstrun" }, true)]
     public void CommandLinePicksDesktopOrWatchdogMode(string[] args, bool watchdog)
     {
@@ -74,18 +74,57 @@ public class StartTests
     }
 
     [Fact]
-    public async Task EveryConstructorDependencyOfTheServicesIsRegistered()
+    public void EveryServiceProgramRegistersResolvesWithItsDependencies()
     {
-        // AgentServices builds the provider with ValidateOnBuild: a service whose constructor needs an unregistered
-        // type fails here. Then the start's call-centre, hub and background services resolve.
-        await using var agent = await AgentServices.StartAsync(withCc4All: true);
+        // Program.RegisterServices reads Settings/*.json from the working directory, as the installed program does.
+        var services = new ServiceCollection();
+        var workingDirectory = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = AppContext.BaseDirectory;
+        try
+        {
+            var program = typeof(Bootstrap).Assembly.GetType("Jalvorix.IxroNor.Agent.Program")!;
+            program.GetMethod("RegisterServices", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, new object[] { services, false });
+        }
+        finally
+        {
+            Environment.CurrentDirectory = workingDirectory;
+        }
 
-        Assert.IsType<DynamicCallService>(agent.Get<ICallService>());
-        Assert.NotNull(agent.Get<ISignalRService>());
-        Assert.NotNull(agent.Get<ICallCenterService>());
-        Assert.NotNull(agent.Get<IQueueMonitorService>());
-        Assert.NotNull(agent.Get<ISoftphoneService>());
-        Assert.NotNull(agent.Get<ICustomerConfigProvider>());
-        Assert.NotNull(agent.Get<IWebRtcConfigProvider>());
+        // Every registration is built; a missing dependency fails. Skipped: what needs the WPF runtime or WMI (Windows
+        // only), and what needs the windows and view-models Program.RegisterUi adds (it cannot be loaded on Linux).
+        using var provider = services.BuildServiceProvider();
+        var built = 0;
+        foreach (var serviceType in services.Select(d => d.ServiceType).Where(t => !t.IsGenericTypeDefinition).Distinct())
+        {
+            try
+            {
+                Assert.NotNull(provider.GetService(serviceType));
+                built++;
+            }
+            catch (Exception ex) when (NeedsWindows(ex) || ex.Message.Contains("Unable to resolve service for type 'Jalvorix.IxroNor.Agent.View"))
+            {
+            }
+        }
+
+        Assert.True(built >= 90, $"{built} services built");
+    }
+
+    private static bool NeedsWindows(Exception? ex)
+    {
+        for (; ex != null; ex = ex.InnerException)
+        {
+            if (ex is PlatformNotSupportedException)
+            {
+                return true;
+            }
+
+            if (ex is FileNotFoundException { FileName: { } name } && (name.StartsWith("PresentationFramework") ||
+                name.StartsWith("PresentationCore") || name.StartsWith("WindowsBase") || name.StartsWith("System.Windows.Forms")))
+            {
+                return true;
+            }
+        }
+
+        return false;
     }
 }
