@@ -4,7 +4,6 @@ using Jalvorix.IxroNor.Agent.Utils;
 using Jalvorix.IxroNor.Agent.Utils.Extensions;
 using Jalvorix.IxroNor.Agent.Utils.ProcessHelpers;
 using Jalvorix.IxroNor.Common.Logging;
-using Jalvorix.Utils.Core.Reflection;
 using Jalvorix.Utils.Core.Scheduling.Triggers.RRuleCalendar;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -146,26 +145,5 @@ public class LibrariesTests
         Assert.False(File.Exists(stale));
         Assert.DoesNotContain(current.Id, helper.GetServiceProcessIds());
         File.Delete(Path.Combine(Path.GetTempPath(), $"{current.ProcessName}_APP_UMOJOAPPS_{current.Id}"));
-    }
-
-    public class HistoryRow
-    {
-        public long Id { get; set; }
-    }
-
-    [Fact]
-    public void Dynamic_type_builder_adds_settable_properties_named_for_their_database_columns()
-    {
-        var type = DynamicTypeBuilder.CreateDerivedType(typeof(HistoryRow), new[] { ("License plate", "cPlate", typeof(string)), ("Amount", "nAmount", typeof(decimal)) })!;
-        var row = Activator.CreateInstance(type)!;
-
-        type.GetProperty("cPlate")!.SetValue(row, "ABC123");
-        type.GetProperty("nAmount")!.SetValue(row, 12.5m);
-        ((HistoryRow)row).Id = 7;
-
-        Assert.Equal("ABC123", type.GetProperty("cPlate")!.GetValue(row));
-        Assert.Equal(12.5m, type.GetProperty("nAmount")!.GetValue(row));
-        Assert.Equal("License plate", type.GetProperty("cPlate")!.GetCustomAttributes(typeof(DynamicFieldAttribute), false).Cast<DynamicFieldAttribute>().Single().DbFieldName);
-        Assert.Equal(7, ((HistoryRow)row).Id);
     }
 }

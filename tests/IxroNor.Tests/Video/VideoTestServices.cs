@@ -11,7 +11,7 @@ namespace IxroNor.Tests.Video;
 /// with the Axxon client (the Agent's IxroNorClient) and the notifications (WPF) answered here.</summary>
 public static class VideoTestServices
 {
-    public static ServiceProvider Build(AxxonClientFake? axxonClient = null)
+    public static ServiceProvider Build(IAxxonClient? axxonClient = null)
     {
         var services = new ServiceCollection();
         services.AddUtils(new ConfigurationBuilder()
@@ -24,28 +24,14 @@ public static class VideoTestServices
     }
 }
 
+/// <summary>No Axxon back-end: the video tests that need one pass the Agent's IxroNorClient.</summary>
 public class AxxonClientFake : IAxxonClient
 {
-    public byte[]? Preview { get; set; } = { 0x89, 0x50, 0x4E, 0x47 };
+    public Task<byte[]?> GetLivePreviewAsync(int domainId, string cameraId) => throw new NotSupportedException();
 
-    public bool Fail { get; set; }
+    public Task<string> GetLiveFeedUrlAsync(int domainId, string cameraId) => throw new NotSupportedException();
 
-    public List<string> Calls { get; } = new();
-
-    public Task<byte[]?> GetLivePreviewAsync(int domainId, string cameraId)
-    {
-        Calls.Add($"preview {domainId}/{cameraId}");
-        return Fail ? throw new HttpRequestException("back-end down") : Task.FromResult(Preview);
-    }
-
-    public Task<string> GetLiveFeedUrlAsync(int domainId, string cameraId)
-    {
-        Calls.Add($"live {domainId}/{cameraId}");
-        return Task.FromResult($"http://127.0.0.1/axxon/{domainId}/{cameraId}/live");
-    }
-
-    public Task<string> GetArchiveFeedUrlAsync(int domainId, string cameraId, DateTime startDate, short speed) =>
-        Task.FromResult($"http://127.0.0.1/axxon/{domainId}/{cameraId}/archive");
+    public Task<string> GetArchiveFeedUrlAsync(int domainId, string cameraId, DateTime startDate, short speed) => throw new NotSupportedException();
 }
 
 public class NotificationsFake : IWpfNotificationsService

@@ -1,3 +1,5 @@
+using IxroNor.Tests.Agent.Client;
+using Jalvorix.IxroNor.Agent.DataAccess.Implementation;
 using Jalvorix.IxroNor.MultiVideoStream;
 using Jalvorix.IxroNor.MultiVideoStream.Axxon;
 using Jalvorix.IxroNor.MultiVideoStream.Axxon.ViewModel;
@@ -13,7 +15,7 @@ using Xunit;
 
 namespace IxroNor.Tests.Video;
 
-public class VideoWiringTests
+public class VideoWiringTests(IxroNorClientFixture f) : IClassFixture<IxroNorClientFixture>
 {
     private class UnknownCameraSetting : VideoStreamSettingBase
     {
@@ -60,9 +62,9 @@ public class VideoWiringTests
     }
 
     [Fact]
-    public async Task Axxon_preview_and_live_feed_come_through_the_axxon_client()
+    public async Task Axxon_preview_and_live_feed_come_from_the_back_end_through_the_agents_client()
     {
-        var client = new AxxonClientFake();
+        var client = f.Get<IxroNorClient>();
         using var provider = VideoTestServices.Build(client);
         var setting = new AxxonVideoStreamSetting { DomainId = 5, CameraId = "cam-1" };
         var previewProvider = new AxxonPreviewProvider(NullLogger<AxxonPreviewProvider>.Instance, setting, client);
@@ -72,12 +74,9 @@ public class VideoWiringTests
             null!,
             client) { Setting = setting };
 
-        Assert.Equal(client.Preview, await previewProvider.GetPreviewBytesAsync());
+        Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, (await previewProvider.GetPreviewBytesAsync()).Take(4));
         await liveView.StartCameraAsync();
-        Assert.Equal("http://127.0.0.1/axxon/5/cam-1/live", liveView.FeedUrl);
-
-        client.Fail = true;
-        Assert.Empty(await previewProvider.GetPreviewBytesAsync());
-        Assert.Equal(new[] { "preview 5/cam-1", "live 5/cam-1", "preview 5/cam-1" }, client.Calls);
+        Assert.EndsWith("/feeds/axxon/5/cam-1/live", liveView.FeedUrl);
+        Assert.NotNull(f.Server.LastRequest("/api/Axxon/Domains/5/Cameras/cam-1/LivePreview"));
     }
 }

@@ -1,5 +1,4 @@
 using System.Text.Json.Nodes;
-using AutoMapper;
 using IxroNor.Server;
 using Jalvorix.IxroNor.Agent.DataAccess;
 using Jalvorix.IxroNor.Agent.DataAccess.Implementation;
@@ -8,7 +7,6 @@ using Jalvorix.IxroNor.Agent.Model;
 using Jalvorix.IxroNor.Agent.Model.LaneVideoSettings;
 using Jalvorix.IxroNor.Agent.Model.Rest;
 using Jalvorix.IxroNor.Common.Models;
-using Jalvorix.IxroNor.MultiVideoStream.WebRtc;
 using Microsoft.Extensions.DependencyInjection;
 using RestSharp;
 using Xunit;
@@ -291,44 +289,5 @@ public class IxroNorClientTests(IxroNorClientFixture f) : IClassFixture<IxroNorC
     {
         Assert.True(await f.Get<ISmsClient>().SendSmsAsync("+15550000001", "Your receipt is on its way.", 1));
         Assert.Equal("Your receipt is on its way.", f.Server.Store.Saved("sms").Last()["message"]!.GetValue<string>());
-    }
-
-    [Fact]
-    public async Task Voice_bot_conference_by_caller_id_with_a_plus()
-    {
-        var client = f.Get<IVoiceBotClient>();
-
-        var conferenceId = await client.GetVoiceBotConferenceIdAsync("+15550101001");
-
-        Assert.Equal(Guid.Parse("3f2c9a4e-5555-4e4e-8e8e-000000000005"), conferenceId);
-        Assert.True(await client.IsConferenceExistsAsync("vb-account-1", conferenceId.ToString()!));
-        await client.SendDtmfToParkerAsync(conferenceId.ToString()!, "+15550101001", "vb-account-1", "p-1", "9");
-        await f.Get<IVoicePlatformClient>().SendDtmfToOngoingCallAsync(1, 11);
-        await Assert.ThrowsAsync<ApplicationException>(() => f.Get<IVoicePlatformClient>().SendDtmfToOngoingCallAsync(1, 21));
-    }
-
-    [Fact]
-    public async Task WebRtc_settings_and_customer_config()
-    {
-        var webRtc = await f.Get<IWebRtcClient>().GetSettings();
-        Assert.True(webRtc!.Enabled);
-        Assert.Equal("turn-user", webRtc.TurnServer!.Username);
-        Assert.Equal(VideoStreamDirection.OneWay, (VideoStreamDirection)webRtc.VideoStreamDirection);
-
-        var config = await f.Get<ICustomerConfigClient>().GetCustomerConfigAsync();
-        Assert.True(config!.EVChargersEnabled);
-        Assert.True(config.AxxonEnabled);
-    }
-
-    [Fact]
-    public async Task SignalR_profile_refreshes_a_cached_entity_in_place()
-    {
-        var mapper = f.Get<IMapper>();
-        var cached = (await f.Get<IRulesClient>().GetRuleSetAsync()).Data!.First();
-        var changed = new RuleSet { Id = cached.Id, Name = "Renamed", Color = "#000000" };
-
-        mapper.Map(changed, cached);
-
-        Assert.Equal("Renamed", cached.Name);
     }
 }

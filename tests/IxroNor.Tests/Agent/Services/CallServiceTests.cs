@@ -99,7 +99,7 @@ public class CallServiceTests
     }
 
     [Fact]
-    public async Task SipHangUpReachesTheSoftphone()
+    public async Task SipHangUpReachesTheSoftphoneAndDtmfTheLanesVoicePlatform()
     {
         await using var agent = await AgentServices.StartAsync();
         await agent.LogInAsync("bob");
@@ -108,8 +108,11 @@ public class CallServiceTests
         var hangup = new TaskCompletionSource();
         agent.Events.GetEvent<HangupCallEvent>().Subscribe(() => hangup.TrySetResult());
 
-        Assert.Equal(HangUpResult.Success, await callService.HangupAsync());
+        callService.SetCurrentLotLane(new Lot { Id = 1 }, new Lane { Id = 11 });
+        await callService.SendDtmfAsync("9");
+        Assert.NotNull(agent.Server.LastRequest("/api/VoicePlatform/Location/1/Lane/11/OngoingCallDtmf"));
 
+        Assert.Equal(HangUpResult.Success, await callService.HangupAsync());
         await hangup.Task.WaitAsync(TimeSpan.FromSeconds(5));
     }
 

@@ -8,6 +8,7 @@ using Jalvorix.IxroNor.Agent.Model;
 using Jalvorix.IxroNor.Agent.Services;
 using Jalvorix.IxroNor.Agent.Services.Implementation;
 using Jalvorix.IxroNor.Agent.Utils;
+using Jalvorix.IxroNor.MultiVideoStream.WebRtc;
 using Serilog.Events;
 using Xunit;
 
@@ -94,6 +95,41 @@ public class SignalRServiceTests
         Assert.Equal("7", (string?)dtmf["participantId"]);
         Assert.Equal("5", (string?)dtmf["dtmf"]);
         Assert.Null(await voiceBot.GetVoiceBotCallInfo("+15550109999"));
+    }
+
+    [Fact]
+    public async Task CustomerConfigLoadsAtStartAndFollowsTheHub()
+    {
+        await using var agent = await ConnectAsync();
+        var config = agent.Get<ICustomerConfigProvider>();
+
+        await config.StartAsync();
+        Assert.True(config.Config.EVChargersEnabled && config.Config.AxxonEnabled);
+
+        await agent.Server.PushAsync("CustomerConfigChangedEvent", new { config = new { evChargersEnabled = false, axxonEnabled = true } });
+        await WaitForAsync(() => !config.Config.EVChargersEnabled);
+        Assert.True(config.Config.AxxonEnabled);
+    }
+
+    [Fact]
+    public async Task WebRtcConfigLoadsAndSignallingIsRelayedBetweenHubAndVideo()
+    {
+        await using var agent = await ConnectAsync();
+        var webRtc = agent.Get<IWebRtcConfigProvider>();
+        await webRtc.StartAsync();
+        Assert.Equal("turn-user", webRtc.Config.TurnServer!.Username);
+        Assert.Equal(VideoStreamDirection.OneWay, (VideoStreamDirection)webRtc.Config.VideoStreamDirection);
+
+        // Video's requests become hub calls; the hub's pushes become video's events.
+        agent.Events.GetEvent<RequestRegisterWebRtcParticipantEvent>().Publish(new RequestRegisterWebRtcParticipantPayload { ParticipantId = "session-1" });
+        agent.Events.GetEvent<RequestSendAnswerEvent>().Publish(new RequestSendAnswerPayload { CallId = "rtc-9", Sdp = "v=0" });
+        var incoming = agent.Next<IncomingCallEvent, IncomingCallPayload>();
+        await agent.Server.PushAsync("IncomingCall", new { callId = "rtc-9", callerId = "lane-3" });
+
+        Assert.Equal("lane-3", (await incoming).CallerId);
+        await WaitForAsync(() => agent.Server.HubCalls.Any(c => c.Method == "SendAnswer"));
+        Assert.Equal("session-1", (string?)agent.Server.HubCalls.Single(c => c.Method == "RegisterParticipant").Args[0]);
+        Assert.Equal(["rtc-9", "v=0"], agent.Server.HubCalls.Single(c => c.Method == "SendAnswer").Args.Select(a => (string?)a));
     }
 
     internal static Task WaitForAsync(Func<bool> condition) => WaitForAsync(() => Task.FromResult(condition()));

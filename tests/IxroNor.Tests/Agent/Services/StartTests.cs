@@ -19,16 +19,17 @@ namespace IxroNor.Tests.Agent.Services;
 /// <summary>The program start: the command line, the watchdog's decision to start the Agent, the service graph.</summary>
 public class StartTests
 {
-    [Theory]
-    [InlineData(new string[0], false)]
-    [InlineData(new[] { "--service" }, true)]
-    [InlineData(new[] { "--squirrel-firstrun" }, true)]
-    public void CommandLinePicksDesktopOrWatchdogMode(string[] args, bool watchdog)
+    [Fact]
+    public void CommandLinePicksDesktopOrWatchdogMode()
     {
-        // As Program.Main decides before Bootstrap.Start: the Run key starts "<exe> --service", Squirrel "--squirrel-firstrun".
-        var options = Parser.Default.ParseArguments<StartupOptions>(args).Value;
+        // As Bootstrap.Start decides: the Run key starts "<exe> --service", Squirrel "--squirrel-firstrun".
+        static bool Watchdog(params string[] args)
+        {
+            var options = Parser.Default.ParseArguments<StartupOptions>(args).Value;
+            return options.FirstRun || options.StartAsService;
+        }
 
-        Assert.Equal(watchdog, options.FirstRun || options.StartAsService);
+        Assert.Equal((false, true, true), (Watchdog(), Watchdog("--service"), Watchdog("--squirrel-firstrun")));
     }
 
     [Fact]
