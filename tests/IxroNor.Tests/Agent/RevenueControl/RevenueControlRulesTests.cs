@@ -4,11 +4,14 @@ using Jalvorix.IxroNor.Agent.DataAccess;
 using Jalvorix.IxroNor.Agent.Model;
 using Jalvorix.IxroNor.Agent.Model.Rest;
 using Jalvorix.IxroNor.Agent.Services;
+using Jalvorix.IxroNor.Agent.Services.Implementation;
+using Jalvorix.IxroNor.Agent.Settings;
 using Jalvorix.IxroNor.Agent.Utils;
 using Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Common;
 using Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.FlashParcs;
 using Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.ParkingBase;
 using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Extensions.Options;
 using Xunit;
 
 namespace IxroNor.Tests.Agent.RevenueControl;
@@ -74,18 +77,22 @@ public class RevenueControlRulesTests(IxroNorClientFixture f) : IClassFixture<Ix
         Assert.Empty(airport!);
     }
 
+    /// <summary>The Agent's time-zone offsets; with the lot's zone given it needs neither call centres nor regions.</summary>
+    private static CallCenterTimeOffsetProvider LotZone() =>
+        new(NullLogger<CallCenterTimeOffsetProvider>.Instance, Options.Create(new AppSettings()), null!, null!);
+
     [Fact]
     public void Parking_Base_times_move_to_the_lots_zone_and_empty_times_stay_empty()
     {
-        var (zone, calls) = Recorder<ICallCenterTimeOffsetProvider>.Create(m => m == "GetTZRelatedTimeOffset" ? -5 : null);
+        var zone = LotZone();
         var enter = new DateTimeOffset(2026, 12, 10, 13, 0, 0, TimeSpan.Zero);
         var ticket = new ParkingBaseTicket { Enter = enter, Exit = enter.AddHours(2) };
         var monthly = new ParkingBaseMonthlyParker { Parks = [new ParkingBaseTicket { Enter = enter }] };
         var reservation = new ParkingBaseReservation { CheckinTime = enter };
 
-        var tickets = ParkingBaseTimesConverterHelper.AdjustTimes([ticket], zone, "America/New_York");
-        ParkingBaseTimesConverterHelper.AdjustTimes(monthly, zone, "America/New_York");
-        ParkingBaseTimesConverterHelper.AdjustTimes(reservation, zone, "America/New_York");
+        var tickets = ParkingBaseTimesConverterHelper.AdjustTimes([ticket], zone, "EST");
+        ParkingBaseTimesConverterHelper.AdjustTimes(monthly, zone, "EST");
+        ParkingBaseTimesConverterHelper.AdjustTimes(reservation, zone, "EST");
 
         Assert.Equal(enter.AddHours(-5), tickets.Single().Enter);
         Assert.Equal(enter.AddHours(-3), ticket.Exit);
@@ -93,19 +100,18 @@ public class RevenueControlRulesTests(IxroNorClientFixture f) : IClassFixture<Ix
         Assert.Equal(enter.AddHours(-5), monthly.Parks.Single()!.Enter);
         Assert.Equal(enter.AddHours(-5), reservation.CheckinTime);
         Assert.Null(reservation.CheckoutTime);
-        Assert.All(calls.Calls, c => Assert.Equal("America/New_York", c.Args[0]));
-        Assert.Empty(ParkingBaseTimesConverterHelper.AdjustTimes((List<ParkingBaseTicket>)null!, zone, "America/New_York"));
+        Assert.Empty(ParkingBaseTimesConverterHelper.AdjustTimes((List<ParkingBaseTicket>)null!, zone, "EST"));
     }
 
     [Fact]
     public void FlashParcs_ticket_times_move_to_the_lots_zone()
     {
-        var (zone, _) = Recorder<ICallCenterTimeOffsetProvider>.Create(m => m == "GetTZRelatedTimeOffset" ? -8 : null);
+        var zone = LotZone();
         var arrived = new DateTime(2026, 12, 10, 13, 0, 0, DateTimeKind.Unspecified);
         var local = new DateTime(2026, 12, 10, 13, 0, 0, DateTimeKind.Local);
         var tickets = new List<GrmFlashParcsTicket> { new() { Arrived = arrived }, new() { Arrived = local, Departed = local } };
 
-        FlashTimesConverterHelper.AdjustTimes(tickets, zone, "America/Los_Angeles");
+        FlashTimesConverterHelper.AdjustTimes(tickets, zone, "PST");
 
         Assert.Equal(arrived.AddHours(-8), tickets[0].Arrived);
         Assert.Null(tickets[0].Departed);
