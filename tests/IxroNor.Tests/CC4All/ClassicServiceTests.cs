@@ -6,6 +6,11 @@ using Jalvorix.IxroNor.CC4All.Models;
 using Jalvorix.IxroNor.CC4All.Models.Enums;
 using Jalvorix.IxroNor.Common.Events;
 using Jalvorix.IxroNor.Common.Models;
+using IxroNor.Tests.Agent.Services;
+using Jalvorix.IxroNor.Agent;
+using Jalvorix.IxroNor.Agent.Model;
+using Jalvorix.IxroNor.Agent.Model.Events;
+using Jalvorix.IxroNor.Agent.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -20,6 +25,7 @@ public sealed class ClassicServiceTests : IAsyncLifetime
     private Process _node = null!;
     private Cc4AllHarness _harness = null!;
     private Cc4AllService _service = null!;
+    private string _socketUrl = null!;
 
     public async Task InitializeAsync()
     {
@@ -43,7 +49,8 @@ public sealed class ClassicServiceTests : IAsyncLifetime
         var line = await _node.StandardOutput.ReadLineAsync().WaitAsync(TimeSpan.FromSeconds(20));
         Assert.StartsWith("listening ", line);
 
-        _harness = Cc4AllHarness.ForSocket("http://127.0.0.1:" + line!["listening ".Length..]);
+        _socketUrl = "http://127.0.0.1:" + line!["listening ".Length..];
+        _harness = Cc4AllHarness.ForSocket(_socketUrl);
         _service = _harness.Provider.GetRequiredService<Cc4AllService>();
         Assert.True(await _service.StartAsync(Cc4AllHarness.DeploymentKey));
 
@@ -133,5 +140,28 @@ public sealed class ClassicServiceTests : IAsyncLifetime
 
         Assert.Equal((conversationKey, true), await result);
         await terminated;
+    }
+
+    [Fact]
+    public async Task AgentOfAClassicCallCentreConnectsSignsInAndTakesACall()
+    {
+        // Alice's call centre is of the classic type: the Agent's call service picks Cc4AllCallService.
+        await using var agent = await AgentServices.StartAsync(settings: new() { ["CC4All:SocketUrl"] = _socketUrl });
+        await agent.LogInAsync("alice");
+        var callService = agent.Get<ICallService>();
+        Assert.True(await callService.StartAsync());
+        Assert.Equal("cc4all", callService.CallServiceType);
+        await SignalRServiceTests.WaitForAsync(() => agent.Get<Cc4AllService>().IsConnected);
+
+        Assert.True(await callService.AuthenticateAsync(Cc4AllHarness.AzureToken, "azure-user-1"));
+        var available = agent.Next<PresenceChanged, PresenceData>();
+        await callService.InitializeAsync();
+        Assert.Equal("Available", (await available).Availability);
+
+        var started = agent.Next<CallStartedEvent, Call>();
+        await _node.StandardInput.WriteLineAsync("ring +15550123");
+        await _node.StandardInput.FlushAsync();
+        Assert.Equal("+15550123", (await started).CallerUri);
+        Assert.Equal(HangUpResult.Success, await callService.HangupAsync());
     }
 }
