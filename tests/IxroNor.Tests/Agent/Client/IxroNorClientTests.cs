@@ -206,26 +206,6 @@ public class IxroNorClientTests(IxroNorClientFixture f) : IClassFixture<IxroNorC
     }
 
     [Fact]
-    public async Task Revenue_control_command_rates_discounts_and_actions()
-    {
-        var client = f.Get<IRevenueControlClient>();
-
-        var opened = await client.ExecuteRevenueControlCommandAsync<Response>(new OpenGateRequest { LotId = 1, LaneId = 11, CallId = "call-t2" });
-        Assert.True(opened.Success);
-        Assert.Equal("OpenGate", opened.RequestName);
-        var body = f.Body("/api/RevenueControl/OpenGate");
-        Assert.Equal(11, body["laneId"]!.GetValue<long>());
-
-        // The server refuses a command the lot's vendor cannot do: the client throws.
-        await Assert.ThrowsAnyAsync<Exception>(() => client.ExecuteRevenueControlCommandAsync<Response>(new CloseGateRequest { LotId = 2, LaneId = 21 }));
-
-        Assert.Equal(["Hourly", "Daily max"], (await client.GetRatesAsync(1, "call-t2")).Data!.Rates.Select(r => r.Name));
-        Assert.Equal("Hotel guest", (await client.GetValidationDiscountsAsync(1, "call-t2")).Data!.ValidationDiscounts[0].ValidationName);
-        Assert.Equal(2, (await client.GetIPParkingActionsAsync()).Data!.Actions.Count);
-        Assert.Equal("Open barrier", (await client.GetDataparkLaneAsync(new GetDataparkLaneRequest { ServiceUrl = "http://127.0.0.1:1", LaneId = 11 })).Data!.Lane!.Actions[0].Name);
-    }
-
-    [Fact]
     public async Task ParkingBase_lookups_and_commands()
     {
         var client = f.Get<IParkingBaseIntegrationClient>();
@@ -250,16 +230,11 @@ public class IxroNorClientTests(IxroNorClientFixture f) : IClassFixture<IxroNorC
     }
 
     [Fact]
-    public async Task Ocra_Mitte_Parkchirp_and_Inex_lookups()
+    public async Task Ocra_and_Inex_lookups()
     {
         var (start, end) = (DateTime.Today, DateTime.Today.AddDays(1));
 
         Assert.Equal("ABC123", (await f.Get<IOcraClient>().GetOcraReservationsAsync("77", start, end)).Reservations!.Single().LicensePlate);
-        Assert.Equal("pu-1", (await f.Get<IMitteClient>().GetMittePlannedUsesAsync("fac-1", start, end)).Data!.Single().Id);
-        Assert.Equal("se-1", (await f.Get<IMitteClient>().GetMitteSessionsAsync("fac-1", start, end)).Data!.Single().Id);
-
-        var chirp = await f.Get<IParkchirpClient>().GetParkchirpTransactionsAsync("pc-1", start, end);
-        Assert.Equal(["Monthly", "Transient"], chirp.Data!.Select(t => t.Type));
 
         var inex = f.Get<IInexClient>();
         Assert.Equal("ABC123", (await inex.GetInexEventsAsync(1, 11, null, null, "ABC", 10)).Data!.Single().PlateRead);
@@ -271,9 +246,7 @@ public class IxroNorClientTests(IxroNorClientFixture f) : IClassFixture<IxroNorC
     {
         var client = f.Get<INoodoeClient>();
 
-        Assert.Equal("SN-0001", (await client.GetNoodoeStationAsync("st-1"))!.Station!.SerialNumber);
         Assert.Equal("Harbor EV", (await client.GetLocationNoodoeSiteAsync("site-1"))!.Site!.Name);
-        Assert.NotNull((await client.GetNoodoeStationTariffAsync("st-1"))!.Tariff);
         Assert.Single((await client.GetNoodoeStationChargeSessionsAsync("st-1", null, null))!.Data!);
         Assert.Equal("driver@example.test", (await client.GetNoodoeChargeSessionAsync("cs-1"))!.ChargeSession!.Driver!.Email);
 

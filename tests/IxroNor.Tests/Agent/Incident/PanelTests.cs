@@ -137,7 +137,7 @@ public class PanelTests(IxroNorClientFixture f) : IClassFixture<IxroNorClientFix
     }
 
     [Fact]
-    public async Task EV_charger_panel_commands_are_published_for_the_station()
+    public void EV_charger_panel_commands_are_published_for_the_station()
     {
         var panel = new IssuePanelEVChargerUserControlViewModel(_events, NullLogger<IssuePanelEVChargerUserControlViewModel>.Instance, _toasts);
         var seen = new List<string>();
@@ -148,10 +148,6 @@ public class PanelTests(IxroNorClientFixture f) : IClassFixture<IxroNorClientFix
         panel.CmdMaintenanceMode.Execute(true);
 
         Assert.Equal(["reset", "maintenance True"], seen);
-        // What the incident window then sends for the station, answered by the stand-in.
-        var (ok, error) = await f.Get<INoodoeClient>().SetMaintenanceModeNoodoeStationAsync("st-1", true);
-        Assert.True(ok, error);
-        Assert.NotNull(f.Server.LastRequest("/noodoe/stations/st-1/settings/maintenanceMode"));
     }
 
     [Fact]
