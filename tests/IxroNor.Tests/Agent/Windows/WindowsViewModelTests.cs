@@ -197,6 +197,35 @@ public class WindowsViewModelTests(IxroNorClientFixture f) : IClassFixture<IxroN
     }
 
     [Fact]
+    public async Task History_columns_chosen_are_kept_and_come_back_first_in_their_order()
+    {
+        // The layout file lives in the user's local data folder: here a temporary one.
+        var dataHome = Directory.CreateTempSubdirectory("ixronor-data-").FullName;
+        var previous = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+        try
+        {
+            var fields = (await f.Get<IRulesClient>().GetFieldsAsync()).Data!.ToList();
+            CallHistoryGridSettingsService Settings() => new(NullLogger<CallHistoryGridSettingsService>.Instance, new AgentServices.NoNotifications());
+            var columns = Settings().GetAllFields(fields);
+            var plate = columns.Single(c => c.Path == "LicensePlate");
+            var lot = columns.Single(c => c.Path == "LotName");
+            plate.IsSelected = lot.IsSelected = true;
+
+            Settings().SaveCurrentSettingsToFile([plate, lot, columns.First(c => c != plate && c != lot)]);
+
+            var again = Settings().GetAllFields(fields);
+            Assert.Equal(["LicensePlate", "LotName"], again.TakeWhile(c => c.IsSelected).Select(c => c.Path));
+            Assert.Equal(columns.Count, again.Count);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", previous);
+            Directory.Delete(dataHome, true);
+        }
+    }
+
+    [Fact]
     public async Task Locations_recall_of_an_amano_one_lane_reaches_the_server()
     {
         await using var agent = await AgentServices.StartAsync();
