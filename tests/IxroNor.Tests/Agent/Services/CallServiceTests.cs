@@ -9,6 +9,7 @@ using Jalvorix.IxroNor.Agent.Helpers;
 using Jalvorix.IxroNor.Agent.Softphone.StatusManagement;
 using Jalvorix.IxroNor.Agent.Utils.Enums;
 using Jalvorix.IxroNor.CC4All.Events;
+using Jalvorix.IxroNor.CC4All.Models;
 using Jalvorix.IxroNor.CC4All.Models.Enums;
 using Jalvorix.IxroNor.Common.Events;
 using Jalvorix.IxroNor.Common.Models;
@@ -73,6 +74,22 @@ public class CallServiceTests
         Assert.Equal(HangUpResult.Success, await callService.HangupAsync());
         Assert.Equal(call.Id, (await ended).ConversationKey);
         Assert.Null(agent.Centre.CurrentCall);
+    }
+
+    [Fact]
+    public async Task ExtendedContactsAreListedAndAnOutboundCallIsPlaced()
+    {
+        var (agent, callService) = await ConnectExtendedAsync();
+        await using var _ = agent;
+        var contacts = agent.Next<ContactsLoaded, ContactData>();
+
+        Assert.True(await callService.GetAllContactsAsync("night"));
+        Assert.Equal("Supervisor Night", Assert.Single((await contacts).ResultList).DisplayName);
+
+        // The dial pad calls out on the agent's first endpoint.
+        Assert.True(await callService.MakeOutboundCallAsync("+15550199"));
+        Assert.Equal("+15550199", agent.Centre.CurrentCall!.CallerNumber);
+        Assert.True(agent.Centre.CurrentCall.IsOutbound);
     }
 
     [Fact]
