@@ -116,6 +116,13 @@ public class ExtendedServiceTests
         // Finalizing before a transfer was started is refused.
         Assert.False(await service.WarmTransferFinalizeAsync(call.Id, call.Id, call.QueueId, "agent2@cc4all.local"));
 
+        // The agent consults the target and the caller in turn, then cancels and starts again.
+        Assert.True(await service.WarmTransferStartAsync(call.Id, call.Id, call.QueueId, "agent2@cc4all.local"));
+        Assert.True(await service.SwitchToCallerDuringWarmTransferAsync(call.Id, call.Id, call.QueueId, "agent2@cc4all.local"));
+        Assert.True(await service.SwitchToAgentDuringWarmTransferAsync(call.Id, call.Id, call.QueueId, "agent2@cc4all.local"));
+        Assert.True(await service.WarmTransferCancelAsync(call.Id, call.Id, call.QueueId, "agent2@cc4all.local"));
+        Assert.Null(call.WarmTransferTarget);
+
         Assert.True(await service.WarmTransferStartAsync(call.Id, call.Id, call.QueueId, "agent2@cc4all.local"));
         var terminated = harness.Next<CallTerminated, ICallInfo>();
         Assert.True(await service.WarmTransferFinalizeAsync(call.Id, call.Id, call.QueueId, "agent2@cc4all.local"));
