@@ -4,7 +4,9 @@ using Jalvorix.IxroNor.Agent.Utils;
 using Jalvorix.IxroNor.Agent.Utils.Extensions;
 using Jalvorix.IxroNor.Agent.Utils.ProcessHelpers;
 using Jalvorix.IxroNor.Common.Logging;
+using Jalvorix.Utils.Core.Helpers;
 using Jalvorix.Utils.Core.Scheduling.Triggers.RRuleCalendar;
+using Jalvorix.Utils.Core.TimeService;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -145,5 +147,14 @@ public class LibrariesTests
         Assert.False(File.Exists(stale));
         Assert.DoesNotContain(current.Id, helper.GetServiceProcessIds());
         File.Delete(Path.Combine(Path.GetTempPath(), $"{current.ProcessName}_APP_UMOJOAPPS_{current.Id}"));
+    }
+
+    [Fact]
+    public void Offset_of_a_short_zone_name_follows_the_zone()
+    {
+        var expected = (int)TimeZoneInfo.FindSystemTimeZoneById("America/Los_Angeles").GetUtcOffset(DateTime.UtcNow).TotalHours;
+
+        Assert.Equal(expected, TimeZoneHelper.GetCurrentUtcOffset("PST"));
+        Assert.Equal(expected, "pst".GetCurrentUtcOffset());
     }
 }
