@@ -181,6 +181,8 @@ internal sealed class AgentServices : IAsyncDisposable
 
     public async ValueTask DisposeAsync()
     {
+        // As at logout: the hub connection is closed before the server stops (else its shutdown can wait 30 s for it).
+        await Get<ISignalRService>().DestroyAsync();
         await Provider.DisposeAsync();
         await Server.DisposeAsync();
         if (_cc4All != null)

@@ -109,8 +109,6 @@ public class SignalRServiceTests
         await agent.Server.PushAsync("CustomerConfigChangedEvent", new { config = new { evChargersEnabled = false, axxonEnabled = true } });
         await WaitForAsync(() => !config.Config.EVChargersEnabled);
         Assert.True(config.Config.AxxonEnabled);
-        // As at logout: the providers stop following the hub (else a reconnect after the server stops reloads them).
-        config.Destroy();
     }
 
     [Fact]
@@ -132,7 +130,6 @@ public class SignalRServiceTests
         await WaitForAsync(() => agent.Server.HubCalls.Any(c => c.Method == "SendAnswer"));
         Assert.Equal("session-1", (string?)agent.Server.HubCalls.Single(c => c.Method == "RegisterParticipant").Args[0]);
         Assert.Equal(["rtc-9", "v=0"], agent.Server.HubCalls.Single(c => c.Method == "SendAnswer").Args.Select(a => (string?)a));
-        webRtc.Destroy();
     }
 
     internal static Task WaitForAsync(Func<bool> condition) => WaitForAsync(() => Task.FromResult(condition()));
