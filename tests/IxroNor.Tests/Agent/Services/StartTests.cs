@@ -1,5 +1,10 @@
+using System.Collections;
 using System.Diagnostics;
 using System.Reflection;
+using System.Reflection.Metadata;
+using System.Reflection.Metadata.Ecma335;
+using System.Reflection.PortableExecutable;
+using System.Resources;
 using CommandLine;
 using Jalvorix.IxroNor.Agent;
 using Jalvorix.IxroNor.Agent.Helpers;
@@ -9,6 +14,7 @@ using Jalvorix.IxroNor.Agent.Settings;
 using Jalvorix.IxroNor.Agent.Softphone;
 using Jalvorix.IxroNor.Agent.Utils;
 using Jalvorix.IxroNor.Agent.Utils.ProcessHelpers;
+using Jalvorix.IxroNor.MultiVideoStream;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
@@ -107,6 +113,32 @@ public class StartTests
         }
 
         Assert.True(built >= 90, $"{built} services built");
+    }
+
+    [Fact]
+    public void EveryImageTheCodeLoadsByPackUriIsBuiltIntoTheProgram()
+    {
+        // A missing one throws where it is loaded: the main window's view-model loads its icons when Bootstrap builds it.
+        const string prefix = "pack://application:,,,/Jalvorix.IxroNor.Agent;component/";
+        var agent = typeof(Bootstrap).Assembly;
+        using var reader = new ResourceReader(agent.GetManifestResourceStream("Jalvorix.IxroNor.Agent.g.resources")!);
+        var resources = reader.Cast<DictionaryEntry>().Select(e => (string)e.Key).ToHashSet();
+
+        var uris = new[] { agent, typeof(MultiVideoStreamService).Assembly }.SelectMany(UserStrings)
+            .Where(s => s.StartsWith(prefix) && Path.HasExtension(s)).Distinct().ToList();
+
+        Assert.True(uris.Count > 20, $"{uris.Count} images");
+        Assert.All(uris, uri => Assert.Contains(uri[prefix.Length..].ToLowerInvariant(), resources));
+    }
+
+    private static IEnumerable<string> UserStrings(Assembly assembly)
+    {
+        using var pe = new PEReader(File.OpenRead(assembly.Location));
+        var metadata = pe.GetMetadataReader();
+        for (var handle = MetadataTokens.UserStringHandle(1); !handle.IsNil; handle = metadata.GetNextHandle(handle))
+        {
+            yield return metadata.GetUserString(handle);
+        }
     }
 
     private static bool NeedsWindows(Exception? ex)
