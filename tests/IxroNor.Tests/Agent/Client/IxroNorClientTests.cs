@@ -9,6 +9,7 @@ using Jalvorix.IxroNor.Agent.Model.Rest;
 using Jalvorix.IxroNor.Common.Models;
 using Microsoft.Extensions.DependencyInjection;
 using RestSharp;
+using IxroNor.Tests.Agent.Services;
 using Xunit;
 
 namespace IxroNor.Tests.Agent.Client;
@@ -26,38 +27,10 @@ public sealed class IxroNorClientFixture : IAsyncLifetime
         Services = NewServices();
     }
 
-    /// <summary>The client registrations of Program.RegisterServices (a new client, signed out).</summary>
+    /// <summary>The services of Program.RegisterServices (a new client, signed out).</summary>
     public ServiceProvider NewServices()
     {
-        var services = new ServiceCollection();
-        services.AddLogging();
-        services.AddTransient(provider => new RestClient());
-        services.AddSingleton<IxroNorClient>();
-        services.AddSingleton<IIxroNorClient>(c => c.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<ILocationClient>(f => f.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<IRulesClient>(i => i.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<ICallCenterClient>(l => l.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<IIncidentClient>(n => n.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<IOcraClient>(o => o.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<IParkingBaseIntegrationClient>(p => p.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<IMitteClient>(r => r.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<IParkchirpClient>(s => s.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<IInexClient>(t => t.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<IRevenueControlClient>(w => w.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<ICallCenterLiteClient>(x => x.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<ICustomerConfigClient>(y => y.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<IVoiceBotClient>(ap => ap.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<INoodoeClient>(@as => @as.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<ISmsClient>(by => by.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<IWebRtcClient>(cp => cp.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<IVoicePlatformClient>(dc => dc.GetRequiredService<IxroNorClient>());
-        services.AddAutoMapper(config =>
-        {
-            config.AddProfile<RulesProfile>();
-            config.AddProfile<ReceiptProfile>();
-            config.AddProfile<SignalRProfile>();
-        });
-
+        var services = AgentServices.ProgramServices(new() { ["Serilog:MinimumLevel:Default"] = "Warning" });
         var provider = services.BuildServiceProvider();
         provider.GetRequiredService<IIxroNorClient>().SetServiceUrl(Server.BaseUri);
         return provider;

@@ -1,3 +1,5 @@
+using System.Reflection;
+using System.Text.Json.Nodes;
 using CC4All.Server;
 using IxroNor.Server;
 using Jalvorix.IxroNor.Agent;
@@ -26,10 +28,8 @@ using Xunit;
 namespace IxroNor.Tests.Agent.Services;
 
 /// <summary>
-/// The Agent's services as Program.RegisterServices registers them (its settings file, AddUtils, AddCc4All,
-/// AddMultiVideoStreaming, the IxroNor client, the services, AddAmplitudeAnalyticsTracker), pointed at the IxroNor
-/// stand-in server and, when asked, the CC4All stand-in, all on 127.0.0.1. What reads the Windows registry or opens
-/// windows is left out: the application info is answered here (as ApplicationInfoProvider gives it after start).
+/// The Agent's services as Program.RegisterServices registers them, pointed at the IxroNor stand-in server and, when
+/// asked, the CC4All stand-in, all on 127.0.0.1.
 /// </summary>
 internal sealed class AgentServices : IAsyncDisposable
 {
@@ -76,84 +76,40 @@ internal sealed class AgentServices : IAsyncDisposable
             overrides[key] = value;
         }
 
-        var configuration = new ConfigurationBuilder()
-            .AddJsonFile(Path.Combine(AppContext.BaseDirectory, "Settings", "settings.json"), false)
-            .AddInMemoryCollection(overrides)
-            .Build();
-
-        var services = new ServiceCollection();
-        Register(services, configuration, server.BaseUri);
-        var provider = services.BuildServiceProvider(new ServiceProviderOptions { ValidateOnBuild = true });
+        var services = ProgramServices(overrides);
+        // What reads the Windows registry or opens windows cannot run here: the application info is answered here
+        // (as ApplicationInfoProvider gives it after start), desktop alerts are dropped, the window services are absent.
+        services.AddSingleton<IApplicationInfoProvider>(new AppInfo(server.BaseUri));
+        services.AddSingleton<IWpfNotificationsService, NoNotifications>();
+        services.AddSingleton<IDialogService>(_ => null!);
+        services.AddSingleton<ILocationService>(_ => null!);
+        services.AddSingleton<INotificationsService>(_ => null!);
+        var provider = services.BuildServiceProvider();
         provider.GetRequiredService<IIxroNorClient>().SetServiceUrl(server.BaseUri);
         return new AgentServices(server, cc4All, provider);
     }
 
-    /// <summary>Program.RegisterSettings and the non-window part of Program.RegisterServices.</summary>
-    private static void Register(IServiceCollection services, IConfiguration configuration, Uri serviceUrl)
+    /// <summary>
+    /// The services as Program.RegisterServices registers them, from the Agent's own Settings/*.json beside the
+    /// program, with <paramref name="overrides"/> in its optional Settings/settings.local.json (tests run one at a time).
+    /// </summary>
+    public static IServiceCollection ProgramServices(Dictionary<string, string?>? overrides = null)
     {
-        services.AddSingleton(_ => configuration);
-        services.Configure<AppSettings>(configuration.GetSection("App"));
-        services.Configure<SignalRSettings>(configuration.GetSection("SignalR"));
-        services.Configure<TickerSettings>(configuration.GetSection("Ticker"));
-        services.Configure<UpdateSettings>(configuration.GetSection("Update"));
-        services.Configure<AzureSettings>(configuration.GetSection("AzureAd"));
-        services.Configure<AmplitudeSettings>(configuration.GetSection("Amplitude"));
-
-        services.AddUtils(configuration);
-        services.AddCc4All(configuration);
-        services.AddTransient(provider => new RestClient());
-
-        services.AddSingleton<IxroNorClient>();
-        services.AddSingleton<IIxroNorClient>(c => c.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<ILocationClient>(f => f.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<IRulesClient>(i => i.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<ICallCenterClient>(l => l.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<IIncidentClient>(n => n.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<INotificationsClient>(v => v.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<IRevenueControlClient>(w => w.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<ICallCenterLiteClient>(x => x.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<ICustomerConfigClient>(y => y.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<IVoiceBotClient>(ap => ap.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<IWebRtcClient>(cp => cp.GetRequiredService<IxroNorClient>());
-        services.AddSingleton<IVoicePlatformClient>(dc => dc.GetRequiredService<IxroNorClient>());
-        services.AddAutoMapper(config =>
+        var local = new JsonObject();
+        foreach (var (key, value) in overrides ?? new())
         {
-            config.AddProfile<RulesProfile>();
-            config.AddProfile<ReceiptProfile>();
-            config.AddProfile<SignalRProfile>();
-        });
+            var parts = key.Split(':');
+            var node = parts[..^1].Aggregate(local, (parent, part) => (JsonObject)(parent[part] ??= new JsonObject()));
+            node[parts[^1]] = value;
+        }
 
-        services.AddSingleton<IVoiceBotService, VoiceBotService>();
-        services.AddSingleton<WatchDog>();
-        services.AddTransient<TeamsProcessWatcher>();
-        services.AddTransient<IxroNorRegistryHelper>();
-        services.AddSingleton<IAppStateService, AppStateService>();
-        services.AddSingleton<IRulesService, RulesService>();
-        services.AddSingleton<IRegionService, RegionService>();
-        services.AddSingleton<ILocationDataProvider, LocationDataProvider>();
-        services.AddSingleton<IApplicationInfoProvider>(new AppInfo(serviceUrl));
-        services.AddSingleton<ISignalRService, SignalRService>();
-        services.AddSingleton<IAuthenticationService, AuthenticationService>();
-        services.AddSingleton<ICallCenterService, CallCenterService>();
-        services.AddSingleton<IWpfNotificationsService, NoNotifications>();
-        services.AddSingleton<IQueueMonitorService, QueueMonitorService>();
-        services.AddSingleton<Cc4AllExtendedCallService>();
-        services.AddSingleton<Cc4AllCallService>();
-        services.AddSingleton<IxroNorSipCallService>();
-        services.AddSingleton<ICallService, DynamicCallService>();
-        services.AddSingleton<ISoftphoneService, SoftphoneService>();
-        services.AddSingleton<ISoftphoneAgentStatusManager, SoftphoneAgentStatusManager>();
-        services.AddSingleton<ICallCenterTimeOffsetProvider, CallCenterTimeOffsetProvider>();
-        services.AddSingleton<ILocationIncidentWindowStateProvider, LocationIncidentWindowStateProvider>();
-        services.AddAmplitudeAnalyticsTracker(configuration.GetSection("Amplitude").Get<AmplitudeSettings>()!);
-        services.AddSingleton<ICustomerConfigProvider, CustomerConfigProvider>();
-        services.AddSingleton<IWebRtcConfigProvider, WebRtcConfigProvider>();
-        services.AddSingleton<IWorkflowTracker, WorkflowTracker>();
+        File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "Settings", "settings.local.json"), local.ToJsonString());
 
-        // Services that open windows (dialogs, the locations and ticker windows) are not built here.
-        services.AddSingleton<IDialogService>(_ => null!);
-        services.AddSingleton<ILocationService>(_ => null!);
-        services.AddSingleton<INotificationsService>(_ => null!);
+        var services = new ServiceCollection();
+        typeof(Bootstrap).Assembly.GetType("Jalvorix.IxroNor.Agent.Program")!
+            .GetMethod("RegisterServices", BindingFlags.NonPublic | BindingFlags.Static)!
+            .Invoke(null, new object[] { services, false });
+        return services;
     }
 
     /// <summary>Waits for the next <typeparamref name="TEvent"/> whose payload passes <paramref name="match"/>.</summary>

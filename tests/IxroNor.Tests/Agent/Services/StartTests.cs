@@ -83,19 +83,7 @@ public class StartTests
     [Fact]
     public void EveryServiceProgramRegistersResolvesWithItsDependencies()
     {
-        // Program.RegisterServices reads Settings/*.json from the working directory, as the installed program does.
-        var services = new ServiceCollection();
-        var workingDirectory = Environment.CurrentDirectory;
-        Environment.CurrentDirectory = AppContext.BaseDirectory;
-        try
-        {
-            var program = typeof(Bootstrap).Assembly.GetType("Jalvorix.IxroNor.Agent.Program")!;
-            program.GetMethod("RegisterServices", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, new object[] { services, false });
-        }
-        finally
-        {
-            Environment.CurrentDirectory = workingDirectory;
-        }
+        var services = AgentServices.ProgramServices();
 
         // Every registration is built; a missing dependency fails. Skipped: what needs the WPF runtime or WMI (Windows
         // only), and what needs the windows and view-models Program.RegisterUi adds (it cannot be loaded on Linux).
