@@ -1,14 +1,11 @@
 using System.Text.Json.Nodes;
 using IxroNor.Server;
 using Jalvorix.IxroNor.Agent.DataAccess;
-using Jalvorix.IxroNor.Agent.DataAccess.Implementation;
-using Jalvorix.IxroNor.Agent.Helpers;
 using Jalvorix.IxroNor.Agent.Model;
 using Jalvorix.IxroNor.Agent.Model.LaneVideoSettings;
 using Jalvorix.IxroNor.Agent.Model.Rest;
 using Jalvorix.IxroNor.Common.Models;
 using Microsoft.Extensions.DependencyInjection;
-using RestSharp;
 using IxroNor.Tests.Agent.Services;
 using Xunit;
 
