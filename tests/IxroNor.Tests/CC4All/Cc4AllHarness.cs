@@ -66,20 +66,6 @@ internal sealed class Cc4AllHarness : IAsyncDisposable
         return services.BuildServiceProvider();
     }
 
-    /// <summary>Waits for the next <typeparamref name="TEvent"/> whose payload passes <paramref name="match"/>.</summary>
-    public Task<T> Next<TEvent, T>(Func<T, bool>? match = null) where TEvent : PubSubEvent<T>, new()
-    {
-        var received = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
-        Events.GetEvent<TEvent>().Subscribe(p =>
-        {
-            if (match == null || match(p))
-            {
-                received.TrySetResult(p);
-            }
-        }, true);
-        return received.Task.WaitAsync(TimeSpan.FromSeconds(15));
-    }
-
     /// <summary>Waits until the hub client has joined the agent's room, so pushed notifications reach it.</summary>
     public async Task JoinedAsync(string room)
     {

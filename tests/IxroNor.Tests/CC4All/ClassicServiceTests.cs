@@ -74,14 +74,14 @@ public sealed class ClassicServiceTests : IAsyncLifetime
 
     private async Task<LoginData> SignInAsync()
     {
-        var authenticated = _harness.Next<AgentCallCenterAuthenticated, LoginData>();
+        var authenticated = _harness.Events.Next<AgentCallCenterAuthenticated, LoginData>();
         await _service.AuthenticateAsync(Cc4AllHarness.AzureToken, "azure-user-1");
         return await authenticated;
     }
 
     private async Task<ICallInfo> TakeCallAsync()
     {
-        var accepted = _harness.Next<CallAccepted, ICallInfo>();
+        var accepted = _harness.Events.Next<CallAccepted, ICallInfo>();
         await _node.StandardInput.WriteLineAsync("ring +15550123");
         await _node.StandardInput.FlushAsync();
         return await accepted;
@@ -92,11 +92,11 @@ public sealed class ClassicServiceTests : IAsyncLifetime
     {
         Assert.Equal("agent1@cc4all.local", (await SignInAsync()).Sip.ToLower());
 
-        var changed = _harness.Next<PresenceChanged, PresenceData>();
+        var changed = _harness.Events.Next<PresenceChanged, PresenceData>();
         await _service.ChangePresence(Presence.Busy, "In call with lane 2");
         Assert.Equal("Busy", (await changed).Availability);
 
-        var loaded = _harness.Next<CurrentPresenceLoaded, IPresenceData>();
+        var loaded = _harness.Events.Next<CurrentPresenceLoaded, IPresenceData>();
         await _service.GetCurrentPresenceAsync();
         Assert.Equal("Busy", (await loaded).Availability);
     }
@@ -104,7 +104,7 @@ public sealed class ClassicServiceTests : IAsyncLifetime
     [Fact]
     public async Task RefusedSignInIsReported()
     {
-        var failed = _harness.Next<AgentCallCenterAuthenticationFailed, string>();
+        var failed = _harness.Events.Next<AgentCallCenterAuthenticationFailed, string>();
         await _service.AuthenticateAsync("", "azure-user-1");
         Assert.Equal("Token is empty", await failed);
     }
@@ -117,11 +117,11 @@ public sealed class ClassicServiceTests : IAsyncLifetime
         Assert.Equal(CCType.CC4All, call.CallCenterType);
         var conversationKey = ((CallSession)call.OriginalSource).ConversationKey;
 
-        var held = _harness.Next<CallHolded, ICallInfo>();
+        var held = _harness.Events.Next<CallHolded, ICallInfo>();
         await _service.HoldCallAsync(conversationKey, call.SessionId);
         await held;
 
-        var terminated = _harness.Next<CallTerminated, ICallInfo>();
+        var terminated = _harness.Events.Next<CallTerminated, ICallInfo>();
         Assert.Equal(HangUpResult.Success, await _service.CloseCall(conversationKey, call.SessionId));
         await terminated;
         Assert.Equal(HangUpResult.CurrentCallNotFound, await _service.CloseCall(conversationKey, call.SessionId));
@@ -133,8 +133,8 @@ public sealed class ClassicServiceTests : IAsyncLifetime
         await SignInAsync();
         var call = await TakeCallAsync();
         var conversationKey = ((CallSession)call.OriginalSource).ConversationKey;
-        var result = _harness.Next<ColdTransferInitiateResult, (string token, bool isValid)>();
-        var terminated = _harness.Next<CallTerminated, ICallInfo>();
+        var result = _harness.Events.Next<ColdTransferInitiateResult, (string token, bool isValid)>();
+        var terminated = _harness.Events.Next<CallTerminated, ICallInfo>();
 
         await _service.ColdTransfer(conversationKey, call.SessionId, "agent2@cc4all.local");
 
@@ -154,11 +154,11 @@ public sealed class ClassicServiceTests : IAsyncLifetime
         await SignalRServiceTests.WaitForAsync(() => agent.Get<Cc4AllService>().IsConnected);
 
         Assert.True(await callService.AuthenticateAsync(Cc4AllHarness.AzureToken, "azure-user-1"));
-        var available = agent.Next<PresenceChanged, PresenceData>();
+        var available = agent.Events.Next<PresenceChanged, PresenceData>();
         await callService.InitializeAsync();
         Assert.Equal("Available", (await available).Availability);
 
-        var started = agent.Next<CallStartedEvent, Call>();
+        var started = agent.Events.Next<CallStartedEvent, Call>();
         await _node.StandardInput.WriteLineAsync("ring +15550123");
         await _node.StandardInput.FlushAsync();
         Assert.Equal("+15550123", (await started).CallerUri);

@@ -34,7 +34,7 @@ public class ExtendedServiceTests
 
     private static async Task<(AgentCall, ICallInfo)> TakeCallAsync(Cc4AllHarness harness)
     {
-        var accepted = harness.Next<CallAccepted, ICallInfo>();
+        var accepted = harness.Events.Next<CallAccepted, ICallInfo>();
         var call = await harness.Centre.RingAsync("Lane 2 intercom", "+15550123");
         return (call, await accepted);
     }
@@ -46,7 +46,7 @@ public class ExtendedServiceTests
     {
         var (harness, service) = await SignInAsync(version);
         await using var _ = harness;
-        var pushed = harness.Next<PresenceChanged, PresenceData>(p => p.Availability == "Busy");
+        var pushed = harness.Events.Next<PresenceChanged, PresenceData>(p => p.Availability == "Busy");
 
         Assert.True(await service.ChangePresenceAsync(Presence.Busy, "In call with lane 2"));
 
@@ -76,12 +76,12 @@ public class ExtendedServiceTests
         Assert.Equal(call.Id, accepted.CallId);
         Assert.Equal(callCenterType, accepted.CallCenterType);
 
-        var held = harness.Next<CallHolded, ICallInfo>();
+        var held = harness.Events.Next<CallHolded, ICallInfo>();
         Assert.True(await service.HoldCallAsync(call.Id, call.QueueId));
         await held;
         Assert.True(call.OnHold);
 
-        var resumed = harness.Next<CallResumed, ICallInfo>();
+        var resumed = harness.Events.Next<CallResumed, ICallInfo>();
         Assert.True(await service.ResumeCallAsync(call.Id, call.QueueId));
         await resumed;
         Assert.False(call.OnHold);
@@ -95,7 +95,7 @@ public class ExtendedServiceTests
         var (harness, service) = await SignInAsync(version);
         await using var _ = harness;
         var (call, _) = await TakeCallAsync(harness);
-        var terminated = harness.Next<CallTerminated, ICallInfo>();
+        var terminated = harness.Events.Next<CallTerminated, ICallInfo>();
 
         Assert.True(await service.ColdTransferAsync(call.Id, call.Id, call.QueueId, "agent2@cc4all.local"));
 
@@ -124,7 +124,7 @@ public class ExtendedServiceTests
         Assert.Null(call.WarmTransferTarget);
 
         Assert.True(await service.WarmTransferStartAsync(call.Id, call.Id, call.QueueId, "agent2@cc4all.local"));
-        var terminated = harness.Next<CallTerminated, ICallInfo>();
+        var terminated = harness.Events.Next<CallTerminated, ICallInfo>();
         Assert.True(await service.WarmTransferFinalizeAsync(call.Id, call.Id, call.QueueId, "agent2@cc4all.local"));
 
         await terminated;
@@ -144,7 +144,7 @@ public class ExtendedServiceTests
         Assert.Equal(["1", "2", "#"], call.Tones);
 
         Assert.Equal(HangUpResult.CurrentCallIsDifferent, await service.HangupAsync(call.QueueId, call.Id, Guid.NewGuid().ToString()));
-        var terminated = harness.Next<CallTerminated, ICallInfo>();
+        var terminated = harness.Events.Next<CallTerminated, ICallInfo>();
         Assert.Equal(HangUpResult.Success, await service.HangupAsync(call.QueueId, call.Id, call.Id));
         await terminated;
         Assert.Equal(HangUpResult.CurrentCallNotFound, await service.HangupAsync(call.QueueId, call.Id, call.Id));

@@ -33,17 +33,3 @@ public class AxxonClientFake : IAxxonClient
 
     public Task<string> GetArchiveFeedUrlAsync(int domainId, string cameraId, DateTime startDate, short speed) => throw new NotSupportedException();
 }
-
-public class NotificationsFake : IWpfNotificationsService
-{
-    public List<string> Errors { get; } = new();
-
-    public void Success(string message) { }
-    public void SuccessGlobal(string message) { }
-    public void Info(string message) { }
-    public void InfoGlobal(string message) { }
-    public void Warning(string message) { }
-    public void WarningGlobal(string message) { }
-    public void Error(string message) => Errors.Add(message);
-    public void ErrorGlobal(string message) => Errors.Add(message);
-}

@@ -68,7 +68,7 @@ internal sealed class AgentServices : IAsyncDisposable
         // What reads the Windows registry or opens windows cannot run here: the application info is answered here
         // (as ApplicationInfoProvider gives it after start), desktop alerts are dropped, the window services are absent.
         services.AddSingleton<IApplicationInfoProvider>(new AppInfo(server.BaseUri));
-        services.AddSingleton<IWpfNotificationsService, NoNotifications>();
+        services.AddSingleton<IWpfNotificationsService, NotificationsFake>();
         services.AddSingleton<IDialogService>(_ => null!);
         services.AddSingleton<ILocationService>(_ => null!);
         services.AddSingleton<INotificationsService>(_ => null!);
@@ -98,20 +98,6 @@ internal sealed class AgentServices : IAsyncDisposable
             .GetMethod("RegisterServices", BindingFlags.NonPublic | BindingFlags.Static)!
             .Invoke(null, new object[] { services, false });
         return services;
-    }
-
-    /// <summary>Waits for the next <typeparamref name="TEvent"/> whose payload passes <paramref name="match"/>.</summary>
-    public Task<T> Next<TEvent, T>(Func<T, bool>? match = null) where TEvent : PubSubEvent<T>, new()
-    {
-        var received = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
-        Events.GetEvent<TEvent>().Subscribe(p =>
-        {
-            if (match == null || match(p))
-            {
-                received.TrySetResult(p);
-            }
-        }, true);
-        return received.Task.WaitAsync(TimeSpan.FromSeconds(15));
     }
 
     /// <summary>Logs in to the IxroNor server with the user's credentials, as the login screen does.</summary>
@@ -152,18 +138,5 @@ internal sealed class AgentServices : IAsyncDisposable
         public CCType CallCenterType { get; set; }
         public Task InitializeAsync() => Task.CompletedTask;
         public Task UpdateCallCenterTypeAsync() => Task.CompletedTask;
-    }
-
-    /// <summary>Desktop alerts are windows: not shown here.</summary>
-    public sealed class NoNotifications : IWpfNotificationsService
-    {
-        public void Success(string message) { }
-        public void SuccessGlobal(string message) { }
-        public void Info(string message) { }
-        public void InfoGlobal(string message) { }
-        public void Warning(string message) { }
-        public void WarningGlobal(string message) { }
-        public void Error(string message) { }
-        public void ErrorGlobal(string message) { }
     }
 }

@@ -56,21 +56,21 @@ public class CallServiceTests
     {
         var (agent, callService) = await ConnectExtendedAsync();
         await using var _ = agent;
-        var started = agent.Next<CallStartedEvent, Call>();
+        var started = agent.Events.Next<CallStartedEvent, Call>();
         var call = await agent.Centre.RingAsync("Lane 2 intercom", "+15550123");
         Assert.Equal(call.Id, (await started).ConversationKey);
 
-        var held = agent.Next<CallHolded, ICallInfo>();
+        var held = agent.Events.Next<CallHolded, ICallInfo>();
         Assert.True(await callService.HoldCallAsync());
         await held;
         Assert.True(call.OnHold);
 
-        var resumed = agent.Next<CallResumed, ICallInfo>();
+        var resumed = agent.Events.Next<CallResumed, ICallInfo>();
         Assert.True(await callService.ResumeCallAsync());
         await resumed;
         Assert.False(call.OnHold);
 
-        var ended = agent.Next<CallEndedEvent, Call>();
+        var ended = agent.Events.Next<CallEndedEvent, Call>();
         Assert.Equal(HangUpResult.Success, await callService.HangupAsync());
         Assert.Equal(call.Id, (await ended).ConversationKey);
         Assert.Null(agent.Centre.CurrentCall);
@@ -81,7 +81,7 @@ public class CallServiceTests
     {
         var (agent, callService) = await ConnectExtendedAsync();
         await using var _ = agent;
-        var contacts = agent.Next<ContactsLoaded, ContactData>();
+        var contacts = agent.Events.Next<ContactsLoaded, ContactData>();
 
         Assert.True(await callService.GetAllContactsAsync("night"));
         Assert.Equal("Supervisor Night", Assert.Single((await contacts).ResultList).DisplayName);
@@ -101,7 +101,7 @@ public class CallServiceTests
         Assert.True(await callService.StartAsync());
         Assert.True(callService.IsIxroNorSIP());
 
-        var started = agent.Next<CallStartedEvent, Call>();
+        var started = agent.Events.Next<CallStartedEvent, Call>();
         var info = new CallInfo { SessionId = "s-1", CallId = "c-1", CallerUri = "sip:+15550101001@127.0.0.1", CallCenterType = CCType.Softphone, MessageDate = DateTime.UtcNow };
         agent.Events.GetEvent<CallQueued>().Publish(info);
         agent.Events.GetEvent<CallAccepted>().Publish(info);
@@ -109,7 +109,7 @@ public class CallServiceTests
         Assert.Equal("c-1", call.ConversationKey);
         Assert.Same(call, callService.CurrentCall);
 
-        var ended = agent.Next<CallEndedEvent, Call>();
+        var ended = agent.Events.Next<CallEndedEvent, Call>();
         agent.Events.GetEvent<CallTerminated>().Publish(info);
         Assert.True((await ended).IsCallTerminated);
         Assert.Null(callService.CurrentCall);

@@ -28,13 +28,13 @@ public class MonitoringTests
         Assert.True(await callService.StartAsync());
         var monitor = (IHostedService)agent.Get<IQueueMonitorService>();
 
-        var first = agent.Next<CallsInQueueUpdateIU, int>();
+        var first = agent.Events.Next<CallsInQueueUpdateIU, int>();
         await monitor.StartAsync(CancellationToken.None);
         Assert.Equal(0, await first);
 
         // A call entering the queue (as CC4All reports it) counts, and forces a new reading well before the 10 s period.
-        var counted = agent.Next<CallsInQueueChanged, int>();
-        var forced = agent.Next<CallsInQueueUpdateIU, int>();
+        var counted = agent.Events.Next<CallsInQueueChanged, int>();
+        var forced = agent.Events.Next<CallsInQueueUpdateIU, int>();
         agent.Events.GetEvent<QueuesCallsChanged>().Publish(new CallSession { SessionId = "q-1", StartDate = DateTime.Now, ConferenceAction = ConferenceStatusAction.Offering });
         Assert.Equal(1, await counted);
         Assert.Equal(0, await forced.WaitAsync(TimeSpan.FromSeconds(5)));
@@ -46,7 +46,7 @@ public class MonitoringTests
     {
         await using var agent = await AgentServices.StartAsync();
         await agent.LogInAsync("alice");
-        var published = agent.Next<UpdateStatisticEvent, AgentStatistic>();
+        var published = agent.Events.Next<UpdateStatisticEvent, AgentStatistic>();
 
         await new UpdateAgentStatisticJob(agent.Get<ICallCenterService>()).Execute(null!);
 

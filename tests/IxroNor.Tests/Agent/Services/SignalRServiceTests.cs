@@ -123,7 +123,7 @@ public class SignalRServiceTests
         // Video's requests become hub calls; the hub's pushes become video's events.
         agent.Events.GetEvent<RequestRegisterWebRtcParticipantEvent>().Publish(new RequestRegisterWebRtcParticipantPayload { ParticipantId = "session-1" });
         agent.Events.GetEvent<RequestSendAnswerEvent>().Publish(new RequestSendAnswerPayload { CallId = "rtc-9", Sdp = "v=0" });
-        var incoming = agent.Next<IncomingCallEvent, IncomingCallPayload>();
+        var incoming = agent.Events.Next<IncomingCallEvent, IncomingCallPayload>();
         await agent.Server.PushAsync("IncomingCall", new { callId = "rtc-9", callerId = "lane-3" });
 
         Assert.Equal("lane-3", (await incoming).CallerId);

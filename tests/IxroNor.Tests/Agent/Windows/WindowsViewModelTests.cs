@@ -133,7 +133,7 @@ public class WindowsViewModelTests(IxroNorClientFixture f) : IClassFixture<IxroN
     [Fact]
     public void Sms_dialog_refuses_an_empty_message_and_a_bad_phone_number()
     {
-        var vm = new SmsDialogViewModel(f.Get<ISmsClient>(), new AgentServices.NoNotifications(), new EventAggregator());
+        var vm = new SmsDialogViewModel(f.Get<ISmsClient>(), new NotificationsFake(), new EventAggregator());
         Assert.True(vm.HasErrors);
 
         vm.PhoneNumber = "555-01";
@@ -152,7 +152,7 @@ public class WindowsViewModelTests(IxroNorClientFixture f) : IClassFixture<IxroN
         var call = new Call { SessionId = "s-2", CallerUri = "+15550101", Started = DateTime.UtcNow };
         var resolved = new ResolvedLocationEventArgs { Lot = new Lot { Name = "Harbor Garage" }, Lane = new Lane { Type = "Exit" } };
         // As WindowFactory.CreateAndShowAcceptedCallWindow builds it (the window itself cannot open here).
-        var vm = new AcceptedCallWindowViewModel(new LocationIncidentWindowStateProvider(), new AgentServices.NoNotifications(), events,
+        var vm = new AcceptedCallWindowViewModel(new LocationIncidentWindowStateProvider(), new NotificationsFake(), events,
             NullLogger<AcceptedCallWindowViewModel>.Instance, resolved, call);
 
         vm.Load();
@@ -206,7 +206,7 @@ public class WindowsViewModelTests(IxroNorClientFixture f) : IClassFixture<IxroN
         try
         {
             var fields = (await f.Get<IRulesClient>().GetFieldsAsync()).Data!.ToList();
-            CallHistoryGridSettingsService Settings() => new(NullLogger<CallHistoryGridSettingsService>.Instance, new AgentServices.NoNotifications());
+            CallHistoryGridSettingsService Settings() => new(NullLogger<CallHistoryGridSettingsService>.Instance, new NotificationsFake());
             var columns = Settings().GetAllFields(fields);
             var plate = columns.Single(c => c.Path == "LicensePlate");
             var lot = columns.Single(c => c.Path == "LotName");
