@@ -160,6 +160,7 @@ namespace Jalvorix.IxroNor.Agent
             if (_initializationService != null)
             {
                 RunAndPumpDispatcherUntilComplete(_initializationService.DestroyAsync());
+                RunAndPumpDispatcherUntilComplete(_analyticsTracker!.DisposeAsync().AsTask());
             }
 
             DispatcherUnhandledException -= OnDispatcherUnhandledException;

@@ -130,6 +130,10 @@ public class LibrariesTests
         var until = new RRuleEvaluator(new RecurrencePattern("FREQ=DAILY;UNTIL=20260107T000000Z"), start);
         Assert.Equal(start.AddDays(1), until.GetTimeAfter(start.AddHours(1)));
         Assert.Null(until.GetTimeAfter(start.AddDays(3)));
+
+        // A month of fewer days than the start's: February from 31 January.
+        var yearly = new RRuleEvaluator(new RecurrencePattern("FREQ=YEARLY;BYMONTH=2"), start.AddDays(26));
+        Assert.Equal(2, yearly.GetTimeAfter(start.AddDays(26).AddHours(1))?.Month);
     }
 
     [Fact]
@@ -156,5 +160,7 @@ public class LibrariesTests
 
         Assert.Equal(expected, TimeZoneHelper.GetCurrentUtcOffset("PST"));
         Assert.Equal(expected, "pst".GetCurrentUtcOffset());
+        Assert.Equal((int)TimeZoneInfo.FindSystemTimeZoneById("America/Anchorage").GetUtcOffset(DateTime.UtcNow).TotalHours,
+            TimeZoneHelper.GetCurrentUtcOffset("AKST"));
     }
 }

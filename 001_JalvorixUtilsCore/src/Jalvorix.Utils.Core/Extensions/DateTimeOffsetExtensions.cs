@@ -29,6 +29,6 @@ public static class DateTimeOffsetExtensions
 
     public static DateTimeOffset SetMonth(this DateTimeOffset date, int month)
     {
-        return new DateTimeOffset(date.Year, month, date.Day, date.Hour, date.Minute, date.Second, date.Offset);
+        return date.AddMonths(month - date.Month);
     }
 }

@@ -27,7 +27,7 @@ public static class TimeZoneHelper
             "MST" => "Mountain Standard Time",
             "CST" => "Central Standard Time",
             "HST" => "Hawaiian Standard Time",
-            "AKST" => "Alaska Standard Time",
+            "AKST" => "Alaskan Standard Time",
             "AST" => "Atlantic Standard Time",
             "NST" => "Newfoundland Standard Time",
             _ => "Eastern Standard Time"

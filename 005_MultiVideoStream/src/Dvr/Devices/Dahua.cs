@@ -102,7 +102,7 @@ public class Dahua : IDvrDevice
             // save to file
             if (_settings.SaveVideo)
             {
-                string fileName = $"{_settings.LotId}_{_settings.Channel}_{_settings.CallId}_{_timeProvider.Now:yyyyMMddhhmmss}{DvrVideoStreamSetting.Extension}";
+                string fileName = $"{_settings.LotId}_{_settings.Channel}_{_settings.CallId}_{_timeProvider.Now:yyyyMMddHHmmss}{DvrVideoStreamSetting.Extension}";
                 _logger.LogInformation("Video would be saved into {FileName}", fileName);
                 stuIn.szSaveFileName  = Marshal.StringToHGlobalAnsi(fileName);
             }

@@ -1,6 +1,7 @@
 using System.Collections.Concurrent;
 using System.Text.Json.Nodes;
 using Jalvorix.IxroNor.Agent;
+using Jalvorix.IxroNor.Agent.Utils;
 using Jalvorix.IxroNor.Agent.Jobs;
 using Jalvorix.IxroNor.Agent.Model;
 using Jalvorix.IxroNor.Agent.Model.Events;
@@ -42,17 +43,29 @@ public class MonitoringTests
     }
 
     [Fact]
-    public async Task AgentStatisticJobPublishesTheServerStatistics()
+    public async Task AgentStatisticJobPublishesTheServerStatisticsAgainAfterLogoutAndLogin()
     {
         await using var agent = await AgentServices.StartAsync();
         await agent.LogInAsync("alice");
+        var scheduler = agent.Get<ISchedulerService>();
+
+        // As InitializationService and CallCenterService (whose start needs WPF) do at login and logout, in their order:
+        // the job is scheduled to run at once, every 300 s.
         var published = agent.Events.Next<UpdateStatisticEvent, AgentStatistic>();
-
-        await new UpdateAgentStatisticJob(agent.Get<ICallCenterService>()).Execute(null!);
-
-        var statistic = await published;
+        await scheduler.StartAsync();
+        scheduler.ScheduleJob<UpdateAgentStatisticJob>(300);
+        var statistic = await published.WaitAsync(TimeSpan.FromSeconds(10));
         Assert.Equal(14, statistic.AvgQueue);
         Assert.Equal(61, statistic.LongestQueue);
+
+        await scheduler.DestroyAsync();
+        scheduler.UnscheduleJob<UpdateAgentStatisticJob>();
+        published = agent.Events.Next<UpdateStatisticEvent, AgentStatistic>();
+        await scheduler.StartAsync();
+        scheduler.ScheduleJob<UpdateAgentStatisticJob>(300);
+        Assert.Equal(14, (await published.WaitAsync(TimeSpan.FromSeconds(10))).AvgQueue);
+        await scheduler.DestroyAsync();
+        scheduler.UnscheduleJob<UpdateAgentStatisticJob>();
     }
 
     [Fact]

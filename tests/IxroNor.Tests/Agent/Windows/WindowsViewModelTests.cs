@@ -208,11 +208,12 @@ public class WindowsViewModelTests(IxroNorClientFixture f) : IClassFixture<IxroN
             var fields = (await f.Get<IRulesClient>().GetFieldsAsync()).Data!.ToList();
             CallHistoryGridSettingsService Settings() => new(NullLogger<CallHistoryGridSettingsService>.Instance, new NotificationsFake());
             var columns = Settings().GetAllFields(fields);
+            Assert.Equal(Settings().GetDefaults().Select(c => c.Path), columns.Where(c => c.IsSelected).Select(c => c.Path));
             var plate = columns.Single(c => c.Path == "LicensePlate");
             var lot = columns.Single(c => c.Path == "LotName");
             plate.IsSelected = lot.IsSelected = true;
 
-            Settings().SaveCurrentSettingsToFile([plate, lot, columns.First(c => c != plate && c != lot)]);
+            Settings().SaveCurrentSettingsToFile([plate, lot, columns.First(c => !c.IsSelected)]);
 
             var again = Settings().GetAllFields(fields);
             Assert.Equal(["LicensePlate", "LotName"], again.TakeWhile(c => c.IsSelected).Select(c => c.Path));

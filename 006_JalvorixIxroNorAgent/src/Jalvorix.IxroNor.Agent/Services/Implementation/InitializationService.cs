@@ -316,7 +316,6 @@ public class InitializationService : IInitializationService
             _appStateService.Destroy();
             await _signalRService.DestroyAsync();
             _analyticsTracker.TrackEvent(AnalyticsEventType.Exit);
-            await _analyticsTracker.DisposeAsync();
             _logger.LogInformation("Services destroyed");
         }
         catch (Exception e)

@@ -18,6 +18,7 @@ public class SchedulerService : ISchedulerService
     {
         _logger.LogInformation("Starting scheduler service...");
         await _scheduler.Start();
+        await _scheduler.ResumeAll();
         _logger.LogInformation("Scheduler service started");
     }
 

@@ -66,7 +66,7 @@ public abstract class BaseCallHistoryGridSettingsService : ICallHistoryGridSetti
         var final = _uniqueColumns.Value.Select(x => x.Value).ToList();
         Dictionary<string, int> saved = ReadSettingsFromFile().ToDictionary(x => x.FieldName, x => x.Order);
 
-        final.ForEach(x => x.IsSelected = saved.ContainsKey(x.Path));
+        final.ForEach(x => x.IsSelected = saved.Count == 0 ? GetDefaults().Contains(x) : saved.ContainsKey(x.Path));
         List<HistoryColumnViewModel> savedColumns = [.. final.Where(x => saved.ContainsKey(x.Path)).OrderBy(x => saved[x.Path])];
         List<HistoryColumnViewModel> rest = [.. final.Where(x => !saved.ContainsKey(x.Path))];
 
