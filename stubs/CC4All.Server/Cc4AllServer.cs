@@ -73,7 +73,7 @@ public static class Cc4AllServer
         v2.MapGet("/me/call/endpoints", () => Results.Ok(new[] { endpoint }));
         v1.MapPost("/user/get-contacts", (JsonElement r) =>
         {
-            var page = Contacts(Str(r, "Keyword"), Int(r, "Start"), Int(r, "Size"), out var total);
+            var page = Contacts(Str(r, "Keyword"), Int(r, "Start") * Int(r, "Size"), Int(r, "Size"), out var total);
             return Results.Ok(new { PageIndex = Int(r, "Start"), PageSize = Int(r, "Size"), Count = total, ResultList = page });
         });
         v2.MapPost("/me/contacts/list", (JsonElement r) =>
@@ -147,7 +147,7 @@ public static class Cc4AllServer
         {
             var name = r is { ValueKind: JsonValueKind.Object } o ? Str(o, "CallerName") : null;
             var number = r is { ValueKind: JsonValueKind.Object } p ? Str(p, "CallerNumber") : null;
-            var call = await c.RingAsync(name ?? "Lane 2 intercom", number ?? "+15550123");
+            var call = await c.RingAsync(name ?? "Lane 2 intercom", number ?? "+15550123", noodoeId: r is { } n ? Str(n, "NoodoeID") : null);
             return Results.Ok(new { call.Id });
         });
         sim.MapPost("/call/caller-left", async (ContactCentre c) => Done(await c.CallerLeftAsync()));
@@ -191,7 +191,7 @@ public static class Cc4AllServer
 
     private static IResult Transfer(bool started) => Results.Ok(new { TransferStarted = started, ContactNotFound = !started });
 
-    private static object Variables(AgentCall call) => new Dictionary<string, object>
+    private static object Variables(AgentCall call) => new Dictionary<string, object?>
     {
         ["caller_id"] = call.CallerNumber,
         ["caller_name"] = call.CallerName,
@@ -201,8 +201,8 @@ public static class Cc4AllServer
         ["queue_id"] = call.QueueId,
         ["agent_name"] = ContactCentre.FullName,
         ["endpoint_phonenumber"] = "+15550100",
-        ["NoodoeID"] = "station-17"
-    };
+        ["NoodoeID"] = call.NoodoeId
+    }.Where(v => v.Value != null).ToDictionary();
 
     private static readonly string[] People = ["Supervisor Night", "Agent Two", "Lot Manager"];
 

@@ -21,6 +21,7 @@ public class AgentCall
     public bool OnHold { get; set; }
     public string? WarmTransferTarget { get; set; }
     public string? TransferredTo { get; set; }
+    public string? NoodoeId { get; init; }
     public List<string> Tones { get; } = [];
 }
 
@@ -79,9 +80,9 @@ public class ContactCentre(IHubContext<NotificationHub> hub)
     }
 
     /// <summary>A caller rings the agent's queue and the agent takes the call (Offering, then Accepted).</summary>
-    public async Task<AgentCall> RingAsync(string callerName, string callerNumber, bool outbound = false)
+    public async Task<AgentCall> RingAsync(string callerName, string callerNumber, bool outbound = false, string? noodoeId = null)
     {
-        var call = new AgentCall { CallerName = callerName, CallerNumber = callerNumber, IsOutbound = outbound };
+        var call = new AgentCall { CallerName = callerName, CallerNumber = callerNumber, IsOutbound = outbound, NoodoeId = noodoeId };
         lock (_lock)
         {
             CurrentCall = call;
@@ -266,7 +267,7 @@ public class ContactCentre(IHubContext<NotificationHub> hub)
     {
         id = call.Id,
         callId = call.Id,
-        caller = new { id = call.CallerNumber, name = call.CallerName, contactInformation = call.CallerNumber },
+        caller = new { id = call.CallerNumber, name = call.CallerNumber, contactInformation = call.CallerNumber }, // V2 reads caller.name as the identifier
         queueId = call.QueueId,
         queueName = call.QueueName,
         state,
@@ -283,7 +284,7 @@ public class ContactCentre(IHubContext<NotificationHub> hub)
     {
         id = call.Id,
         callId = call.Id,
-        caller = new { id = call.CallerNumber, name = call.CallerName, sip = call.CallerNumber },
+        caller = new { id = call.CallerNumber, name = call.CallerNumber, sip = call.CallerNumber },
         queueId = call.QueueId,
         queueName = call.QueueName,
         state = call.OnHold ? V2Paused : V2Active,

@@ -8,7 +8,7 @@ namespace Squirrel;
 public class ReleaseEntry
 {
     private static readonly Regex FileNamePattern =
-        new(@"^(?<name>.+?)-(?<version>\d+(\.\d+){1,3}(-[0-9A-Za-z.]+)?)(-(?<kind>full|delta))?\.nupkg$", RegexOptions.IgnoreCase);
+        new(@"^(?<name>.+?)-(?<version>\d+(\.\d+){1,3}(-[0-9A-Za-z.]+)??)(-(?<kind>full|delta))?\.nupkg$", RegexOptions.IgnoreCase);
 
     public ReleaseEntry(string sha1, string filename, long filesize, string packageName, SemanticVersion version, bool isDelta)
     {

@@ -1,7 +1,8 @@
 // Stand-in for Clowd.Squirrel's UpdateManager (the package is not served here), over a local releases folder
-// (a path or a file: URL) holding a RELEASES file and its full packages. An installed program runs from
-// "<app directory>\app-<version>\"; a newer full package is copied into "<app directory>\packages\", checked
-// against its SHA1 and unpacked (its lib\<framework>\ files) into "<app directory>\app-<new version>\".
+// (a path, relative to the app directory, or a file: URL) holding a RELEASES file and its full packages. An
+// installed program runs from "<app directory>\app-<version>\"; a newer full package is copied into
+// "<app directory>\packages\", checked against its SHA1 and unpacked (its lib\<framework>\ files) into
+// "<app directory>\app-<new version>\".
 // With no RELEASES file, or nothing newer in it, the future release is the installed one: no update.
 // Delta packages are listed but never applied (the latest full package is).
 using System.Diagnostics;
@@ -18,7 +19,7 @@ public class UpdateManager : IDisposable, IAppTools
 
     public UpdateManager(string urlOrPath)
     {
-        _releasesFolder = Uri.TryCreate(urlOrPath, UriKind.Absolute, out var uri) && uri.IsFile ? uri.LocalPath : urlOrPath;
+        _releasesFolder = Path.Combine(AppDirectory, Uri.TryCreate(urlOrPath, UriKind.Absolute, out var uri) && uri.IsFile ? uri.LocalPath : urlOrPath);
     }
 
     public bool IsInstalledApp => _tools.IsInstalled;

@@ -271,12 +271,12 @@ internal static class ApiRoutes
         api.MapPost("VoiceBotCall/IsConferenceExists", (HttpContext c) =>
         {
             var b = Body(c);
-            return Reply(Conference(store, x => Text(x["conferenceId"]) == Text(b["conferenceId"]) && Text(x["accountId"]) == Text(b["accountId"])) is not null, null);
+            return Reply(Conference(store, x => SameConference(x, b) && Text(x["accountId"]) == Text(b["accountId"])) is not null, null);
         });
         api.MapPost("VoiceBotCall/SendDtmf", (HttpContext c) =>
         {
             var b = Body(c);
-            if (Conference(store, x => Text(x["conferenceId"]) == Text(b["conferenceId"])) is null)
+            if (Conference(store, x => SameConference(x, b)) is null)
             {
                 return Fail(404, $"Conference {Text(b["conferenceId"])} not found.");
             }
@@ -437,6 +437,10 @@ internal static class ApiRoutes
 
     private static JsonObject? Conference(IxroNorStore store, Func<JsonObject, bool> match) =>
         store.Rows("voiceBot.conferences").FirstOrDefault(match);
+
+    /// <summary>The agent sends the conference id without its dashes.</summary>
+    private static bool SameConference(JsonObject conference, JsonObject body) =>
+        Text(conference["conferenceId"])?.Replace("-", string.Empty) == Text(body["conferenceId"])?.Replace("-", string.Empty);
 
     private static IResult SavedIfFound(IxroNorStore store, string kind, JsonObject body, string section, Func<JsonObject, JsonObject, bool> match)
     {

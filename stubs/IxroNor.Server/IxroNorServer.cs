@@ -97,10 +97,17 @@ public sealed class IxroNorServer : IAsyncDisposable
         ApiRoutes.Map(app.MapGroup("/api"), store);
         app.MapGet("/stand-in/saved/{kind}", (string kind) => Results.Json(new JsonArray(store.Saved(kind).Select(JsonNode (r) => r).ToArray())));
         app.MapGet("/stand-in/requests", () => Results.Json(store.Requests.ToList()));
+        // Hub pushes for a stand-in run as a program: a hub message to every agent, a table change, the customer configuration.
+        IxroNorServer? server = null;
+        app.MapPost("/stand-in/push/{method}", async (string method, JsonObject? body) =>
+            await server!.PushAsync(method, body ?? new JsonObject()));
+        app.MapPost("/stand-in/entity/{entityType}/{operation}", async (string entityType, EntityChange operation, JsonObject entity) =>
+            Results.Json(new { version = await server!.ChangeEntityAsync(entityType, operation, entity) }));
+        app.MapPost("/stand-in/customer-config", async (JsonObject config) => await server!.ChangeCustomerConfigAsync(config));
 
         await app.StartAsync();
         var address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
-        return new IxroNorServer(app, store, hubName, address.Replace("://localhost", "://127.0.0.1").TrimEnd('/'));
+        return server = new IxroNorServer(app, store, hubName, address.Replace("://localhost", "://127.0.0.1").TrimEnd('/'));
     }
 
     private static async Task RecordAsync(IxroNorStore store, HttpContext context)

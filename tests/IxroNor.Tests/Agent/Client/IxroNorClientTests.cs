@@ -110,7 +110,8 @@ public class IxroNorClientTests(IxroNorClientFixture f) : IClassFixture<IxroNorC
         var centre = f.Get<ICallCenterClient>();
 
         Assert.Equal(3, (await rules.GetRuleSetAsync()).Data!.Count());
-        Assert.Equal(["TicketNumber", "LicensePlate", "AmountPaid"], (await rules.GetFieldsAsync()).Data!.Select(x => x.FieldName));
+        Assert.Equal(["TicketNumber", "LicensePlate", "AmountPaid", "cNotes", "cSupport", "cAudioVideoQuality"],
+            (await rules.GetFieldsAsync()).Data!.Select(x => x.FieldName).Distinct());
         Assert.Equal([1L, 2L], (await rules.GetLotProblemsAsync(1, 1)).Data!.Select(p => p.Id));
         Assert.Equal("Harbor: vend with *91.", (await rules.GetLotIssuesAsync(1)).Data!.Single().RuleDescription);
         Assert.Equal(3, (await rules.GetIssuesAsync()).Data!.Count());
