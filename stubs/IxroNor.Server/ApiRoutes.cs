@@ -1,6 +1,7 @@
 // Stands in for the IxroNor back-end (the maker's server, which commands gates and devices): the REST routes under
-// /api that the agent's IxroNorClient calls, answered from the in-memory store. Revenue-control commands are answered
-// from the request (no gate is moved); what the agent saves is kept and can be listed back.
+// /api that the agent's IxroNorClient calls, answered from the in-memory store. Revenue-control look-ups are answered
+// from the data by the key the agent sends, other commands from the request (no gate is moved); what the agent saves
+// is kept and can be listed back.
 using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -200,7 +201,7 @@ internal static class ApiRoutes
         });
         api.MapPost("Reports/Generate", (HttpContext c) => History(store, Body(c)));
 
-        // Revenue control: commands are answered from the request; no gate is moved.
+        // Revenue control: look-ups are answered from the data by their key, other commands from the request; no gate is moved.
         api.MapPost("RevenueControl/{command}", (HttpContext c, string command) => RevenueCommand(store, command, Body(c)));
         api.MapGet("RevenueControl/ValidationPriceList", (long lotId) =>
             Reply(("validationDiscounts", store.Section($"revenueControl.validationDiscounts.{lotId}") ?? new JsonArray())));
@@ -379,6 +380,7 @@ internal static class ApiRoutes
         var typeName = Text(commandParams?["typeName"]) ?? Text(commandParams?["__type"])?.Split(',')[0].Split('.')[^1];
         var action = Text(commandParams?["command"]) ?? Text(commandParams?["action"]);
         var content = store.Section($"revenueControl.actionResults.{typeName}:{action}") ?? store.Section($"revenueControl.actionResults.{typeName}");
+        var found = commandParams is null ? null : Lookup(store, typeName, action, commandParams, lot!, lane);
         store.Save("revenueCommands", new JsonObject { ["command"] = command, ["vendor"] = Text(vendor!["name"]), ["request"] = request.DeepClone() });
 
         var reply = new JsonObject
@@ -394,15 +396,79 @@ internal static class ApiRoutes
             ["responseContent"] = content?.ToJsonString(),
             ["dataJson"] = content?.ToJsonString()
         };
-        if (command == "ShowTicketInfo" && store.Section("revenueControl.ticketInfo") is JsonObject info)
+        foreach (var (key, value) in found ?? [])
         {
-            foreach (var (key, value) in info)
-            {
-                reply[key] = value?.DeepClone();
-            }
+            reply[key] = value?.DeepClone();
         }
 
         return Results.Json(reply);
+    }
+
+    /// <summary>
+    /// A revenue-control look-up answered from the data by the key the agent sends, as the reply fields its view-model reads
+    /// (null when the command is no look-up). Only the lot's rows are searched; an unknown key finds nothing.
+    /// </summary>
+    private static JsonObject? Lookup(IxroNorStore store, string? typeName, string? action, JsonObject p, JsonObject lot, JsonObject? lane)
+    {
+        string? Key(string name) => Text(p[name] ?? p["values"]?[name] ?? p["parameters"]?[name]);
+        List<JsonObject> Rows(string section, Func<JsonObject, bool> match) => store.Rows(section).Where(r => Long(r["lotId"]) == Long(lot["id"]) && match(r)).ToList();
+        // Searches: the rows whose fields hold every value given; with none given, nothing (or the lot's whole list when asked).
+        List<JsonObject> Search(string section, bool allWhenEmpty, params (string Field, string Key)[] criteria)
+        {
+            var given = criteria.Select(c => (c.Field, Value: Key(c.Key))).Where(c => !string.IsNullOrEmpty(c.Value)).ToList();
+            return given.Count == 0 && !allWhenEmpty ? [] : Rows(section, r => given.All(c => Has(c.Field.Split('.').Aggregate((JsonNode?)r, (n, f) => n?[f]), c.Value)));
+        }
+
+        static JsonArray List(IEnumerable<JsonObject> rows) => new(rows.Select(r => r.DeepClone()).ToArray());
+        static JsonObject Content(string? json) => new() { ["responseContent"] = json, ["dataJson"] = json };
+
+        switch (typeName, action)
+        {
+            case ("TicketCommandParams", _): // Tiba and the plain form: one ticket number
+                var tickets = Rows("revenueControl.tickets", t => Same(t["ticketNumber"], Key("ticket")));
+                return new JsonObject { ["tickets"] = List(tickets), ["tibaTicket"] = List(tickets), ["ticketInfo"] = tickets.FirstOrDefault()?.DeepClone() };
+            case ("FlashParcsShowTicketInfoCommandParams", _):
+                return new JsonObject
+                {
+                    ["tickets"] = List(Search("revenueControl.tickets", false, ("ticketNumber", "ticket"), ("customerName", "firstName"), ("customerName", "lastName"),
+                        ("phoneNumber", "mobileFirstSixDigits"), ("phoneNumber", "mobileLastFourDigits"), ("cardLastFourDigits", "cardLastFourDigits")))
+                };
+            case ("AmanoOneTicketSearchCommandParams", _): // the search term in the category's field ("Ticket": the credential)
+                var category = Key("searchCategory") is { Length: > 0 } c && !c.Equals("Ticket", StringComparison.OrdinalIgnoreCase) ? c : "credential";
+                return new JsonObject { ["collection"] = List(Search("revenueControl.amanoOne", false, (category, "searchTerm"))) };
+            case ("IPParkingExecuteActionCommandParams", "1"): // GetParkerInfo: the parker at the lane's terminal
+                return Content(Rows("revenueControl.ipParkingParkers", r => Same(r["terminalAddress"], Key("terminalAddress"))).FirstOrDefault()?.ToJsonString());
+            case ("TibaExecuteActionCommandParams", "0"): // GetMonthliesList
+                return Content(List(Rows("revenueControl.tibaMonthlies", _ => true)).ToJsonString());
+            case ("TibaExecuteActionCommandParams", "1"): // GetMonthlyDetails
+                return Content(List(Rows("revenueControl.tibaMonthlies", m => Same(m["MonthlyID"], Key("MonthlyId")))).ToJsonString());
+            case ("FlashParcsExecuteActionCommandParams", "0"): // MonthlyAccountSearch
+                return Content(List(Search("revenueControl.flashParcsMonthlies", false, ("ContactName", "ContactName"), ("MobileNumber", "MobileNumber"),
+                    ("EmailAddress", "EmailAddress"), ("UnitNumber", "UnitNumber"), ("AccountNumber", "SearchString"), ("TagNumber", "TagNumber"))).ToJsonString());
+            case ("FlashParcsExecuteActionCommandParams", "1"): // GetMonthlyAccountDetails
+                return Content(List(Rows("revenueControl.flashParcsMonthlies", m => Same(m["MonthlyAccountID"], Key("AccountId")))).ToJsonString());
+            case ("ParkingBaseGetTicketsCommandParams", _) or ("ParkingBaseExecuteActionCommandParams", "5"): // GetTickets (MONTHLY or TRANSIENT)
+                var type = Key("TicketType");
+                return Content(List(Search("parkingBase.tickets", true, ("ticketNumber", "TicketNumber"), ("plate", "LicensePlate"), ("email", "Email"), ("phone", "Phone"),
+                        ("name", "Name"), ("ccLast4", "CcLast4"))
+                    .Where(t => string.IsNullOrEmpty(type) || (Text(t["monthly"]) == "true") == type.Equals("MONTHLY", StringComparison.OrdinalIgnoreCase))).ToJsonString());
+            case ("ParkingBaseExecuteActionCommandParams", "6"): // GetMonthlyParkers
+                return Content(List(Search("parkingBase.monthlyParkers", true, ("accountNumber", "AccountNumber"), ("plate", "LicensePlate"), ("phone", "Phone"),
+                    ("email", "Email"), ("name", "Name"))).ToJsonString());
+            case ("ParkingBaseExecuteActionCommandParams", "10"): // GetReservations checked in between the dates
+                DateTimeOffset? Date(string name) => DateTimeOffset.TryParse(Key(name), CultureInfo.InvariantCulture, DateTimeStyles.None, out var d) ? d : null;
+                return Content(List(Rows("parkingBase.reservations", r => Within(r["checkinTime"], Date("StartDateTime"), Date("EndDateTime")))).ToJsonString());
+            case ("ParkingBaseExecuteActionCommandParams", "11"): // SearchReservations
+                return Content(List(Search("parkingBase.reservations", true, ("vehicleInfo.vehicleLicensePlate", "LicencePlate"), ("customerPhone", "PhoneNumber"),
+                    ("customerEmail", "Email"), ("reservationId", "ReservationCode"), ("vendorName", "ReservationCompany"))).ToJsonString());
+            case ("ResolveParkingExecuteActionCommandParams", "3"): // GateStatus of the gate named, or of the lane's
+                var gate = Key("appGateGuid") is { Length: > 0 } g ? g : Text(lane?["facilityLaneCode"]);
+                return Rows("revenueControl.gates", r => Same(r["appGateGuid"], gate)).FirstOrDefault() is { } row
+                    ? new JsonObject { ["data"] = new JsonObject { ["status"] = Text(row["status"]) } }
+                    : new JsonObject { ["success"] = false, ["message"] = $"Gate '{gate}' not found at lot {Text(lot["lotNumber"])}." };
+            default:
+                return null;
+        }
     }
 
     private static IResult NoodoeCommand(IxroNorStore store, string id, string command, JsonObject body)
@@ -576,6 +642,8 @@ internal static class ApiRoutes
         var items = store.Rows(section).Where(match).Skip(skip ?? 0).Take(limit ?? int.MaxValue);
         return Reply(("data", new JsonArray(items.Select(i => i.DeepClone()).ToArray())));
     }
+
+    private static bool Same(JsonNode? value, string? key) => !string.IsNullOrEmpty(key) && string.Equals(Text(value), key, StringComparison.OrdinalIgnoreCase);
 
     private static bool Has(JsonNode? value, string? wanted) => string.IsNullOrWhiteSpace(wanted) || Text(value)?.Contains(wanted, StringComparison.OrdinalIgnoreCase) == true;
 
