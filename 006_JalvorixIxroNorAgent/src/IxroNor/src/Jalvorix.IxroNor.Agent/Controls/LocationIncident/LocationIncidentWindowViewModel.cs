@@ -399,6 +399,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.LocationIncident
                 return;
             }
 
+            Fields.Clear();
             Fields.AddRange(e.Where(f => f.RuleSetId == Lot.RuleSetId));
             OnPropertyChanged(nameof(Fields));
         }
