@@ -5,6 +5,7 @@ using Jalvorix.IxroNor.Agent.Utils.Extensions;
 using Jalvorix.IxroNor.Agent.Utils.ProcessHelpers;
 using Jalvorix.IxroNor.Common.Logging;
 using Jalvorix.Utils.Core.Helpers;
+using Jalvorix.Utils.Core.Logging;
 using Jalvorix.Utils.Core.Scheduling.Triggers.RRuleCalendar;
 using Jalvorix.Utils.Core.TimeService;
 using Microsoft.Extensions.Configuration;
@@ -97,6 +98,30 @@ public class LibrariesTests
 
         var debug = Assert.Single(lines, l => l.Contains("\"@l\":\"Debug\""));
         Assert.Contains("\"Token\":\"tok-123\"", debug);
+    }
+
+    [Fact]
+    public void Logging_without_a_Serilog_section_writes_json_to_the_console()
+    {
+        // The library's default: it writes its own Serilog section (console on; Elasticsearch, OpenSearch, file off).
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection().Build();
+        var console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        try
+        {
+            using var factory = LoggerFactory.Create(builder => builder.AddJalvorixSerilog(configuration));
+            factory.CreateLogger<LibrariesTests>().LogInformation("Default logger {Answer}", 42);
+            Log.CloseAndFlush();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+
+        var line = Assert.Single(output.ToString().Split('\n'), l => l.Contains("Default logger 42"));
+        Assert.Contains("\"Answer\":42", line);
+        Assert.Contains("\"Environment\":", line);
     }
 
     [Fact]
