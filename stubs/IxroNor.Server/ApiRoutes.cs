@@ -202,12 +202,19 @@ internal static class ApiRoutes
         api.MapPost("Reports/Generate", (HttpContext c) => History(store, Body(c)));
 
         // Revenue control: look-ups are answered from the data by their key, other commands from the request; no gate is moved.
-        api.MapPost("RevenueControl/{command}", (HttpContext c, string command) => RevenueCommand(store, command, Body(c)));
+        api.MapPost("RevenueControl/{command}", (HttpContext c, string command) => RevenueCommand(store, command, Body(c), Origin(c)));
         api.MapGet("RevenueControl/ValidationPriceList", (long lotId) =>
             Reply(("validationDiscounts", store.Section($"revenueControl.validationDiscounts.{lotId}") ?? new JsonArray())));
         api.MapGet("RevenueControl/Rates", (long lotId) => Reply(("rates", store.Section($"revenueControl.rates.{lotId}") ?? new JsonArray())));
         api.MapGet("RevenueControl/DataparkLane", (string? serviceUrl, long? laneId) =>
-            string.IsNullOrEmpty(serviceUrl) || laneId is null ? Fail(400, "serviceUrl and laneId are required.") : Reply(("lane", store.Section("revenueControl.dataparkLane"))));
+            string.IsNullOrEmpty(serviceUrl) || laneId is null
+                ? Fail(400, "serviceUrl and laneId are required.")
+                : Reply(("lane", store.Rows("revenueControl.dataparkLanes").FirstOrDefault(l => Long(l["laneId"]) == laneId))));
+        // The lane display of an Amano One device, whose address GetImage answers (a blank placeholder image).
+        api.MapGet("RevenueControl/AmanoOne/{lotId:long}/Devices/{deviceId}/Display", (long lotId, string deviceId) =>
+            store.Rows("revenueControl.amanoOneDevices").FirstOrDefault(d => Long(d["lotId"]) == lotId && Same(d["deviceID"], deviceId)) is { } device
+                ? Results.Bytes(Convert.FromBase64String(Text(device["display"])!), "image/png")
+                : Fail(404, $"Device '{deviceId}' not found at lot {lotId}."));
         api.MapGet("RevenueControl/{vendor}/Actions", (string vendor) =>
             store.Section($"revenueControl.actions.{vendor}") is JsonArray actions ? Reply(("actions", actions)) : Fail(404, $"No actions for '{vendor}'."));
 
@@ -358,7 +365,7 @@ internal static class ApiRoutes
         return problems;
     }
 
-    private static IResult RevenueCommand(IxroNorStore store, string command, JsonObject request)
+    private static IResult RevenueCommand(IxroNorStore store, string command, JsonObject request, string origin)
     {
         command = RevenueCommands.FirstOrDefault(c => c.Equals(command, StringComparison.OrdinalIgnoreCase)) ?? string.Empty;
         var lot = store.Find("Lot", Long(request["lotId"]) ?? 0);
@@ -380,7 +387,7 @@ internal static class ApiRoutes
         var typeName = Text(commandParams?["typeName"]) ?? Text(commandParams?["__type"])?.Split(',')[0].Split('.')[^1];
         var action = Text(commandParams?["command"]) ?? Text(commandParams?["action"]);
         var content = store.Section($"revenueControl.actionResults.{typeName}:{action}") ?? store.Section($"revenueControl.actionResults.{typeName}");
-        var found = commandParams is null ? null : Lookup(store, typeName, action, commandParams, lot!, lane);
+        var found = commandParams is null ? null : Lookup(store, typeName, action, commandParams, lot!, lane, origin);
         store.Save("revenueCommands", new JsonObject { ["command"] = command, ["vendor"] = Text(vendor!["name"]), ["request"] = request.DeepClone() });
 
         var reply = new JsonObject
@@ -406,9 +413,9 @@ internal static class ApiRoutes
 
     /// <summary>
     /// A revenue-control look-up answered from the data by the key the agent sends, as the reply fields its view-model reads
-    /// (null when the command is no look-up). Only the lot's rows are searched; an unknown key finds nothing.
+    /// (null when the command is no look-up). Only the lot's rows are searched; an unknown key finds nothing, or fails the command.
     /// </summary>
-    private static JsonObject? Lookup(IxroNorStore store, string? typeName, string? action, JsonObject p, JsonObject lot, JsonObject? lane)
+    private static JsonObject? Lookup(IxroNorStore store, string? typeName, string? action, JsonObject p, JsonObject lot, JsonObject? lane, string origin)
     {
         string? Key(string name) => Text(p[name] ?? p["values"]?[name] ?? p["parameters"]?[name]);
         List<JsonObject> Rows(string section, Func<JsonObject, bool> match) => store.Rows(section).Where(r => Long(r["lotId"]) == Long(lot["id"]) && match(r)).ToList();
@@ -421,6 +428,7 @@ internal static class ApiRoutes
 
         static JsonArray List(IEnumerable<JsonObject> rows) => new(rows.Select(r => r.DeepClone()).ToArray());
         static JsonObject Content(string? json) => new() { ["responseContent"] = json, ["dataJson"] = json };
+        JsonObject NotFound(string what) => new() { ["success"] = false, ["message"] = $"{what} not found at lot {Text(lot["lotNumber"])}." };
 
         switch (typeName, action)
         {
@@ -433,11 +441,72 @@ internal static class ApiRoutes
                     ["tickets"] = List(Search("revenueControl.tickets", false, ("ticketNumber", "ticket"), ("customerName", "firstName"), ("customerName", "lastName"),
                         ("phoneNumber", "mobileFirstSixDigits"), ("phoneNumber", "mobileLastFourDigits"), ("cardLastFourDigits", "cardLastFourDigits")))
                 };
-            case ("AmanoOneTicketSearchCommandParams", _): // the search term in the category's field ("Ticket": the credential)
-                var category = Key("searchCategory") is { Length: > 0 } c && !c.Equals("Ticket", StringComparison.OrdinalIgnoreCase) ? c : "credential";
-                return new JsonObject { ["collection"] = List(Search("revenueControl.amanoOne", false, (category, "searchTerm"))) };
+            case ("AmanoOneTicketSearchCommandParams", _): // the search term in the category's field: Ticket and ContractCredential the credential, Name the full name
+                var category = Key("searchCategory") ?? "Ticket";
+                string? Field(JsonObject r) => category.ToLowerInvariant() switch
+                {
+                    "ticket" or "contractcredential" => Text(r["credential"]),
+                    "name" => $"{Text(r["firstName"])} {Text(r["lastName"])}",
+                    _ => Value(r, category)
+                };
+                var term = Key("searchTerm");
+                return new JsonObject
+                {
+                    ["collection"] = List(string.IsNullOrEmpty(term) ? [] : Rows("revenueControl.amanoOne", r => Field(r)?.Contains(term, StringComparison.OrdinalIgnoreCase) == true))
+                };
+            case ("AmanoOneExecuteActionCommandParams", "1"): // ChangeStatus: the access holder with the status asked for (nothing is changed)
+                var holderId = Key("AccessHolderID");
+                if (Rows("revenueControl.amanoOne", r => Same(r["accessHolderId"], holderId)).FirstOrDefault() is not { } holder)
+                {
+                    return NotFound($"Access holder '{holderId}'");
+                }
+
+                holder["ioStatus"] = Key("Status")?.ToUpperInvariant();
+                return Content(holder.ToJsonString());
+            case ("AmanoOneExecuteActionCommandParams", "2"): // UseCredential: a ticket's credential or an access holder's id
+                var credential = Key("Credential");
+                return Rows("revenueControl.amanoOne", r => Same(r["credential"], credential) || Same(r["accessHolderId"], credential)).FirstOrDefault() is { } used
+                    ? Content(used.ToJsonString())
+                    : NotFound($"Credential '{credential}'");
+            case ("AmanoOneExecuteActionCommandParams", "3" or "4"): // DeviceStateDetail, GetImage (the address of its lane display) of the device named
+                var deviceId = Key("DeviceID");
+                if (Rows("revenueControl.amanoOneDevices", d => Same(d["deviceID"], deviceId)).FirstOrDefault() is not { } device)
+                {
+                    return NotFound($"Device '{deviceId}'");
+                }
+
+                return Content(action == "3"
+                    ? new JsonObject { ["Success"] = true, ["Message"] = $"{Text(device["name"])}: {Text(device["state"])}", ["RequestName"] = "DeviceStateDetail" }.ToJsonString()
+                    : $"\"{origin}/api/RevenueControl/AmanoOne/{Text(lot["id"])}/Devices/{Uri.EscapeDataString(deviceId!)}/Display\"");
             case ("IPParkingExecuteActionCommandParams", "1"): // GetParkerInfo: the parker at the lane's terminal
                 return Content(Rows("revenueControl.ipParkingParkers", r => Same(r["terminalAddress"], Key("terminalAddress"))).FirstOrDefault()?.ToJsonString());
+            case ("IPParkingExecuteActionCommandParams", "3" or "4" or "5"): // AssistedPassage, ActivateTerminal, DeactivateTerminal at a terminal of the lot
+                var host = Key("HostAddress") is { Length: > 0 } hostAddress ? hostAddress : Key("terminalAddress");
+                if (!store.Table("Lane").Any(l => Long(l["fkLot"]) == Long(lot["id"]) && Same(l["facilityLaneCode"], host)))
+                {
+                    return NotFound($"Terminal '{host}'");
+                }
+
+                var done = action switch { "3" => "Assisted passage granted", "4" => "Terminal activated", _ => "Terminal deactivated" };
+                return Content(new JsonObject { ["HostAddress"] = host, ["Message"] = $"{done} at terminal {host}." }.ToJsonString());
+            case ("IPParkingExecuteActionCommandParams", "9"): // GetLastMovementsAndPaymentsForTerminal: the events at the lane's terminal, newest first
+                var movements = Rows("revenueControl.ipParkingHistory", _ => true).SelectMany(h => h["events"] as JsonArray ?? [])
+                    .Where(e => Same(e!["HostAddress"], Key("terminalAddress"))).OrderByDescending(e => Text(e!["Timestamp"]));
+                return Content(new JsonObject { ["MovementsAndPayments"] = new JsonArray(movements.Select(e => e!.DeepClone()).ToArray()) }.ToJsonString());
+            case ("IPParkingExecuteActionCommandParams", "10" or "11"): // DetailsWithHistory, RecentHistory: the transient whose plate, external or internal number is sent
+                string[] numbers = ["licensePlate", "externalNumber", "internalNumber"];
+                var text = Key("LicensePlate") ?? Key("ExternalNumber") ?? Key("InternalNumber");
+                var transients = Rows("revenueControl.ipParkingHistory", _ => true)
+                    .Select(h => (Row: h, SearchType: Array.FindIndex(numbers, n => Same(h[n], text)))).Where(t => t.SearchType >= 0).ToList();
+                var events = new JsonArray(transients.SelectMany(t => (t.Row["events"] as JsonArray ?? []).Select(e =>
+                {
+                    var found = e!.DeepClone();
+                    found["SearchType"] = t.SearchType;
+                    return found;
+                })).ToArray());
+                return Content(action == "11"
+                    ? events.ToJsonString()
+                    : new JsonObject { ["Details"] = transients.FirstOrDefault().Row?["details"]?.DeepClone(), ["Events"] = events }.ToJsonString());
             case ("TibaExecuteActionCommandParams", "0"): // GetMonthliesList
                 return Content(List(Rows("revenueControl.tibaMonthlies", _ => true)).ToJsonString());
             case ("TibaExecuteActionCommandParams", "1"): // GetMonthlyDetails
@@ -452,6 +521,9 @@ internal static class ApiRoutes
                 return Content(List(Search("parkingBase.tickets", true, ("ticketNumber", "TicketNumber"), ("plate", "LicensePlate"), ("email", "Email"), ("phone", "Phone"),
                         ("name", "Name"), ("ccLast4", "CcLast4"))
                     .Where(t => string.IsNullOrEmpty(type) || (Text(t["monthly"]) == "true") == type.Equals("MONTHLY", StringComparison.OrdinalIgnoreCase))).ToJsonString());
+            case ("ParkingBaseExecuteActionCommandParams", "7"): // SendToKiosk: "true" for a ticket of the lot
+                var ticketId = Key("TicketId");
+                return Rows("parkingBase.tickets", t => Same(t["ticketId"], ticketId)).Count > 0 ? Content("true") : NotFound($"Ticket '{ticketId}'");
             case ("ParkingBaseExecuteActionCommandParams", "6"): // GetMonthlyParkers
                 return Content(List(Search("parkingBase.monthlyParkers", true, ("accountNumber", "AccountNumber"), ("plate", "LicensePlate"), ("phone", "Phone"),
                     ("email", "Email"), ("name", "Name"))).ToJsonString());
@@ -465,7 +537,7 @@ internal static class ApiRoutes
                 var gate = Key("appGateGuid") is { Length: > 0 } g ? g : Text(lane?["facilityLaneCode"]);
                 return Rows("revenueControl.gates", r => Same(r["appGateGuid"], gate)).FirstOrDefault() is { } row
                     ? new JsonObject { ["data"] = new JsonObject { ["status"] = Text(row["status"]) } }
-                    : new JsonObject { ["success"] = false, ["message"] = $"Gate '{gate}' not found at lot {Text(lot["lotNumber"])}." };
+                    : NotFound($"Gate '{gate}'");
             default:
                 return null;
         }

@@ -92,8 +92,9 @@ public class IxroNorClientTests(IxroNorClientFixture f) : IClassFixture<IxroNorC
         var lots = await client.GetLotsAsync();
         var lanes = await client.GetLanesAsync();
 
-        Assert.Equal(["Harbor Garage", "Airport Long Term", "Civic Center"], lots.Data!.Select(l => l.Name));
-        Assert.Equal([11L, 12L, 21L, 31L], lanes.Data!.Select(l => l.Id));
+        Assert.Equal(["Harbor Garage", "Airport Long Term", "Civic Center", "Market Street", "Pier Lot", "Union Station", "Riverside", "Stadium", "Old Town",
+            "Medical Center"], lots.Data!.Select(l => l.Name));
+        Assert.Equal([11L, 12L, 21L, 31L, 51L, 61L, 71L, 81L, 82L, 91L, 101L, 111L], lanes.Data!.Select(l => l.Id));
         var rtsp = Assert.IsType<LaneVideoSettingsRtsp>(lanes.Data!.First().VideoSettings[0]);
         Assert.Equal("rtsp://127.0.0.1:8554/lane11", rtsp.RtspAddress);
         Assert.Equal("IsActive", f.Body("/api/Lot/Lanes/List")["filter"]!["filters"]![0]!["field"]!.GetValue<string>());
