@@ -19,7 +19,7 @@ public static class DynamicTypeBuilder
     public static Type? CreateDerivedType(Type baseType, IEnumerable<(string FieldName, string DbFieldName, Type Type)> properties)
     {
         var props = properties.ToList();
-        var key = baseType.Name + "-" + string.Join(",", props.Select(x => x.DbFieldName));
+        var key = (baseType.AssemblyQualifiedName ?? baseType.Name) + "-" + string.Join(",", props.Select(x => x.DbFieldName + ":" + x.FieldName + ":" + x.Type.AssemblyQualifiedName));
 
         return Cache.GetOrAdd(key, _ =>
         {
