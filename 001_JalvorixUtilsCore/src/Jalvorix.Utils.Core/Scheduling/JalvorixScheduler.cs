@@ -52,7 +52,7 @@ public class JalvorixScheduler : IJalvorixScheduler
             job.JobDataMap["Instance"] = instance;
         }
 
-        _scheduler.ScheduleJob(job, trigger);
+        _scheduler.ScheduleJob(job, trigger).GetAwaiter().GetResult();
         return true;
     }
 
@@ -66,7 +66,7 @@ public class JalvorixScheduler : IJalvorixScheduler
 
         if (!_scheduler.CheckExists(job.Key).GetAwaiter().GetResult())
         {
-            _scheduler.AddJob(job, false);
+            _scheduler.AddJob(job, false).GetAwaiter().GetResult();
         }
 
         return true;
@@ -85,7 +85,7 @@ public class JalvorixScheduler : IJalvorixScheduler
             return false;
         }
 
-        _scheduler.ScheduleJob(trigger);
+        _scheduler.ScheduleJob(trigger).GetAwaiter().GetResult();
         return true;
     }
 
@@ -112,7 +112,7 @@ public class JalvorixScheduler : IJalvorixScheduler
             job.JobDataMap["Instance"] = instance;
         }
 
-        _scheduler.ScheduleJob(job, trigger);
+        _scheduler.ScheduleJob(job, trigger).GetAwaiter().GetResult();
         return true;
     }
 
