@@ -72,6 +72,7 @@ public class RRuleEvaluator
             {
                 attempts = 0;
                 RecurrenceSet.AddRange(nextSet);
+                RecurrenceSet.Sort();
             }
         }
 
@@ -171,7 +172,7 @@ public class RRuleEvaluator
     {
         return _pattern.Until == null
             ? candidates
-            : candidates.Where(c => c < _pattern.Until.AsUtc).ToList();
+            : candidates.Where(c => c <= _pattern.Until.AsUtc).ToList();
     }
 
     private DateTimeOffset ApplyFrequency()
@@ -410,6 +411,7 @@ public class RRuleEvaluator
             // THIS IS THE SLOW WAY
             return candidates.SelectMany((date) =>
                 NormalizeNegativeRuleOffsets(_pattern.ByMonthDay, RuleType.ByMonthDay, date)
+                    .Where((offset) => offset <= GetDaysCountForMonth(date))
                     .Select((offset) => GetDateBasedOnOffsetRule(offset, RuleType.ByMonthDay, date))).ToList();
         }
 
@@ -734,7 +736,7 @@ public class RRuleEvaluator
                         newDate = newDate.AddMonths(1);
                     }
 
-                    int maxDaysCount = DateTime.DaysInMonth(date.Year, date.Month);
+                    int maxDaysCount = DateTime.DaysInMonth(newDate.Year, newDate.Month);
                     while (monthDay > maxDaysCount)
                     {
                         newDate = newDate.AddMonths(1);
@@ -778,7 +780,7 @@ public class RRuleEvaluator
 
                     if (newDate.DayOfWeek != desiredDay)
                     {
-                        newDate = newDate.AddDays((int)newDate.DayOfWeek - (int)desiredDay);
+                        newDate = newDate.AddDays((int)desiredDay - (int)newDate.DayOfWeek);
 
                         if (resetSecond)
                         {
