@@ -54,6 +54,7 @@ namespace Jalvorix.IxroNor.Common.Logging
 
                 if (type == null)
                 {
+                    yield return property;
                     continue;
                 }
 
