@@ -44,7 +44,16 @@ public class SchedulerService : ISchedulerService
             .ForJob(job)
             .Build();
 
-        _scheduler.ScheduleJob(job, trigger);
+        try
+        {
+            _scheduler.ScheduleJob(job, trigger).GetAwaiter().GetResult();
+        }
+        catch (SchedulerException e)
+        {
+            _logger.LogWarning(e, "Failed to schedule {JobName} job", jobName);
+            return false;
+        }
+
         return true;
     }
 
@@ -63,7 +72,16 @@ public class SchedulerService : ISchedulerService
             .ForJob(job)
             .Build();
 
-        _scheduler.ScheduleJob(job, trigger);
+        try
+        {
+            _scheduler.ScheduleJob(job, trigger).GetAwaiter().GetResult();
+        }
+        catch (SchedulerException e)
+        {
+            _logger.LogWarning(e, "Failed to schedule {JobName} job", jobName);
+            return false;
+        }
+
         return true;
     }
 
