@@ -338,6 +338,7 @@ public class Cc4AllExtendedClient : BaseCc4AllExtendedClient, ICc4AllExtendedCli
             var request = await BuildRequest("/call-center/eject-from-meeting", Method.Post, new
             {
                 ScenarioId = scenarioId,
+                ParticipantId = participantId,
                 TenantId
             });
 
