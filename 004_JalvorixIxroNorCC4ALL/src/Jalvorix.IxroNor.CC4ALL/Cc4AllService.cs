@@ -179,17 +179,29 @@ public class Cc4AllService
             }
         };
         
+        var responseReceived = new TaskCompletionSource();
         try
         {
             await InvokeServiceAsync(request, async response =>
             {
+                responseReceived.TrySetResult();
                 if (response == null)
                 {
                     _logger.LogWarning("Response for {@Request} is empty", request);
                     return;
                 }
 
-                var deserializedResponse = JsonSerializer.Deserialize<LoginResponseData>(response);
+                LoginResponseData? deserializedResponse;
+                try
+                {
+                    deserializedResponse = JsonSerializer.Deserialize<LoginResponseData>(response);
+                }
+                catch (JsonException ex)
+                {
+                    _logger.LogWarning(ex, "Response data is invalid, request: {@Request}, response: {@Response}", request, response);
+                    _eventAggregator.GetEvent<AgentCallCenterAuthenticationFailed>().Publish("Response data is invalid");
+                    return;
+                }
                 
                 if (deserializedResponse == null)
                 {
@@ -221,9 +233,11 @@ public class Cc4AllService
 
                 await JoinTokenAsync().ConfigureAwait(false);
             }).WaitAsync(TimeSpan.FromSeconds(_settings.SocketIoTimeoutSeconds)).ConfigureAwait(false);
+            await responseReceived.Task.WaitAsync(TimeSpan.FromSeconds(_settings.SocketIoTimeoutSeconds)).ConfigureAwait(false);
         }
         catch (TimeoutException)
         {
+            _handlers.TryRemove(request.UniqueServiceCallId ?? "", out _);
             _eventAggregator.GetEvent<AgentCallCenterAuthenticationFailed>().Publish("SocketIO client Emit connection timeout.");
         }
     }
@@ -374,10 +388,18 @@ public class Cc4AllService
         var totalCount = 0;
         var readEnded = false;
         var currentRequestInProgress = false;
+        var requestStarted = _timeProvider.Now;
         while (!readEnded)
         {
             if (currentRequestInProgress)
             {
+                if (_timeProvider.Now - requestStarted > TimeSpan.FromSeconds(_settings.SocketIoTimeoutSeconds))
+                {
+                    _logger.LogWarning("Contacts request was not answered in time");
+                    readEnded = true;
+                    break;
+                }
+                
                 //Wait until current request will be ended or reconnected
                 await Task.Delay(100);
                 continue;
@@ -397,6 +419,7 @@ public class Cc4AllService
             };
             
             currentRequestInProgress = true;
+            requestStarted = _timeProvider.Now;
             await InvokeServiceWithTokenAsync(request, response =>
             {
                 try
@@ -600,7 +623,11 @@ public class Cc4AllService
                 waitEvent.Set();
             }, false);
         
-            waitEvent.WaitOne();
+            if (!waitEvent.WaitOne(TimeSpan.FromSeconds(_settings.SocketIoTimeoutSeconds)))
+            {
+                _logger.LogWarning("Agent call session request was not answered in time");
+                _handlers.TryRemove(request.UniqueServiceCallId ?? "", out _);
+            }
         }
         finally
         {
