@@ -201,6 +201,7 @@ public class SignalRClientV2 : ISignalRClient
         catch (Exception ex)
         {
             _logger.LogError("Start connection failed: {0}", ex.ToString());
+            throw;
         }
     }
 
