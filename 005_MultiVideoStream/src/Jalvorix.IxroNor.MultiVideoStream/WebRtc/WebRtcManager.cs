@@ -369,6 +369,7 @@ namespace Jalvorix.IxroNor.MultiVideoStream.WebRtc.Services
 
         private void SetupPeerConnectionEventHandlers(RTCPeerConnection pc)
         {
+            var callId = _currentCallId;
             pc.onconnectionstatechange += async (state) =>
             {
                 _logger.LogInformation("Peer connection state changed to {state}.", state);
@@ -389,7 +390,7 @@ namespace Jalvorix.IxroNor.MultiVideoStream.WebRtc.Services
                     case RTCPeerConnectionState.closed:
                     case RTCPeerConnectionState.failed:
                         _logger.LogWarning("Connection lost or closed (State: {State}). Publishing CallEndedEvent for call {CallId}.", state, _currentCallId);
-                        _eventAggregator.GetEvent<CallEndedEvent>().Publish(new CallEndedPayload { CallId = _currentCallId });
+                        _eventAggregator.GetEvent<CallEndedEvent>().Publish(new CallEndedPayload { CallId = callId });
                         break;
                 }
             };
@@ -405,7 +406,7 @@ namespace Jalvorix.IxroNor.MultiVideoStream.WebRtc.Services
                 _logger.LogDebug("Generated ICE candidate: type={Type}, address={Address}, protocol={Protocol}",
                     candidate.type, candidate.address, candidate.protocol);
 
-                if (candidate != null && (pc.signalingState == RTCSignalingState.have_remote_offer || pc.signalingState == RTCSignalingState.stable))
+                if (candidate != null && (pc.signalingState == RTCSignalingState.have_remote_offer || pc.signalingState == RTCSignalingState.have_local_offer || pc.signalingState == RTCSignalingState.stable))
                 {
                     _logger.LogDebug("New ICE candidate generated. Sending to remote peer for call {CallId}.", _currentCallId);
                     _eventAggregator.GetEvent<RequestSendIceCandidateEvent>().Publish(new RequestSendIceCandidatePayload
