@@ -53,6 +53,7 @@ namespace Jalvorix.IxroNor.Agent.Services.Implementation
             {
                 FetchLanesAsync(),
                 FetchLocationsAsync(),
+                FetchLocationsIFramesAsync(),
             };
             await Task.WhenAll(tasks);
             _logger.LogInformation("Locations data provider started");
