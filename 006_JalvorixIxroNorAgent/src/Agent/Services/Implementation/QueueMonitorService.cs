@@ -78,6 +78,8 @@ public class QueueMonitorService : IQueueMonitorService, IHostedService
             catch (Exception e)
             {
                 _logger.LogError(e, "Getting calls queue failed.");
+
+                await Task.WhenAny(Task.Delay(CheckingIntervalMsec, _cancellationTokenSource.Token), _forceTaskCompletedSource!.Task);
             }
         }
     }
