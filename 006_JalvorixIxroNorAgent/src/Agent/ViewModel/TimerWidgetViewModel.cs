@@ -99,6 +99,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel
                 {
                     var _now = DateTime.Now;
                     _startTime = (start == null)? _now : _now.AddSeconds(-start.Value);
+                    this.Foreground = _green;
                     _ticker.Elapsed += new System.Timers.ElapsedEventHandler(TimerTick);
                     Task.Run(() => _ticker.Start()).LogExceptions();
                 });
