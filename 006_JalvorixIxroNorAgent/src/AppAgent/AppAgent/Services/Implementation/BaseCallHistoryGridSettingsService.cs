@@ -55,6 +55,7 @@ public abstract class BaseCallHistoryGridSettingsService : ICallHistoryGridSetti
                 .Where(x => x.FieldName != "cNotes")
                 .GroupBy(x => x.FieldName!)
                 .Select(x => x.FirstOrDefault(f => f.DisplayName != null && f.FieldName != null))
+                .Where(x => x != null)
                 .Select((x, _) => new HistoryColumnViewModel(x!.DisplayName, x.IsStatic ? x.FieldName!.TrimStart('c') : x.FieldName, false, x.IsStatic, x));
 
             foreach (var column in values)
