@@ -245,6 +245,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.AmanoOne
         {
             if (_selectedAction?.Parameters == null)
             {
+                this.ActionParameters = new List<AmanoOneParameterViewModel>();
                 return;
             }
             this.ActionParameters = _selectedAction.Parameters.Select(parameter => new AmanoOneParameterViewModel()
