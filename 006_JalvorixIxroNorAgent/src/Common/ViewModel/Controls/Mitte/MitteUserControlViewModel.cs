@@ -184,7 +184,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.Controls.Mitte
         _wpfNotifications.Error("Error loading Sessions.");
       }
 
-      Sessions = actualSessionsResults.Data?.Select(x => new MitteSessionViewModel(x, PlannedUses, _mitteClient, _wpfNotifications, _lot))
+      Sessions = actualSessionsResults.Data?.Select(x => new MitteSessionViewModel(x, PlannedUses, _mitteClient, _wpfNotifications, _lot)).ToList()
         ?? [];
     }
 
