@@ -1384,7 +1384,7 @@ public partial class IxroNorClient : IIxroNorClient, ILocationClient, IRulesClie
 
     public async Task<string> GetArchiveFeedUrlAsync(int domainId, string cameraId, DateTime startDate, short speed)
     {
-        var request = BuildRequest($"/Axxon/Domains/{domainId}/Cameras/{cameraId}/Archive?StartDate={startDate:O}&Speed={speed}");
+        var request = BuildRequest($"/Axxon/Domains/{domainId}/Cameras/{cameraId}/Archive?StartDate={Uri.EscapeDataString(startDate.ToString("O", CultureInfo.InvariantCulture))}&Speed={speed}");
         var response = await _client.ExecuteAsync<AxxonArchiveFeedResponse>(request);
 
         if (response.IsSuccessStatusCode)
@@ -1416,6 +1416,11 @@ public partial class IxroNorClient : IIxroNorClient, ILocationClient, IRulesClie
         var response = await _client.ExecuteAsync<WebRtcSettingsResponse>(request, token);
 
         this.CheckResponse(response);
+
+        if (response.Data is null)
+        {
+            return null;
+        }
 
         return new WebRtcServerConfig()
         {
@@ -1465,8 +1470,8 @@ public partial class IxroNorClient : IIxroNorClient, ILocationClient, IRulesClie
                 Logic = "AND",
                 Filters = new List<FilteringInfo>
                 {
-                    new FilteringInfo { Field = "CallTime", Operator = "gt", Value = $"{start:MM/dd/yyyy HH:mm:ss}" },
-                    new FilteringInfo { Field = "CallTime", Operator = "lt", Value = $"{end:MM/dd/yyyy HH:mm:ss}" }
+                    new FilteringInfo { Field = "CallTime", Operator = "gt", Value = start.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture) },
+                    new FilteringInfo { Field = "CallTime", Operator = "lt", Value = end.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture) }
                 }
             }
         };
