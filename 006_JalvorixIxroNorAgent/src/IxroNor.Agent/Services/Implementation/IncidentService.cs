@@ -230,7 +230,7 @@ public class IncidentService : IIncidentService
 				                                                                              try
 				                                                                              {
 					                                                                              _logger.LogInformation("LocationCallEvent handling...");
-					                                                                              await Application.Current.Dispatcher.InvokeAsync(async () =>
+					                                                                              await await Application.Current.Dispatcher.InvokeAsync(async () =>
 					                                                                              {
 						                                                                              SetCall(l.Call);
 						                                                                              var vm = _locationIncidentWindow.GetViewModel<LocationIncidentWindowViewModel>();
