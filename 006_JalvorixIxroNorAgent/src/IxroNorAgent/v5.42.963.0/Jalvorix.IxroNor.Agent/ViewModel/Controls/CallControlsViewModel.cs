@@ -870,8 +870,9 @@ public class CallControlsViewModel : ViewModelBase, IDisposable
             return;
         }
 
-        if (SelectedContactPhone != null)
+        if (SelectedContactPhone is UnknownContactPhoneNumberViewModel unknownPhone)
         {
+            unknownPhone.Contact = new UnknownContactViewModel(_dialpadPhoneNumber);
             SelectedContactPhone.Name = _dialpadPhoneNumber;
             SelectedContactPhone.Type = "";
             SelectedContactPhone.Phone = _dialpadPhoneNumber;
@@ -888,7 +889,7 @@ public class CallControlsViewModel : ViewModelBase, IDisposable
         }
         else
         {
-            await _callService.ColdTransferAsync(_dialpadPhoneNumber);
+            _coldTransferConversationKey = await _callService.ColdTransferAsync(_dialpadPhoneNumber);
         }
 
         TrackEvent(AnalyticsEventType.TransferDialpadCall);
