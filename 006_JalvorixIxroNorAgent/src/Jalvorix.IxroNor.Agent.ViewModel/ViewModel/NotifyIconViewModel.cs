@@ -136,6 +136,10 @@ namespace Jalvorix.IxroNor.Agent.ViewModel
                 _registryHelper.ServiceUrl = url;
                 _eventAggregator.GetEvent<IxroNorServiceUrlChangedEvent>().Publish(new IxroNorServiceUrlChangedEventArgs {ServiceUrl = url});
             }
+            else if (Uri.TryCreate(initialUrl, UriKind.Absolute, out var previousUri))
+            {
+                _client.SetServiceUrl(previousUri);
+            }
                 
             _changingServerUrl = false;
             
