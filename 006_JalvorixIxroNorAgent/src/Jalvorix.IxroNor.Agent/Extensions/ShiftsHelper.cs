@@ -115,19 +115,21 @@ namespace Jalvorix.IxroNor.Agent.Helpers
                     .OrderBy(day => day)
                     .ToList();
 
-                var nearestDay = validDays
+                var upcomingDay = validDays
                     .Where(day =>
                         (day == currentTime.DayOfWeek &&
-                         (currentTime.TimeOfDay >= shift.From.Time && currentTime.TimeOfDay <= shift.To.Time)) ||
+                         currentTime.TimeOfDay <= shift.To.Time) ||
                         day > currentTime.DayOfWeek)
+                    .Cast<DayOfWeek?>()
                     .FirstOrDefault();
+                var nearestDay = upcomingDay ?? validDays[0];
                 if (nearestDay == currentTime.DayOfWeek && (currentTime.TimeOfDay >= shift.From.Time && currentTime.TimeOfDay <= shift.To.Time))
                 {
                     return 0;
                 }
 
                 var nearestDayTime = currentTime.Date
-                    .AddDays((int)nearestDay - (int)currentTime.DayOfWeek)
+                    .AddDays((int)nearestDay - (int)currentTime.DayOfWeek + (upcomingDay.HasValue ? 0 : 7))
                     .Add(shift.From.Time);
 
                 var nearestDayTicks = nearestDayTime.Ticks;
