@@ -36,7 +36,7 @@ public class FilterTimeFrame
 		else if (Type == Last24Hours.Type)
 		{
 			dateTo = now;
-			dateFrom = dateTo.Date.AddHours(-24);
+			dateFrom = dateTo.AddHours(-24);
 		}
 		else if (Type == Yesterday.Type)
 		{
