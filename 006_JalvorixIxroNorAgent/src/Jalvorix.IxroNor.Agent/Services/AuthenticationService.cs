@@ -86,7 +86,7 @@ public class AuthenticationService : IAuthenticationService
         }
 
         Account = result?.Account;
-        IsLoggedIn = true;
+        IsLoggedIn = result != null;
 
         return result;
     }
