@@ -75,6 +75,7 @@ namespace Jalvorix.IxroNor.Agent.Services.Implementation
                 FetchCallCentersAsync(),
                 FetchParkonectCredentialsAsync(),
                 FetchRevenueControlsAsync(),
+                FetchMonitoringSettingsAsync(),
                 FetchTicketStatusesAsync()
             ]);
 
@@ -203,7 +204,7 @@ namespace Jalvorix.IxroNor.Agent.Services.Implementation
             {
                 var targetCallCenter = GetNearestCallCenterByRegion(currentHierarchyItem.Id);
 
-                var parkonectCredential = ParkonectCredentials.FirstOrDefault(pc => pc.CallCenterId == targetCallCenter.Id);
+                var parkonectCredential = ParkonectCredentials.FirstOrDefault(pc => pc.CallCenterId == targetCallCenter?.Id);
 
                 if (parkonectCredential is not null)
                 {
