@@ -154,7 +154,13 @@ namespace Jalvorix.IxroNor.Agent.Services.Implementation
                 _callEvents.AddOrUpdate(
                     voiceBotCallInfo.ConferenceId,
                     voiceBotCallInfo,
-                    (_, info) => info);
+                    (_, info) =>
+                    {
+                        voiceBotCallInfo.Duration = info.Duration;
+                        voiceBotCallInfo.CallSegments = info.CallSegments;
+                        voiceBotCallInfo.IsFinished = info.IsFinished;
+                        return voiceBotCallInfo;
+                    });
             }
             catch (JsonException ex)
             {
