@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
 using Microsoft.Extensions.Logging;
@@ -70,7 +71,7 @@ namespace Jalvorix.IxroNor.Agent.Softphone
             var vm = new SoftphoneViewModel(this);
             vm.Source = settings.SoftPhoneAppUrl;
 
-            await System.Windows.Application.Current.Dispatcher.InvokeAsync(async () =>
+            await await System.Windows.Application.Current.Dispatcher.InvokeAsync(async () =>
             {
                 _softphoneWindow = new SoftphoneWindow(vm, _eventAggregator, _authService, _logger);
                 _softphoneWindow.Show();
@@ -101,7 +102,7 @@ namespace Jalvorix.IxroNor.Agent.Softphone
             
             _logger.LogDebug("Processing call data: {@CallData}.", callData);
 
-            if (!callData.Session.CalleeSip.Contains(_agentSip, StringComparison.InvariantCultureIgnoreCase))
+            if (!Regex.IsMatch(callData.Session.CalleeSip, $@"(?<![^:<\s]){Regex.Escape(_agentSip)}(?![\w.-])", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant))
             {
                 _logger.LogDebug("Call processing skipped because it is for another agent.");
                 return;
