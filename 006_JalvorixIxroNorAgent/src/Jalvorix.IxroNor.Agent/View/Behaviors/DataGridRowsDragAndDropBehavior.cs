@@ -32,7 +32,12 @@ namespace Jalvorix.IxroNor.Agent.View.Behaviors
 
         private static void OnPopupControlChanged(DependencyObject depObject, DependencyPropertyChangedEventArgs e)
         {
-            if (e.NewValue == null || !(e.NewValue is Popup))
+            if (e.NewValue == null)
+            {
+                return;
+            }
+
+            if (!(e.NewValue is Popup))
             {
                 throw new ArgumentException("Popup Control should be set", nameof(PopupControl));
             }
@@ -62,6 +67,8 @@ namespace Jalvorix.IxroNor.Agent.View.Behaviors
 
             if (row == null)
             {
+                _clickPosition = null;
+                _draggedItem = null;
                 return;
             }
 
@@ -84,7 +91,7 @@ namespace Jalvorix.IxroNor.Agent.View.Behaviors
 
                 var diff = e.GetPosition(AssociatedObject) - _clickPosition.Value;
 
-                if (diff.X >= 1 || diff.Y >= 1)
+                if (Math.Abs(diff.X) >= 1 || Math.Abs(diff.Y) >= 1)
                 {
                     _isDragging = true;
                 }
