@@ -142,7 +142,7 @@ public class NotesFieldControlViewModel : ViewModelBase, IDisposable
         set
         {
             _vendTimeoutInProgress = value;
-            VendText = value ? "Vending..." : "Vended";
+            VendText = value ? "Vending..." : (_vend ? "Vended" : "Non vended");
 
             OnPropertyChanged(nameof(VendTimeoutInProgress));
             OnPropertyChanged(nameof(IsVendButtonEnabled));
