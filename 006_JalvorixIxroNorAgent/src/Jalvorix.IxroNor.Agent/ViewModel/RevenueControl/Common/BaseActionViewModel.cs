@@ -54,7 +54,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Common
         public abstract ICommand ApplyCommand { get; }
 
         protected ICommand ApplyCommandWithLoading(Func<Task> executeMethod, string? commandDescription = null) =>
-            new ErrorHandlingDelegateCommand(new Action(async () =>
+            new ErrorHandlingDelegateCommand(new Func<Task>(async () =>
             {
                 Application.Current.Dispatcher.Invoke(() => IsLoading = true);
                 try
@@ -69,7 +69,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Common
 
         protected ICommand ApplyCommandWithLoading(Func<Task> executeMethod, Func<bool> canExecuteMethod, 
             string? commandDescription = null) =>
-            new ErrorHandlingDelegateCommand(new Action(async () =>
+            new ErrorHandlingDelegateCommand(new Func<Task>(async () =>
             {
                 Application.Current.Dispatcher.Invoke(() => IsLoading = true);
                 try
