@@ -75,7 +75,11 @@ internal class DataparcActionViewModel : BaseActionViewModel
     private void UpdateActionProperties()
     {
         if(_selectedAction?.Properties is null)
+        {
+            ActionProperties = new List<DataparcPropertyViewModel>();
+            OnPropertyChanged(nameof(ActionProperties));
             return;
+        }
 
         ActionProperties = _selectedAction.Properties
             .Where(prop=>prop.Values is { Count: > 1 })
