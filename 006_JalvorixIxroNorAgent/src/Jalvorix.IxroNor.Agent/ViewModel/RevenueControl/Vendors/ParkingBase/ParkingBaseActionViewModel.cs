@@ -156,7 +156,10 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.ParkingBase
         private void UpdateActionProperties()
         {
             if (_selectedAction?.Parameters == null)
+            {
+                ActionParameters = new List<ParkingBaseParameterViewModel>();
                 return;
+            }
 
             ActionParameters = _selectedAction.Parameters.Select(parameter => new ParkingBaseParameterViewModel
             {
