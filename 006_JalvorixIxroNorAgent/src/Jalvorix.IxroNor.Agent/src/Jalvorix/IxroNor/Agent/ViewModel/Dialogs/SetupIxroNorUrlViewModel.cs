@@ -59,6 +59,10 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.Dialogs
             // URL (https), as they seem to take offline machines out of rotation.
             if (builder.Host == "localhost")
             {
+                if (builder.Uri.IsDefaultPort)
+                {
+                    builder.Port = -1;
+                }
                 builder.Scheme = Uri.UriSchemeHttp; 
             }
 
