@@ -90,7 +90,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.Dialogs
             _eventAggregator.GetEvent<SmsSendEvent>().Publish();
 
             // Invoke the client with the current call center context.
-            var smsSuccessfullyQueued = await _smsClient.SendSmsAsync("+1" + PhoneNumber, Message, CurrentCallCenterId).ConfigureAwait(false);
+            var smsSuccessfullyQueued = await _smsClient.SendSmsAsync(PhoneNumber.StartsWith("+") ? PhoneNumber : "+1" + PhoneNumber, Message, CurrentCallCenterId).ConfigureAwait(false);
 
             IsLoading = false;
 
