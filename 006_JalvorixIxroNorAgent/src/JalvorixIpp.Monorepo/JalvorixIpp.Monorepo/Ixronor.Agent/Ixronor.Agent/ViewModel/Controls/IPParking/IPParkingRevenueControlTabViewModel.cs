@@ -307,7 +307,10 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.Controls.IPParking
             {
                 Events.Clear();
                 if (details == null)
+                {
+                    TransientDetails = new TransientDetailsVM();
                     return;
+                }
 
                 TransientDetails = new TransientDetailsVM
                 {
