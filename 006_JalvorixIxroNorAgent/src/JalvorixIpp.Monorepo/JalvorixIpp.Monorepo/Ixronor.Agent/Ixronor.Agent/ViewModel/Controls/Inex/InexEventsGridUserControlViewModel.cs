@@ -117,6 +117,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.Controls.Inex
             try
             {
                 var searchByLicensePlate = !string.IsNullOrEmpty(args.LicensePlate);
+                InexEvent? lastEvent = null;
 
                 GetInexEventsResponse response;
                 if (!_initialLoadDone)
@@ -128,7 +129,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.Controls.Inex
                         var inexEvent = response?.Data?.FirstOrDefault();
                         if (inexEvent != null)
                         {
-                            ProcessAndPublishLastEvent(inexEvent);
+                            ProcessAndPublishLastEvent(lastEvent = inexEvent);
 
                             var plateForInitialSearch = inexEvent.PlateRead;
 
@@ -155,7 +156,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.Controls.Inex
                         var inexEvent = response?.Data?.FirstOrDefault();
                         if (inexEvent != null)
                         {
-                            ProcessAndPublishLastEvent(inexEvent);
+                            ProcessAndPublishLastEvent(lastEvent = inexEvent);
                         }
                     }
                 }
@@ -165,7 +166,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.Controls.Inex
                     _wpfNotifications.Error("Error loading Inex events.");
                 }
 
-                response.Data?.ForEach(AdjustTimestamp);
+                response.Data?.Where(e => e != lastEvent).ForEach(AdjustTimestamp);
 
                 if (searchByLicensePlate && args.IsAppendData) // user requested more records
                 {
