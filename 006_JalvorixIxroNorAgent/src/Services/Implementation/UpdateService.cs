@@ -196,10 +196,10 @@ namespace Jalvorix.IxroNor.Agent.Services.Implementation
             {
                 var updateInfo = await CheckForUpdatesAsync();
                 await StartUpdateAsync(updateInfo);
-                _isUpdating = false;
             }
             finally
             {
+                _isUpdating = false;
                 mgr?.Dispose();
             }
         }
@@ -210,7 +210,14 @@ namespace Jalvorix.IxroNor.Agent.Services.Implementation
 
             while (!token.IsCancellationRequested)
             {
-                await StartUpdateAsync();
+                try
+                {
+                    await StartUpdateAsync();
+                }
+                catch (Exception e)
+                {
+                    _logger.LogError(e, "Update failed");
+                }
                 var delayTask = Task.Delay(TimeSpan.FromMinutes(_settings.CheckUpdatesIntervalMinutes), token);
                 await Task.WhenAny(_waitingTaskCompletionSource.Task, delayTask);
             }
