@@ -203,7 +203,7 @@ namespace Jalvorix.IxroNor.Agent.Services
                     _callsInQueue.TryRemove(callSession.SessionId, out _);
                     _callsAccepted.TryRemove(callSession.SessionId, out _);
 
-                    if (_currentCall == null) return;
+                    if (_currentCall == null || _currentCall.SessionId != callSession.SessionId) return;
 
                     _currentCall.Ended = callSession.MessageDate;
                     _currentCall.EndedLocal = _timeProvider.Now.LocalDateTime;
