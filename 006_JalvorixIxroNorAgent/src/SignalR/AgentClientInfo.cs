@@ -44,6 +44,11 @@ public class AgentClientInfo : ClientInfo
             SkypeDisplayName = from.SkypeDisplayName;
         }
 
+        if (!string.IsNullOrEmpty(from.AgentStatus))
+        {
+            AgentStatus = from.AgentStatus;
+        }
+
         if (!string.IsNullOrEmpty(from.WindowsUserName))
         {
             WindowsUserName = from.WindowsUserName;
