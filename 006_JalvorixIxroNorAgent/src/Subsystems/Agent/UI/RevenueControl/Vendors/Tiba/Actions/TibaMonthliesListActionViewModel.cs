@@ -275,11 +275,17 @@ internal class TibaMonthliesListActionViewModel : BaseActionViewModel
         try
         {
             IsLoading = true;
+            var monthlyDetails = await LoadMonthlyDetailsImpl(item.MonthlyID);
+            if (monthlyDetails == null)
+            {
+                return;
+            }
+            monthlyDetails.PassBackFlag = "1";
             var updateResponse = await ExecuteCommand<ExecuteActionRequest, RevenueExecuteActionResponse>(
                 new TibaExecuteActionCommandParams
                 {
                     Action = TibaAction.UpdateMonthly,
-                    Values = new Dictionary<string, string>([ new("MonthlyDetails", JsonSerializer.Serialize(await LoadMonthlyDetailsImpl(item.MonthlyID))) ])}, true);
+                    Values = new Dictionary<string, string>([ new("MonthlyDetails", JsonSerializer.Serialize(monthlyDetails)) ])}, true);
             isSuccess = updateResponse?.Success ?? false;
         }
         finally
