@@ -339,7 +339,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.FlashParcs
             _autofillingDataPublisher.PublishFlashAutofilling(null, null, passBackSearcParams: null, validateTicketParams: new Shared.Contracts.Autofilling.FlashParcsMappingValidateCmdParams
             {
                 Ticket = cmdParams.Ticket,
-                Price = SelectedValidationTicket?.DisplayName
+                Price = AvailableValidationDiscounts?.FirstOrDefault(discount => discount.ValidationId == SelectedValidationId)?.ValidationName
             });
 
             return cmdParams;
