@@ -125,6 +125,8 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.IPParking
             if (historyEvents == null)
             {
                 Events.Clear();
+                _allEvents = [];
+                RefreshEventsGrid();
                 return;
             }
 
