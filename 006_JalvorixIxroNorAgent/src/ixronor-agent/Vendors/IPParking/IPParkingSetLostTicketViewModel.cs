@@ -59,7 +59,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.IPParking
 		#region Methods
 		public override IRevenueControlCommandParams GetRevenueControlCommandParams()
 		{
-			int localTimeOffSet = TimeZoneInfo.Local.GetUtcOffset(StartDateTime).Hours;
+			double localTimeOffSet = TimeZoneInfo.Local.GetUtcOffset(StartDateTime).TotalHours;
 			int timeSelected = _callCenterTimeOffsetProvider.GetTZRelatedTimeOffset(_lot.TimeZone, StartDateTime);
 			return new IPParkingCreateLostTicketParams
 			{
