@@ -32,10 +32,10 @@ public static class SpecoSdk
         nint pUser);
 
     [DllImport(DllName, EntryPoint = "NET_SDK_StopLivePlay")]
-    static extern bool NET_SDK_StopLivePlay(long lLiveHandle);
+    static extern bool NET_SDK_StopLivePlay(int lLiveHandle);
 
     [DllImport(DllName, EntryPoint = "NET_SDK_Logout")]
-    static extern bool NET_SDK_Logout(long lUserID);
+    static extern bool NET_SDK_Logout(int lUserID);
 
     [DllImport(DllName, EntryPoint = "NET_SDK_Cleanup")]
     static extern bool NET_SDK_Cleanup();
@@ -62,8 +62,8 @@ public static class SpecoSdk
         return NET_SDK_LivePlay(userId, ref clientInfo, (_, _, _, _) => { }, IntPtr.Zero);
     }
 
-    public static bool StopPlay(long playHandler) => NET_SDK_StopLivePlay(playHandler);
-    public static bool Logout(long userId) => NET_SDK_Logout(userId);
+    public static bool StopPlay(long playHandler) => NET_SDK_StopLivePlay((int)playHandler);
+    public static bool Logout(long userId) => NET_SDK_Logout((int)userId);
     public static bool Cleanup()
     {
         return NET_SDK_Cleanup();
@@ -71,7 +71,7 @@ public static class SpecoSdk
 
     // ------------------- Structs & Enums -------------------
 
-    private delegate void LIVE_DATA_CALLBACK(long lLiveHandle, NET_SDK_FRAME_INFO frameInfo, nint pBuffer, nint pUser);
+    private delegate void LIVE_DATA_CALLBACK(int lLiveHandle, NET_SDK_FRAME_INFO frameInfo, nint pBuffer, nint pUser);
 
     private enum NET_SDK_CONNECT_TYPE
     {
