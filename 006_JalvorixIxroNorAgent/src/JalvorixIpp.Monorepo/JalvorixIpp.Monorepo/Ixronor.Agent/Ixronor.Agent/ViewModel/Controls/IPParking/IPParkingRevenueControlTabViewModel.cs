@@ -218,7 +218,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.Controls.IPParking
                         var view = new IPParkingSetLostTicketDialog(vm);
                         if (view.ShowDialog().GetValueOrDefault())
                         {
-                            var tzOffset = TimeZoneInfo.Local.GetUtcOffset(vm.StartDateTime).Hours;
+                            var tzOffset = TimeZoneInfo.Local.GetUtcOffset(vm.StartDateTime).TotalHours;
                             var lotTzOffset = _callCenterTimeOffsetProvider.GetTZRelatedTimeOffset(_lot.TimeZone, vm.StartDateTime);
                             await _ipParkingCommandService.LostTicketCommandAsync(_revenueControlSettings, _lane, vm.StartDateTime.ToUniversalTime().AddHours(tzOffset - lotTzOffset));
                             _wpfNotificationsService.Success("Lost Ticket command executed successfully.");
