@@ -107,6 +107,9 @@ public sealed class ClassicServiceTests : IAsyncLifetime
         var failed = _harness.Events.Next<AgentCallCenterAuthenticationFailed, string>();
         await _service.AuthenticateAsync("", "azure-user-1");
         Assert.Equal("Token is empty", await failed);
+
+        // Signed out, a hang-up finds no call instead of waiting for an answer that is never asked for.
+        Assert.Equal(HangUpResult.NotFound, await Task.Run(() => _service.CloseCall("conv-0", "s-0")).WaitAsync(TimeSpan.FromSeconds(30)));
     }
 
     [Fact]

@@ -77,6 +77,7 @@ public class LibrariesTests
             logger.LogInformation("Calling {Url}", "https://host/api/login?user=agent1&Password=abc123");
             logger.LogInformation("Signed in {@Login}", login);
             logger.LogDebug("Debug {@Login}", login);
+            logger.LogInformation("Anonymous {@Info}", new { Name = "n1" });
             AppLogLevelConfiguration.LevelSwitch.MinimumLevel = LogEventLevel.Information;
             Log.CloseAndFlush();
         }
@@ -98,6 +99,7 @@ public class LibrariesTests
 
         var debug = Assert.Single(lines, l => l.Contains("\"@l\":\"Debug\""));
         Assert.Contains("\"Token\":\"tok-123\"", debug);
+        Assert.Contains("\"Name\":\"n1\"", Assert.Single(lines, l => l.Contains("Anonymous")));
     }
 
     [Fact]
@@ -132,6 +134,7 @@ public class LibrariesTests
 
         await scheduler.StartAsync();
         Assert.True(scheduler.ScheduleJob<RanJob>(60));
+        Assert.False(scheduler.ScheduleJob<RanJob>(60));
 
         Assert.True(await RanJob.Ran.Task.WaitAsync(TimeSpan.FromSeconds(10)));
         Assert.True(scheduler.IsJobScheduled<RanJob>());
@@ -155,6 +158,16 @@ public class LibrariesTests
         var until = new RRuleEvaluator(new RecurrencePattern("FREQ=DAILY;UNTIL=20260107T000000Z"), start);
         Assert.Equal(start.AddDays(1), until.GetTimeAfter(start.AddHours(1)));
         Assert.Null(until.GetTimeAfter(start.AddDays(3)));
+        var untilIncluded = new RRuleEvaluator(new RecurrencePattern("FREQ=DAILY;UNTIL=20260107T100000Z"), start);
+        Assert.Equal(start.AddDays(2), untilIncluded.GetTimeAfter(start.AddDays(1).AddHours(1)));
+
+        // Daily on a weekday or a month day: from a Saturday, and from 31 January past February.
+        var mondays = new RRuleEvaluator(new RecurrencePattern("FREQ=DAILY;BYDAY=MO"), start.AddDays(5));
+        Assert.Equal(start.AddDays(7), mondays.GetTimeAfter(start.AddDays(5).AddHours(1)));
+        var thirtieth = new RRuleEvaluator(new RecurrencePattern("FREQ=DAILY;BYMONTHDAY=30"), start.AddDays(26));
+        Assert.Equal(new DateTimeOffset(2026, 3, 30, 10, 0, 0, TimeSpan.Zero), thirtieth.GetTimeAfter(start.AddDays(26).AddHours(1)));
+        var firstAndLastMonday = new RRuleEvaluator(new RecurrencePattern("FREQ=MONTHLY;BYDAY=MO;BYSETPOS=-1,1"), start.AddDays(-4));
+        Assert.Equal(start, firstAndLastMonday.GetTimeAfter(start.AddDays(-4).AddHours(1)));
 
         // A month of fewer days than the start's: February from 31 January.
         var yearly = new RRuleEvaluator(new RecurrencePattern("FREQ=YEARLY;BYMONTH=2"), start.AddDays(26));

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json.Nodes;
 using IxroNor.Server;
 using Jalvorix.IxroNor.Agent.DataAccess;
@@ -149,8 +150,12 @@ public class IxroNorClientTests(IxroNorClientFixture f) : IClassFixture<IxroNorC
         Assert.True(await client.SaveReceiptAsync(new Receipt { CustomerName = "Sam Parker", CashCreditAmount = "12.50" }));
         Assert.Equal("12.50", f.Body("/api/Incident/SendReceipt")["receipt"]!["cashCreditAmount"]!.GetValue<string>());
 
-        // History rows get a run-time type with the dynamic fields asked for.
+        // History rows get a run-time type with the dynamic fields asked for; the time filter is the same in any culture.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("fi-FI");
         var history = await client.GetHistory(DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1), 1, request.Fields, [], []);
+        CultureInfo.CurrentCulture = culture;
+        Assert.Matches(@"^\d\d/\d\d/\d{4} \d\d:\d\d:\d\d$", f.Body("/api/Reports/Generate")["filter"]!["filter"]!["filters"]![0]!["value"]!.GetValue<string>());
         var row = Assert.Single(history!.History);
         Assert.Equal(1, history.Total);
         Assert.Equal("Gate vended.", row.GetType().GetProperty("Notes")!.GetValue(row));

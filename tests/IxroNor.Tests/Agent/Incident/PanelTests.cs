@@ -63,6 +63,7 @@ public class PanelTests(IxroNorClientFixture f) : IClassFixture<IxroNorClientFix
         await Eventually(() => panel.Sessions.Any(), "sessions loaded");
         Assert.Equal("pu-1", panel.PlannedUses.Single().Id);
         Assert.Single(panel.Sessions);
+        Assert.Same(panel.Sessions.First(), panel.Sessions.First());
         Assert.Empty(_toasts.Messages);
     }
 

@@ -109,6 +109,13 @@ public class CallServiceTests
         Assert.Equal("c-1", call.ConversationKey);
         Assert.Same(call, callService.CurrentCall);
 
+        // Another call that rings and goes while the agent talks leaves the current call as it is.
+        var other = new CallInfo { SessionId = "s-2", CallId = "c-2", CallerUri = "sip:+15550101002@127.0.0.1", CallCenterType = CCType.Softphone, MessageDate = DateTime.UtcNow };
+        agent.Events.GetEvent<CallQueued>().Publish(other);
+        agent.Events.GetEvent<CallTerminated>().Publish(other);
+        Assert.Same(call, callService.CurrentCall);
+        Assert.False(call.IsCallTerminated);
+
         var ended = agent.Events.Next<CallEndedEvent, Call>();
         agent.Events.GetEvent<CallTerminated>().Publish(info);
         Assert.True((await ended).IsCallTerminated);

@@ -9,10 +9,15 @@ using Jalvorix.IxroNor.Agent.Services;
 using Jalvorix.IxroNor.CC4All.Events;
 using Jalvorix.IxroNor.CC4All.Models;
 using Jalvorix.IxroNor.CC4All.Models.Enums;
+using Jalvorix.IxroNor.CC4All.Models.Extended;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Hosting;
+using IxroNor.Tests.Agent.RevenueControl;
+using Jalvorix.IxroNor.Agent.Services.Implementation;
+using Microsoft.Extensions.Logging.Abstractions;
+using Prism.Events;
 using Xunit;
 
 namespace IxroNor.Tests.Agent.Services;
@@ -40,6 +45,20 @@ public class MonitoringTests
         Assert.Equal(1, await counted);
         Assert.Equal(0, await forced.WaitAsync(TimeSpan.FromSeconds(5)));
         await monitor.StopAsync(CancellationToken.None);
+    }
+
+    [Fact]
+    public async Task QueueMonitorWaitsItsPeriodAfterAFailedReading()
+    {
+        var (callService, calls) = Recorder<ICallService>.Create(m => m == nameof(ICallService.GetWaitingMediaByAgentAsync)
+            ? Task.FromException<List<IWaitingCallItem>?>(new HttpRequestException("CC4All is down")) : null);
+        IHostedService monitor = new QueueMonitorService(callService, NullLogger<ExternalDependenciesChecker>.Instance, new EventAggregator());
+
+        await monitor.StartAsync(CancellationToken.None);
+        await Task.Delay(500);
+        await monitor.StopAsync(CancellationToken.None);
+
+        Assert.Single(calls.Calls, c => c.Name == nameof(ICallService.GetWaitingMediaByAgentAsync));
     }
 
     [Fact]

@@ -79,7 +79,13 @@ public class SignalRServiceTests
         agent.Server.Store.SetSection("voiceBot", JsonNode.Parse(
             $"{{\"conferences\":[{{\"callerId\":\"+15550101001\",\"conferenceId\":\"{conference}\",\"accountId\":\"vb-account-1\"}}]}}"));
         var callerAdded = JsonSerializer.Serialize(new { BotType = "parking", AccountId = "vb-account-1", CallerId = "+15550101001", CallerParticipantId = 7 });
+        var dialogInfo = JsonSerializer.Serialize(new { Duration = 12.5, Segments = new[] { new { Text = "How can I help?", IsBot = true } } });
 
+        // The bot's transcript can come before the caller.
+        await agent.Server.PushAsync("VoiceBotStreamEvent", new
+        {
+            id = "e-0", conferenceId = "3f2c9a4e-5555-4e4e-8e8e-000000000005", eventType = "DialogInfoReportedEvent", eventJson = dialogInfo
+        });
         await agent.Server.PushAsync("VoiceBotStreamEvent", new
         {
             id = "e-1", conferenceId = "3f2c9a4e-5555-4e4e-8e8e-000000000005", eventType = "CallerAddedEvent", eventJson = callerAdded
@@ -89,6 +95,7 @@ public class SignalRServiceTests
         VoiceBotCallInfo? info = null;
         await WaitForAsync(async () => (info = await voiceBot.GetVoiceBotCallInfo("+15550101001")) != null);
         Assert.True(voiceBot.IsConferenceCall);
+        Assert.Equal("How can I help?", info!.CallSegments!.Single().Text);
         Assert.True(await voiceBot.SendDtmfAsync("5"));
         var dtmf = agent.Server.LastRequest("VoiceBotCall/SendDtmf")!.Json!;
         Assert.Equal(conference, (string?)dtmf["conferenceId"]);

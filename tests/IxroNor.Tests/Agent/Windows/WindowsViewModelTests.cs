@@ -91,11 +91,13 @@ public class WindowsViewModelTests(IxroNorClientFixture f) : IClassFixture<IxroN
         vm.Ok.Execute(null);
         vm.ServiceUrl = "localhost:5080";
         vm.Ok.Execute(null);
+        vm.ServiceUrl = "localhost";
+        vm.Ok.Execute(null);
         vm.ServiceUrl = "http://bad host";
         vm.Ok.Execute(null);
         vm.CloseCommand.Execute(null);
 
-        Assert.Equal(["https://ixronor.example.com/api", "http://localhost:5080/", null], closed.Select(u => u?.ToString()));
+        Assert.Equal(["https://ixronor.example.com/api", "http://localhost:5080/", "http://localhost/", null], closed.Select(u => u?.ToString()));
         Assert.True(vm.IsError);
         Assert.Equal("Wrong url format", vm.ErrorMessage);
     }
@@ -218,6 +220,7 @@ public class WindowsViewModelTests(IxroNorClientFixture f) : IClassFixture<IxroN
             var again = Settings().GetAllFields(fields);
             Assert.Equal(["LicensePlate", "LotName"], again.TakeWhile(c => c.IsSelected).Select(c => c.Path));
             Assert.Equal(columns.Count, again.Count);
+            Assert.Equal(columns.Count, Settings().GetAllFields([.. fields, new Field { FieldName = "NoDisplayName" }]).Count);
         }
         finally
         {
