@@ -19,7 +19,7 @@ using Xunit;
 
 namespace IxroNor.Tests.Agent.RevenueControl;
 
-/// <summary>A stand-in for a service interface the start/services issue implements: records calls, answers defaults.</summary>
+/// <summary>A stand-in for a service interface: records calls, answers defaults.</summary>
 public class Recorder<T> : DispatchProxy where T : class
 {
     public List<(string Name, object?[] Args)> Calls { get; } = [];
