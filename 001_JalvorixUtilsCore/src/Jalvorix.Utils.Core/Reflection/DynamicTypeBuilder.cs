@@ -45,20 +45,20 @@ public static class DynamicTypeBuilder
     private static void CreateProperty(TypeBuilder builder, string propertyName, Type propertyType, string dbFieldName)
     {
         var fieldBuilder = builder.DefineField("_" + propertyName, propertyType, FieldAttributes.Private);
-        var main = builder.DefineProperty(
+        var propertyBuilder = builder.DefineProperty(
             propertyName, PropertyAttributes.HasDefault,
             propertyType, null);
         var ctor = typeof(DynamicFieldAttribute).GetConstructor(new[] { typeof(string) });
         if (ctor == null)
             return;
         var attrBuilder = new CustomAttributeBuilder(ctor, new object[] { dbFieldName });
-        main.SetCustomAttribute(attrBuilder);
+        propertyBuilder.SetCustomAttribute(attrBuilder);
 
-        var customerNoGetMethodBldr = CreatePropertyGetter(builder, fieldBuilder);
-        var customerNoSetMethodBldr = CreatePropertySetter(builder, fieldBuilder);
+        var getMethodBldr = CreatePropertyGetter(builder, fieldBuilder);
+        var setMethodBldr = CreatePropertySetter(builder, fieldBuilder);
 
-        main.SetGetMethod(customerNoGetMethodBldr);
-        main.SetSetMethod(customerNoSetMethodBldr);
+        propertyBuilder.SetGetMethod(getMethodBldr);
+        propertyBuilder.SetSetMethod(setMethodBldr);
     }
 
     private static MethodBuilder CreatePropertyGetter(TypeBuilder typeBuilder, FieldInfo fieldBuilder)
@@ -82,13 +82,13 @@ public static class DynamicTypeBuilder
                                           | MethodAttributes.HideBySig
                                           | MethodAttributes.SpecialName;
 
-        var getMethodBldr = typeBuilder.DefineMethod("set_" + fieldBuilder.Name, funcComp, null, new []{fieldBuilder.FieldType});
-        var il = getMethodBldr.GetILGenerator();
+        var setMethodBldr = typeBuilder.DefineMethod("set_" + fieldBuilder.Name, funcComp, null, new []{fieldBuilder.FieldType});
+        var il = setMethodBldr.GetILGenerator();
 
         il.Emit(OpCodes.Ldarg_0);
         il.Emit(OpCodes.Ldarg_1);
         il.Emit(OpCodes.Stfld, fieldBuilder);
         il.Emit(OpCodes.Ret);
-        return getMethodBldr;
+        return setMethodBldr;
     }
 }
