@@ -14,8 +14,8 @@ public static class TimeZoneHelper
     public static DateTime ConvertFromUtc(DateTime time, string timeZoneName)
     {
         var convertedName = ConvertSystemTimeZoneName(timeZoneName);
-        var ret = TZConvert.GetTimeZoneInfo(convertedName);
-        return TimeZoneInfo.ConvertTimeFromUtc(time, ret);
+        var timeZone = TZConvert.GetTimeZoneInfo(convertedName);
+        return TimeZoneInfo.ConvertTimeFromUtc(time, timeZone);
     }
 
     public static string ConvertSystemTimeZoneName(string timeZoneName)

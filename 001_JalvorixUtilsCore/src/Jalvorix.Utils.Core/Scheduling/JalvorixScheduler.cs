@@ -8,7 +8,7 @@ namespace Jalvorix.Utils.Core.Scheduling;
 public class JalvorixScheduler : IJalvorixScheduler
 {
     private readonly IScheduler _scheduler;
-    private readonly ISchedulerSettings _apiSettings;
+    private readonly ISchedulerSettings _schedulerSettings;
 
     /// <inheritdoc />
     public SchedulerContext Context => _scheduler.Context;
@@ -16,10 +16,10 @@ public class JalvorixScheduler : IJalvorixScheduler
     /// <summary>
     ///     Constructor.
     /// </summary>
-    public JalvorixScheduler(IScheduler scheduler, ISchedulerSettings apiSettings)
+    public JalvorixScheduler(IScheduler scheduler, ISchedulerSettings schedulerSettings)
     {
         _scheduler = scheduler;
-        _apiSettings = apiSettings;
+        _schedulerSettings = schedulerSettings;
     }
 
     /// <inheritdoc />
@@ -31,7 +31,7 @@ public class JalvorixScheduler : IJalvorixScheduler
     /// <inheritdoc />
     public bool ScheduleJob<T>(IScheduleBuilder schedule, object instance = null) where T : IJob
     {
-        if (_apiSettings.DisableScheduler)
+        if (_schedulerSettings.DisableScheduler)
         {
             return false;
         }
@@ -59,7 +59,7 @@ public class JalvorixScheduler : IJalvorixScheduler
     /// <inheritdoc />
     public bool AddJob(IJobDetail job)
     {
-        if (_apiSettings.DisableScheduler)
+        if (_schedulerSettings.DisableScheduler)
         {
             return false;
         }
@@ -75,7 +75,7 @@ public class JalvorixScheduler : IJalvorixScheduler
     /// <inheritdoc />
     public bool ScheduleJob(ITrigger trigger)
     {
-        if (_apiSettings.DisableScheduler)
+        if (_schedulerSettings.DisableScheduler)
         {
             return false;
         }
@@ -92,7 +92,7 @@ public class JalvorixScheduler : IJalvorixScheduler
     /// <inheritdoc />
     public bool ScheduleOneTimeJob<T>(int startAfter, IntervalUnit intervalUnit, object instance = null) where T : IJob
     {
-        if (_apiSettings.DisableScheduler)
+        if (_schedulerSettings.DisableScheduler)
         {
             return false;
         }
@@ -119,7 +119,7 @@ public class JalvorixScheduler : IJalvorixScheduler
     /// <inheritdoc />
     public bool UnscheduleJob<T>() where T : IJob
     {
-        if (_apiSettings.DisableScheduler)
+        if (_schedulerSettings.DisableScheduler)
         {
             return false;
         }
@@ -131,7 +131,7 @@ public class JalvorixScheduler : IJalvorixScheduler
     /// <inheritdoc />
     public bool UnscheduleJob(string triggerKey)
     {
-        return _apiSettings.DisableScheduler == false && _scheduler.UnscheduleJob(new TriggerKey(triggerKey)).GetAwaiter().GetResult();
+        return _schedulerSettings.DisableScheduler == false && _scheduler.UnscheduleJob(new TriggerKey(triggerKey)).GetAwaiter().GetResult();
     }
 
     /// <inheritdoc />
@@ -158,7 +158,7 @@ public class JalvorixScheduler : IJalvorixScheduler
     /// <inheritdoc />
     public bool AddSchedulerListener(ISchedulerListener listener)
     {
-        if (_apiSettings.DisableScheduler)
+        if (_schedulerSettings.DisableScheduler)
         {
             return false;
         }

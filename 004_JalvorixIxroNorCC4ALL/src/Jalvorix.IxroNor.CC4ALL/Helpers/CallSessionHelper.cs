@@ -65,8 +65,8 @@ namespace Jalvorix.IxroNor.CC4All.Helpers
                 UpdateConferenceStatusAction(callSession as CallSessionExtended);
             }
 
-            bool isWarmTransferInviteOrInviteSent = callSession.ConferenceAction != ConferenceStatusAction.WarmAccepted && callSession.ConferenceAction != ConferenceStatusAction.WarmInviteSent;
-            if (checkAgent && isWarmTransferInviteOrInviteSent)
+            bool isNeitherWarmAcceptedNorInviteSent = callSession.ConferenceAction != ConferenceStatusAction.WarmAccepted && callSession.ConferenceAction != ConferenceStatusAction.WarmInviteSent;
+            if (checkAgent && isNeitherWarmAcceptedNorInviteSent)
             {
                 // Check if the event is addressed to the agent
                 if (sip != callSession.PrimaryAgentSip?.ToLower())

@@ -19,9 +19,9 @@ public class DvrPreviewItemFactory : IPreviewItemFactory
 
     public PreviewItemViewModel Create(VideoStreamSettingBase setting, ThumbnailControlSize thumbnailControlSize)
     {
-        var dahuaSetting = (DvrVideoStreamSetting)setting;
+        var dvrSetting = (DvrVideoStreamSetting)setting;
 
-        return new PreviewItemViewModel(_loggerFactory.CreateLogger<PreviewItemViewModel>(), new DvrPreviewProvider(_loggerFactory.CreateLogger<DvrPreviewProvider>(), dahuaSetting),
+        return new PreviewItemViewModel(_loggerFactory.CreateLogger<PreviewItemViewModel>(), new DvrPreviewProvider(_loggerFactory.CreateLogger<DvrPreviewProvider>(), dvrSetting),
             thumbnailControlSize);
     }
 }

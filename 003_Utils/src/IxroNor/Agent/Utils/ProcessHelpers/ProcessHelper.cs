@@ -151,8 +151,8 @@ public class ProcessHelper
 
     private void CleanupTmpLockFilesForProcessId(int pid)
     {
-        var fileExtensions = Directory.GetFiles(Path.GetTempPath(), $"*_{JalvorixFileMarker}_{pid}");
-        foreach (var file in fileExtensions)
+        var lockFiles = Directory.GetFiles(Path.GetTempPath(), $"*_{JalvorixFileMarker}_{pid}");
+        foreach (var file in lockFiles)
         {
             if (File.Exists(file))
             {
