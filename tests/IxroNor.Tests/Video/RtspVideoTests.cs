@@ -94,7 +94,7 @@ public class RtspVideoTests : IClassFixture<RtspServerFixture>
                 reader.Stop();
 
                 await using var file = File.OpenWrite(target);
-                await ((IRtspRecorder)recorder).RecordAsync(file);
+                await recorder.RecordAsync(file);
             }
 
             var media = await FFProbe.AnalyseAsync(target);

@@ -207,7 +207,7 @@ public class RtspVideoControlViewModel : ViewModelBase
                 _rtspReader.Stop();
                 _rtspReader.OnFrameRecieved -= OnRtspFrameReceived;
                 _rtspReader.OnOutput -= OnOutput;
-                (_rtspReader as IDisposable)?.Dispose();
+                _rtspReader.Dispose();
                 _rtspReader = null;
             }
 
@@ -228,7 +228,7 @@ public class RtspVideoControlViewModel : ViewModelBase
                 }
 
                 _rtspRecorder.OnOutput -= OnOutput;
-                (_rtspRecorder as IDisposable)?.Dispose();
+                _rtspRecorder.Dispose();
                 _rtspRecorder = null;
             }
 
