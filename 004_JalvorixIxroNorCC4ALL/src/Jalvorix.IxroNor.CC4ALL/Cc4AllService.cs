@@ -526,8 +526,7 @@ public class Cc4AllService
         };
         await InvokeServiceWithTokenAsync(request, response =>
         {
-            var result = response;
-            _logger.LogInformation("Warm transfer cancelled {@Response}", result);
+            _logger.LogInformation("Warm transfer cancelled {@Response}", response);
         }, false);
     }
     
@@ -545,8 +544,7 @@ public class Cc4AllService
         };
         await InvokeServiceWithTokenAsync(request, response =>
         {
-            var result = response;
-            _logger.LogInformation("Hold call: {@Response}", result);
+            _logger.LogInformation("Hold call: {@Response}", response);
         }, false);
     }
     
@@ -564,8 +562,7 @@ public class Cc4AllService
         };
         await InvokeServiceWithTokenAsync(request, response =>
         {
-            var result = response;
-            _logger.LogInformation("Resume call: {@Response}", result);
+            _logger.LogInformation("Resume call: {@Response}", response);
         }, false);
     }
     
@@ -676,8 +673,7 @@ public class Cc4AllService
         };
         await InvokeServiceWithTokenAsync(request, response =>
         {
-            var result = response;
-            _logger.LogInformation("Send dtmf tone '{tone}': {@Response}", tone, result);
+            _logger.LogInformation("Send dtmf tone '{tone}': {@Response}", tone, response);
         }, false);
     }
     
@@ -695,8 +691,7 @@ public class Cc4AllService
         };
         await InvokeServiceWithTokenAsync(request, response =>
         {
-            var result = response;
-            _logger.LogInformation("Switch to caller during warm transfer: {@Response}", result);
+            _logger.LogInformation("Switch to caller during warm transfer: {@Response}", response);
         }, false);
     }
     
@@ -714,8 +709,7 @@ public class Cc4AllService
         };
         await InvokeServiceWithTokenAsync(request, response =>
         {
-            var result = response;
-            _logger.LogInformation("Switch to agent during warm transfer: {@Response}", result);
+            _logger.LogInformation("Switch to agent during warm transfer: {@Response}", response);
         }, false);
     }
     
@@ -733,8 +727,7 @@ public class Cc4AllService
         };
         await InvokeServiceWithTokenAsync(request, response =>
         {
-            var result = response;
-            _logger.LogInformation("Toggle record: {@Response}", result);
+            _logger.LogInformation("Toggle record: {@Response}", response);
         }, false);
     }
     
@@ -751,8 +744,7 @@ public class Cc4AllService
         };
         await InvokeServiceWithTokenAsync(request, response =>
         {
-            var result = response;
-            _logger.LogInformation("Get agent call session: {@Response}", result);
+            _logger.LogInformation("Get agent call session: {@Response}", response);
         }, false);
     }
     
