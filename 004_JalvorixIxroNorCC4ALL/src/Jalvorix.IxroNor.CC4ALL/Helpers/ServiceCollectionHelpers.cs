@@ -20,7 +20,7 @@ namespace Jalvorix.IxroNor.CC4All.Helpers
         /// <param name="configuration">Configuration to read CC4All settings from.</param>
         public static void AddCc4All(this IServiceCollection services, IConfiguration configuration)
         {
-            var configurationSection = configuration.GetSection("CC4All");           
+            var configurationSection = configuration.GetSection(Cc4AllSettings.Section);           
             var cc4allSettings = configurationSection.Get<Cc4AllSettings>();
             services.Configure<Cc4AllSettings>(configurationSection);
 

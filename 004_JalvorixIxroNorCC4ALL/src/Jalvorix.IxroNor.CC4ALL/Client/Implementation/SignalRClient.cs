@@ -102,7 +102,7 @@ namespace Jalvorix.IxroNor.CC4All.Client.Implementation
 
         private void SubscribeToEvents()
         {
-            _subscriptions.Add(Subscribe<string>("MySocketConnected", OnMySocketConnected));
+            _subscriptions.Add(Subscribe<string>(EventOperationNames.SocketConnected, OnMySocketConnected));
             _subscriptions.Add(Subscribe<ServerNotificationResponse>("ServerNotification", OnServerNotification));
         }
 

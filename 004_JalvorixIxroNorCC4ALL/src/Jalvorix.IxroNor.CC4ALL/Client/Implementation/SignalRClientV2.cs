@@ -230,7 +230,7 @@ public class SignalRClientV2 : ISignalRClient
     {
         if (_connection!.State == HubConnectionState.Connected)
         {
-            await _connection.SendAsync("SubscribeToNotificationHub", room);
+            await _connection.SendAsync(NotificationHubOperations.SubscribeToNotificationHub.ToString(), room);
             _logger.LogInformation("Join room " + room);
         }
 
@@ -246,7 +246,7 @@ public class SignalRClientV2 : ISignalRClient
     {
         if (_connection!.State == HubConnectionState.Connected)
         {
-            await _connection.SendAsync("UnSubscribeToNotificationHub", room);
+            await _connection.SendAsync(NotificationHubOperations.UnSubscribeToNotificationHub.ToString(), room);
         }
 
         if (_joinedRooms.Contains(room))
@@ -257,7 +257,7 @@ public class SignalRClientV2 : ISignalRClient
 
     private void SetupEvents()
     {
-        _connection!.On<string>("MySocketConnected", async (notification) =>
+        _connection!.On<string>(EventOperationNames.SocketConnected, async (notification) =>
         {
             _logger.LogInformation("User connected to socket:  " + notification);
             foreach (var item in _joinedRooms)
@@ -273,7 +273,7 @@ public class SignalRClientV2 : ISignalRClient
 
         foreach (var notificationType in eventOperations)
         {
-            if (notificationType.Value == "MySocketConnected")
+            if (notificationType.Value == EventOperationNames.SocketConnected)
             {
                 continue;
             }
