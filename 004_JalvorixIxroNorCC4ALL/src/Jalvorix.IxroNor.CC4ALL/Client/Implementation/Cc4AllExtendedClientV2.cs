@@ -281,8 +281,7 @@ public class Cc4AllExtendedClientV2 : BaseCc4AllExtendedClient, ICc4AllExtendedC
             var request = await BuildRequest($"/me/interactions", Method.Get, version: "v2");
             var response = await _client.ExecuteAsync<InteractionResponse>(request);
             LogUnsuccessfull(response);
-            var ack = response.Data;
-            return ack?.Waiting.Cast<IWaitingCallItem>().ToList() ?? new List<IWaitingCallItem>();
+            return response.Data?.Waiting.Cast<IWaitingCallItem>().ToList() ?? new List<IWaitingCallItem>();
         }, nameof(GetWaitingMediaByAgentAsync));
     }
 
