@@ -29,7 +29,7 @@ public class MittePlannedUse
     
     public string? Permit => GetCredentialsValueByType("PERMIT");
     
-    public string? PeQrCodermit => GetCredentialsValueByType("QR_CODE");
+    public string? QrCode => GetCredentialsValueByType("QR_CODE");
 
     private string? GetCredentialsValueByType(string type)
     {

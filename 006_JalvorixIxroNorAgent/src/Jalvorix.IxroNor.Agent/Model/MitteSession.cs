@@ -25,7 +25,7 @@ public class MitteSession
     
     public string? Permit => GetCredentialsValueByType("PERMIT");
     
-    public string? PeQrCodermit => GetCredentialsValueByType("QR_CODE");
+    public string? QrCode => GetCredentialsValueByType("QR_CODE");
     
     public MittePayment[]? Payments { get; set; }
     public string[]? PlannedUses { get; set; }
