@@ -85,34 +85,34 @@ namespace Jalvorix.IxroNor.Agent
             services.AddTransient(provider => new RestClient());
             
             services.AddSingleton<IxroNorClient>();
-            services.AddSingleton<IIxroNorClient>(c => c.GetRequiredService<IxroNorClient>());
+            services.AddSingleton<IIxroNorClient>(sp => sp.GetRequiredService<IxroNorClient>());
             
-            services.AddSingleton<ILocationClient>(f => f.GetRequiredService<IxroNorClient>());
-            services.AddSingleton<IRulesClient>(i => i.GetRequiredService<IxroNorClient>());
-            services.AddSingleton<ICallCenterClient>(l => l.GetRequiredService<IxroNorClient>());
-            services.AddSingleton<IIncidentClient>(n => n.GetRequiredService<IxroNorClient>());
-            services.AddSingleton<IOcraClient>(o => o.GetRequiredService<IxroNorClient>());
-            services.AddSingleton<IParkingBaseIntegrationClient>(p => p.GetRequiredService<IxroNorClient>());
-            services.AddSingleton<IMitteClient>(r => r.GetRequiredService<IxroNorClient>());
-            services.AddSingleton<IParkchirpClient>(s => s.GetRequiredService<IxroNorClient>());
-            services.AddSingleton<IInexClient>(t => t.GetRequiredService<IxroNorClient>());
-            services.AddSingleton<INotificationsClient>(v => v.GetRequiredService<IxroNorClient>());
+            services.AddSingleton<ILocationClient>(sp => sp.GetRequiredService<IxroNorClient>());
+            services.AddSingleton<IRulesClient>(sp => sp.GetRequiredService<IxroNorClient>());
+            services.AddSingleton<ICallCenterClient>(sp => sp.GetRequiredService<IxroNorClient>());
+            services.AddSingleton<IIncidentClient>(sp => sp.GetRequiredService<IxroNorClient>());
+            services.AddSingleton<IOcraClient>(sp => sp.GetRequiredService<IxroNorClient>());
+            services.AddSingleton<IParkingBaseIntegrationClient>(sp => sp.GetRequiredService<IxroNorClient>());
+            services.AddSingleton<IMitteClient>(sp => sp.GetRequiredService<IxroNorClient>());
+            services.AddSingleton<IParkchirpClient>(sp => sp.GetRequiredService<IxroNorClient>());
+            services.AddSingleton<IInexClient>(sp => sp.GetRequiredService<IxroNorClient>());
+            services.AddSingleton<INotificationsClient>(sp => sp.GetRequiredService<IxroNorClient>());
 
-            services.AddSingleton<IRevenueControlClient>(w => w.GetRequiredService<IxroNorClient>());
-            services.AddSingleton<ICallCenterLiteClient>(x => x.GetRequiredService<IxroNorClient>());
-            services.AddSingleton<ICustomerConfigClient>(y => y.GetRequiredService<IxroNorClient>());
+            services.AddSingleton<IRevenueControlClient>(sp => sp.GetRequiredService<IxroNorClient>());
+            services.AddSingleton<ICallCenterLiteClient>(sp => sp.GetRequiredService<IxroNorClient>());
+            services.AddSingleton<ICustomerConfigClient>(sp => sp.GetRequiredService<IxroNorClient>());
 
-            services.AddSingleton<IVoiceBotClient>(ap => ap.GetRequiredService<IxroNorClient>());
+            services.AddSingleton<IVoiceBotClient>(sp => sp.GetRequiredService<IxroNorClient>());
 
-            services.AddSingleton<INoodoeClient>(@as => @as.GetRequiredService<IxroNorClient>());
+            services.AddSingleton<INoodoeClient>(sp => sp.GetRequiredService<IxroNorClient>());
             
-            services.AddSingleton<ISmsClient>(by => by.GetRequiredService<IxroNorClient>());
+            services.AddSingleton<ISmsClient>(sp => sp.GetRequiredService<IxroNorClient>());
             
-            services.AddSingleton<IAxxonClient>(cc => cc.GetRequiredService<IxroNorClient>());
+            services.AddSingleton<IAxxonClient>(sp => sp.GetRequiredService<IxroNorClient>());
 
-            services.AddSingleton<IWebRtcClient>(cp => cp.GetRequiredService<IxroNorClient>());
+            services.AddSingleton<IWebRtcClient>(sp => sp.GetRequiredService<IxroNorClient>());
 
-            services.AddSingleton<IVoicePlatformClient>(dc => dc.GetRequiredService<IxroNorClient>());
+            services.AddSingleton<IVoicePlatformClient>(sp => sp.GetRequiredService<IxroNorClient>());
 
             services.AddSingleton<IVoiceBotService, VoiceBotService>();
             
