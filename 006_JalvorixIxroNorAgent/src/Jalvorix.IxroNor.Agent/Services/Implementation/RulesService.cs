@@ -59,18 +59,18 @@ namespace Jalvorix.IxroNor.Agent.Services.Implementation
 
         public async Task StartAsync()
         {
-            Task work1 = FetchRuleSetsAsync();
-            Task work2 = FetchProblemsAsync();
-            Task work3 = FetchIssuesAsync();
-            Task work4 = FetchFieldsAsync();
+            Task ruleSetsTask = FetchRuleSetsAsync();
+            Task problemsTask = FetchProblemsAsync();
+            Task issuesTask = FetchIssuesAsync();
+            Task fieldsTask = FetchFieldsAsync();
             if (_customerConfig.Config.PowerAutomateEnabled)
             {
-                Task work5 = FetchPowerAutomateIntegrationsAsync();
-                await Task.WhenAll(work1, work2, work3, work4, work5);
+                Task powerAutomateIntegrationsTask = FetchPowerAutomateIntegrationsAsync();
+                await Task.WhenAll(ruleSetsTask, problemsTask, issuesTask, fieldsTask, powerAutomateIntegrationsTask);
             }
             else
             {
-                await Task.WhenAll(work1, work2, work3, work4);
+                await Task.WhenAll(ruleSetsTask, problemsTask, issuesTask, fieldsTask);
             }
         }
 

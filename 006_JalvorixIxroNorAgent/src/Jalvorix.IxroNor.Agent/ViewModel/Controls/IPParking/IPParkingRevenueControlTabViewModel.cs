@@ -330,7 +330,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.Controls.IPParking
                     SubscriptionModel = details.Details?.SubscriptionModel
                 };
 
-                var e1 = details.Events.Select(e => new IPParkingTerminalEvent
+                var terminalEvents = details.Events.Select(e => new IPParkingTerminalEvent
                 {
                     Event = e.Event,
                     HostAddress = e.HostAddress,
@@ -338,7 +338,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.Controls.IPParking
                     Source = e.Category == EventCategory.Details ? "Transient" : e.Category.ToString()
                 });
 
-                Events.AddRange(e1);
+                Events.AddRange(terminalEvents);
             });
         }
 

@@ -348,9 +348,9 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.FlashParcs
         internal class FlashParcsTicketWrapper
         {
             private GrmFlashParcsTicket _ticketInfo;
-            public FlashParcsTicketWrapper(GrmFlashParcsTicket tibaTicketInfo)
+            public FlashParcsTicketWrapper(GrmFlashParcsTicket ticketInfo)
             {
-                _ticketInfo = tibaTicketInfo;
+                _ticketInfo = ticketInfo;
             }
 
             public Guid Id => _ticketInfo.TicketId;

@@ -11,22 +11,22 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.FlashParcs
         {
             if (tickets != null)
             {
-                foreach (var tibaTicketInfo in tickets)
+                foreach (var ticket in tickets)
                 {
-                    if (tibaTicketInfo.Arrived.HasValue)
+                    if (ticket.Arrived.HasValue)
                     {
-                        var arrivalOffset = callCenterTimeOffsetProvider.GetTZRelatedTimeOffset(timeZone, tibaTicketInfo.Arrived.Value);
-                        tibaTicketInfo.Arrived =
-                          (tibaTicketInfo.Arrived.Value.Kind != DateTimeKind.Local ? tibaTicketInfo.Arrived.Value :
-                          tibaTicketInfo.Arrived.Value.ToUniversalTime()).AddHours(arrivalOffset);
+                        var arrivalOffset = callCenterTimeOffsetProvider.GetTZRelatedTimeOffset(timeZone, ticket.Arrived.Value);
+                        ticket.Arrived =
+                          (ticket.Arrived.Value.Kind != DateTimeKind.Local ? ticket.Arrived.Value :
+                          ticket.Arrived.Value.ToUniversalTime()).AddHours(arrivalOffset);
                     }
 
-                    if (tibaTicketInfo.Departed.HasValue)
+                    if (ticket.Departed.HasValue)
                     {
-                        var departedOffset = callCenterTimeOffsetProvider.GetTZRelatedTimeOffset(timeZone, tibaTicketInfo.Departed.Value);
-                        tibaTicketInfo.Departed =
-                            (tibaTicketInfo.Departed.Value.Kind != DateTimeKind.Local ? tibaTicketInfo.Departed.Value :
-                           tibaTicketInfo.Departed.Value.ToUniversalTime()).AddHours(departedOffset);
+                        var departedOffset = callCenterTimeOffsetProvider.GetTZRelatedTimeOffset(timeZone, ticket.Departed.Value);
+                        ticket.Departed =
+                            (ticket.Departed.Value.Kind != DateTimeKind.Local ? ticket.Departed.Value :
+                           ticket.Departed.Value.ToUniversalTime()).AddHours(departedOffset);
                     }
                 }
             }

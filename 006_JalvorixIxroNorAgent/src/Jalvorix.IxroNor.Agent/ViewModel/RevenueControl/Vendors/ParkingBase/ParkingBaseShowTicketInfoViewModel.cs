@@ -124,9 +124,9 @@ internal class ParkingBaseShowTicketInfoViewModel : Jalvorix.IxroNor.Agent.ViewM
 			{
 				Tickets = new List<Jalvorix.IxroNor.Agent.Model.ParkingBaseTicket>();
 			}
-			bool flag = Tickets != null && Tickets.Any();
-			IsTicketsNotFoundVisible = !flag;
-			IsSearchEnter = !flag;
+			bool hasTickets = Tickets != null && Tickets.Any();
+			IsTicketsNotFoundVisible = !hasTickets;
+			IsSearchEnter = !hasTickets;
 		}
 		_analyticsTracker.TrackActionExecuted(RevenueAnalyticsTracker.Form.ShowTicket, new
 		{

@@ -165,10 +165,10 @@ internal class FlashParcsMonthliesListActionViewModel : BaseActionViewModel
     {
         get
         {
-            string str = string.Empty;
+            string error = string.Empty;
             if (columnName == "AccountNumber" && !string.IsNullOrEmpty(AccountNumber) && !long.TryParse(AccountNumber, out _))
-                str = "Please enter integer value for 'AccountNumber'.";
-            return str;
+                error = "Please enter integer value for 'AccountNumber'.";
+            return error;
         }
     }
 
