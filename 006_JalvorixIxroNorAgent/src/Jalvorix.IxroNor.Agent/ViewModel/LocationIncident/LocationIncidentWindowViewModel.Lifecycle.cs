@@ -167,7 +167,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.LocationIncident
 
             _notificationsService.Subscribe(this);
 
-            Duration = (Duration)TimeSpan.FromSeconds(_tickerSettings.Value.Speed);
+            Duration = TimeSpan.FromSeconds(_tickerSettings.Value.Speed);
         }
         
         public async Task<bool> LoadAsync(Lot lot, Lane? lane = null, Station? station = null, Call? call = null)
@@ -262,7 +262,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.LocationIncident
                     }
 
                     var totalTime = Math.Round((stopwatch.ElapsedMilliseconds + loadStartDurationMsec) / 1000.0, 2);
-                    await ((DispatcherObject)Application.Current).Dispatcher.InvokeAsync(() =>
+                    await Application.Current.Dispatcher.InvokeAsync(() =>
                     {
                         TabItems.Insert(1, new TabItem { Header = "Rules", Content = new IncidentRulesControl { DataContext = this } });
                         
@@ -467,7 +467,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.LocationIncident
             try
             {
                 Saving = false;
-                ((DispatcherObject)Application.Current).Dispatcher.Invoke(() =>
+                Application.Current.Dispatcher.Invoke(() =>
                 {
                     base.CloseCommand.Execute(win);
 

@@ -70,7 +70,7 @@ public partial class MonthliesListUserControl : UserControl
 
     public object? SelectedItem
     {
-        get { return (object?)GetValue(SelectedItemProperty); }
+        get { return GetValue(SelectedItemProperty); }
         set { SetValue(SelectedItemProperty, value); }
     }
 

@@ -272,7 +272,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.Controls.IPParking
                 {
                     Country = ParkerInfo.LicensePlate?.Country,
                     Number = ParkerInfo.LicensePlate?.Number,
-                    Status = GetLicensePlateStatuseDisplayName((int?)ParkerInfo.LicensePlate?.Status),
+                    Status = GetLicensePlateStatuseDisplayName(ParkerInfo.LicensePlate?.Status),
                     ValidFrom = AdjustToLocationTimeZone(ParkerInfo.LicensePlate?.StartValidity),
                     ValidTo = AdjustToLocationTimeZone(ParkerInfo.LicensePlate?.EndValidity)
                 },

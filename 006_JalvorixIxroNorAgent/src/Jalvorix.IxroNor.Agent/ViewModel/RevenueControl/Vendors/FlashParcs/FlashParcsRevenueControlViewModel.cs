@@ -121,8 +121,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.FlashParcs
 		{
 			get
 			{
-				var res1 = base.IsExecuteActionEnabled;
-				if (!res1)
+				if (!base.IsExecuteActionEnabled)
 				{
 					return false;
 				}
