@@ -525,7 +525,7 @@ namespace Jalvorix.IxroNor.Agent.ViewModel.LocationIncident
         private void ResetViewModelState()
         {
             Lot = null;
-            CategoryType = 1;
+            CategoryType = (int)Category.SecurityIssues;
             SelectedStation = null;
         }
 
