@@ -51,7 +51,7 @@ public class IncidentService : IIncidentService
 	private SubscriptionToken _callEndedEvent;
 	private SubscriptionToken _endCallEvent;
 	private SubscriptionToken _receiptEvent;
-	private SubscriptionToken _historyDateRangeChangeEvent;
+	private SubscriptionToken _historyRequestEvent;
 	private SubscriptionToken _ocraRequestEvent;
 	private SubscriptionToken _videoPersistedInDiskEvent;
 
@@ -301,7 +301,7 @@ public class IncidentService : IIncidentService
 			                                                                                 })
 			                                                                            .LogExceptions();
 		                                                                        });
-		_historyDateRangeChangeEvent = _eventAggregator.GetEvent<HistoryRequestEvent>().Subscribe(args =>
+		_historyRequestEvent = _eventAggregator.GetEvent<HistoryRequestEvent>().Subscribe(args =>
 		                                                                                          {
 			                                                                                          Task.Run(async () =>
 					                                                                                           {
@@ -426,7 +426,7 @@ public class IncidentService : IIncidentService
 		_eventAggregator.GetEvent<LocationCallEvent>().Unsubscribe(_locationCallEvent);
 		_eventAggregator.GetEvent<IncidentEvent>().Unsubscribe(_incidentEvent);
 		_eventAggregator.GetEvent<SaveReceiptEvent>().Unsubscribe(_receiptEvent);
-		_eventAggregator.GetEvent<HistoryRequestEvent>().Unsubscribe(_historyDateRangeChangeEvent);
+		_eventAggregator.GetEvent<HistoryRequestEvent>().Unsubscribe(_historyRequestEvent);
 		_eventAggregator.GetEvent<OcraRequestEvent>().Unsubscribe(_ocraRequestEvent);
 		_logger.LogInformation("Incidents service stopped");
 	}
