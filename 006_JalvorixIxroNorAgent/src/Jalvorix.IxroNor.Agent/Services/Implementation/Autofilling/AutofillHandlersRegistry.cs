@@ -16,13 +16,13 @@ namespace Jalvorix.IxroNor.Agent.Services.Implementation.Autofilling
 
         private void Initialize()
         {
-            _handlers.Add("Noodoe", new NoodoeAutofillDataHandler());
-            _handlers.Add("FlashParcs", new FlashParcsAutofillDataHandler());
-            _handlers.Add("IPParking", new IPParkingAutofillDataHandler());
-            _handlers.Add("Tiba", new TibaAutofillDataHandler());
-            _handlers.Add("ParkChirp", new ParkchirpAutofillDataHandler());
-            _handlers.Add("Inex", new InexAutofillDataHandler());
-            _handlers.Add("ParkingBase", new ParkingBaseAutofillDataHandler());
+            _handlers.Add(NoodoeAutofillDataHandler.Name, new NoodoeAutofillDataHandler());
+            _handlers.Add(FlashParcsAutofillDataHandler.Name, new FlashParcsAutofillDataHandler());
+            _handlers.Add(IPParkingAutofillDataHandler.Name, new IPParkingAutofillDataHandler());
+            _handlers.Add(TibaAutofillDataHandler.Name, new TibaAutofillDataHandler());
+            _handlers.Add(ParkchirpAutofillDataHandler.Name, new ParkchirpAutofillDataHandler());
+            _handlers.Add(InexAutofillDataHandler.Name, new InexAutofillDataHandler());
+            _handlers.Add(ParkingBaseAutofillDataHandler.Name, new ParkingBaseAutofillDataHandler());
             _handlers.Add(AmanoOneAutofillDataHandler.Name, new AmanoOneAutofillDataHandler());
         }
     }

@@ -66,7 +66,7 @@ public class AutofillingDataPublisher : IAutofillingDataPublisher
             ContactPhone = site?.Contact?.Phone
         };
 
-        _autofillDataEvent.Publish(new("Noodoe", data));
+        _autofillDataEvent.Publish(new(NoodoeAutofillDataHandler.Name, data));
     }
 
     public void PublishFlashAutofilling(FlashParcsMappingShowTicketInfoResult showTicketInfoResult, FlashParcsMappingSetLostTicketCmdParams setLostTicketParams, FlashParcsMappingValidateCmdParams validateTicketParams, FlashParcsMappingPassBackCmdParams passBackSearcParams)
@@ -94,7 +94,7 @@ public class AutofillingDataPublisher : IAutofillingDataPublisher
                 EmailAddress = passBackSearcParams?.EmailAddress
             }
         };
-        _autofillDataEvent.Publish(new("FlashParcs", data));
+        _autofillDataEvent.Publish(new(FlashParcsAutofillDataHandler.Name, data));
     }
 
     public void PublishIPParkingAutofilling(IPParkingParkerInfo parkerInfo)
@@ -137,7 +137,7 @@ public class AutofillingDataPublisher : IAutofillingDataPublisher
         }
         : new IPParkingMappingData();
 
-        _autofillDataEvent.Publish(new("IPParking", data));
+        _autofillDataEvent.Publish(new(IPParkingAutofillDataHandler.Name, data));
     }
 
     public void PublishTibaAutofilling(string ticketNumber, string price, TibaMonthlyDetails? monthlyDetails)
@@ -158,7 +158,7 @@ public class AutofillingDataPublisher : IAutofillingDataPublisher
                 RateID = monthlyDetails?.RateID
             }
         };
-        _autofillDataEvent.Publish(new("Tiba", data));
+        _autofillDataEvent.Publish(new(TibaAutofillDataHandler.Name, data));
     }
     public void PublishParkChirpAutofilling(ParkchirpTransaction transaction)
     {
@@ -194,7 +194,7 @@ public class AutofillingDataPublisher : IAutofillingDataPublisher
             }
         };
 
-        _autofillDataEvent.Publish(new("ParkChirp", data));
+        _autofillDataEvent.Publish(new(ParkchirpAutofillDataHandler.Name, data));
     }
 
     public void PublishInexAutofilling(InexEvent inexEvent)
@@ -207,7 +207,7 @@ public class AutofillingDataPublisher : IAutofillingDataPublisher
             TransactionTimestamp = inexEvent.TransactionTimestamp
         };
 
-        _autofillDataEvent.Publish(new("Inex", data));
+        _autofillDataEvent.Publish(new(InexAutofillDataHandler.Name, data));
     }
 
     public void PublishParkingBaseAutofilling(ParkingBaseTicket? ticketInfo, ParkingBaseMonthlyParker? monthlyAccount, ParkingBaseRate rate, ParkingBaseTicket? parkingEvent, ParkingBaseReservation? reservation)
@@ -328,7 +328,7 @@ public class AutofillingDataPublisher : IAutofillingDataPublisher
             };
         }
 
-        _autofillDataEvent.Publish(new("ParkingBase", data));
+        _autofillDataEvent.Publish(new(ParkingBaseAutofillDataHandler.Name, data));
     }
 
     public void PublishAmanoOneAutofilling(AmanoOneMonthliesListActionViewModel.AmanoOneMonthlyItem monthlyItem, AmanoOneShowTicketInfoViewModel.TicketResultItemViewModel searchTicketInfo)
@@ -360,7 +360,7 @@ public class AutofillingDataPublisher : IAutofillingDataPublisher
         {
             CredentialInfo = credentialInfo
         };
-        _autofillDataEvent.Publish(new("AmanoOne", data));
+        _autofillDataEvent.Publish(new(AmanoOneAutofillDataHandler.Name, data));
     }
 
 }
