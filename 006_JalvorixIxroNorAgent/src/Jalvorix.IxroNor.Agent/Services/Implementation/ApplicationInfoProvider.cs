@@ -19,7 +19,7 @@ namespace Jalvorix.IxroNor.Agent.Services.Implementation
             {"admin.woodgrove.example", "Woodgrove"}, 
             {"admin.fourthcoffee.example", "Fourth Coffee"}, 
             {"admin.treyresearch.example", "Trey Research"}, 
-            {"localhost", "IxroNor"},
+            {"localhost", LocalhostName},
             {"admin.adatum.example", "Adatum"},
             {"ipp.airport.example", SacramentoAirportName },
             {"admin.margie.example","Margie Travel"},
