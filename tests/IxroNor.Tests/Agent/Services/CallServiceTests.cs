@@ -86,10 +86,13 @@ public class CallServiceTests
         Assert.True(await callService.GetAllContactsAsync("night"));
         Assert.Equal("Supervisor Night", Assert.Single((await contacts).ResultList).DisplayName);
 
-        // The dial pad calls out on the agent's first endpoint.
+        // The dial pad calls out on the agent's first endpoint; the agent's own call is accepted as no caller's.
+        var accepted = agent.Events.Next<CallAccepted, ICallInfo>();
         Assert.True(await callService.MakeOutboundCallAsync("+15550199"));
         Assert.Equal("+15550199", agent.Centre.CurrentCall!.CallerNumber);
         Assert.True(agent.Centre.CurrentCall.IsOutbound);
+        var caller = await agent.Centre.RingAsync("Lane 2 intercom", "+15550123");
+        Assert.Equal(caller.Id, (await accepted).CallId);
     }
 
     [Fact]

@@ -293,7 +293,7 @@ public sealed class CallSessionExtendedV2 : ICallSession
 
     public string? TransferSourceSip => TransferInitiatorName; // In V2, transferInitiatorName is the name (string) of the agent.
 
-    public bool IsOutboundCall => false; // Not available in V2
+    public bool IsOutboundCall => CallType == CallType.Outgoing;
 
     public bool IsTeamsCampaignOutboundCall => false; // Not available in V2
 
