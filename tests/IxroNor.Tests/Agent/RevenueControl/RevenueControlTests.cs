@@ -13,6 +13,8 @@ using Jalvorix.IxroNor.Agent.Utils;
 using Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Common;
 using Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.FlashParcs;
 using Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.ParkingBase;
+using Jalvorix.IxroNor.Agent.ViewModel.RevenueControl.Vendors.ResolveParking;
+using IxroNor.Tests.Agent.Services;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
@@ -223,6 +225,15 @@ public class RevenueControlTests(IxroNorClientFixture f) : IClassFixture<IxroNor
         Assert.Equal("ResolveParkingExecuteActionCommandParams", Type(body));
         Assert.Equal("1", Param(body, "appGateGuid"));
         Assert.NotNull(f.Server.LastRequest("/api/RevenueControl/ResolveParking/Actions"));
+
+        // The gate-status action asks on opening, for the lane's gate as the vend does.
+        var lane = (await f.Get<ILocationClient>().GetLanesAsync()).Data!.Single(l => l.Id == 111);
+        var status = new ResolveParkingSimpleActionViewModel(f.Get<IRevenueControlClient>(), new RevenueControlSettings { LotId = 11, LaneId = 111, CallId = "call-7" },
+            new RevenueAnalyticsTracker("Resolve Parking", _analytics.Service, Recorder<ICallService>.Create().Service), _notes.Service,
+            new ResolveParkingSpecificAction { Command = ResolveParkingCommand.GateStatus }, lane, NullLogger.Instance);
+        await SignalRServiceTests.WaitForAsync(() => status.GateStatus != null);
+        Assert.Equal("Closed", status.GateStatus);
+        Assert.Equal("1", Param((JsonObject)f.Server.LastRequest("/api/RevenueControl/ExecuteAction")!.Json!, "appGateGuid"));
     }
 
     [Fact]

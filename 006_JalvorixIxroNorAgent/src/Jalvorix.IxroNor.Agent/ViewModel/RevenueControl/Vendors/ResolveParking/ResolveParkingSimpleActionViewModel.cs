@@ -137,6 +137,7 @@ internal class ResolveParkingSimpleActionViewModel : BaseActionViewModel
         
         return new ResolveParkingExecuteActionCommandParams
         {
+            AppGateGuid = _lane.FacilityLaneCode,
             Command = SelectedAction.Command,
         };
     }
