@@ -487,7 +487,7 @@ public class RRuleEvaluator
             { RuleType.ByMonthDay, (offset) => offset.Day },
             {
                 RuleType.ByWeekNo, (offset) => CultureInfo.InvariantCulture.Calendar.GetWeekOfYear(offset.DateTime,
-                    CalendarWeekRule.FirstDay, _pattern.FirstDayOfWeek)
+                    CalendarWeekRule.FirstFourDayWeek, _pattern.FirstDayOfWeek)
             },
             { RuleType.ByYearDay, (offset) => offset.DayOfYear },
         };
@@ -527,8 +527,8 @@ public class RRuleEvaluator
     private int GetWeeksCountForYear(DateTimeOffset dt, DayOfWeek firstDayOfWeek)
     {
         return CultureInfo.InvariantCulture.Calendar.GetWeekOfYear(
-            new DateTime(dt.Year, 12, 31, dt.Hour, dt.Minute, dt.Second),
-            CalendarWeekRule.FirstDay, firstDayOfWeek);
+            new DateTime(dt.Year, 12, 28, dt.Hour, dt.Minute, dt.Second),
+            CalendarWeekRule.FirstFourDayWeek, firstDayOfWeek);
     }
 
     private int GetDaysCountForYear(DateTimeOffset dt)
