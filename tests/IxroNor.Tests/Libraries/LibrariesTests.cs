@@ -13,6 +13,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Quartz;
+using Quartz.Spi;
 using Serilog;
 using Serilog.Events;
 using Xunit;
@@ -172,6 +173,26 @@ public class LibrariesTests
         // A month of fewer days than the start's: February from 31 January.
         var yearly = new RRuleEvaluator(new RecurrencePattern("FREQ=YEARLY;BYMONTH=2"), start.AddDays(26));
         Assert.Equal(2, yearly.GetTimeAfter(start.AddDays(26).AddHours(1))?.Month);
+
+        // Week numbers by the first week of four days: 2028 begins on a Saturday, 2025's last days are in 2026's first week.
+        var march = new DateTimeOffset(2027, 3, 1, 10, 0, 0, TimeSpan.Zero);
+        var firstWeek = new RRuleEvaluator(new RecurrencePattern("FREQ=YEARLY;BYWEEKNO=1;BYDAY=MO"), march);
+        Assert.Equal(new DateTimeOffset(2028, 1, 3, 10, 0, 0, TimeSpan.Zero), firstWeek.GetTimeAfter(march.AddHours(1)));
+        var lastWeek = new RRuleEvaluator(new RecurrencePattern("FREQ=YEARLY;BYWEEKNO=-1;BYDAY=MO"), march.AddYears(-2));
+        Assert.Equal(new DateTimeOffset(2025, 12, 22, 10, 0, 0, TimeSpan.Zero), lastWeek.GetTimeAfter(march.AddYears(-2).AddHours(1)));
+    }
+
+    [Fact]
+    public void RRule_trigger_rebuilt_from_its_schedule_keeps_its_start_and_exception_dates()
+    {
+        var start = DateTimeOffset.UtcNow.AddHours(1);
+        var trigger = TriggerBuilder.Create().WithRRuleCalendarSchedule("FREQ=DAILY", [start.AddDays(1)], start).Build();
+
+        var rebuilt = (IOperableTrigger)trigger.GetTriggerBuilder().Build();
+
+        Assert.Equal(start, rebuilt.ComputeFirstFireTimeUtc(null));
+        rebuilt.Triggered(null);
+        Assert.Equal(start.AddDays(2), rebuilt.GetNextFireTimeUtc());
     }
 
     [Fact]

@@ -14,6 +14,7 @@ public class RRuleCalendarTrigger : AbstractTrigger
     private DateTimeOffset? _nextFireTime;
     private DateTimeOffset? _previousFireTime;
     private DateTimeOffset _startDate;
+    private readonly DateTimeOffset _ruleStart;
     private int _timesFired;
 
     /// <summary>
@@ -39,6 +40,7 @@ public class RRuleCalendarTrigger : AbstractTrigger
         _pattern = pattern;
         RRuleExceptions = rruleExceptions ?? new List<DateTimeOffset>();
         _startDate = SystemTime.UtcNow();
+        _ruleStart = start;
         _evaluator = new RRuleEvaluator(pattern, start);
     }
 
@@ -69,7 +71,7 @@ public class RRuleCalendarTrigger : AbstractTrigger
     /// <inheritdoc />
     public override IScheduleBuilder GetScheduleBuilder()
     {
-        return new RRuleCalendarScheduleBuilder(_pattern);
+        return new RRuleCalendarScheduleBuilder(_pattern.ToString(), RRuleExceptions, _ruleStart);
     }
 
     /// <inheritdoc />
